@@ -35,7 +35,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 Dictionary<string, object> cacheInfo = CacheImpl.GetCacheMetaInfo();
                 return JObject.Parse(JsonConvert.SerializeObject(cacheInfo, Formatting.Indented));
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
                 Error error = new Error();
                 error.errorCode = 1003;
@@ -68,7 +68,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 Logger.Write(Severity.Info, $"Total number of keys removed : [{totalNumberOfKeysRemoved}]. (this will not included if any keys that depends on this, so actual removed key count would be more)", "EmptyCache");
 
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
                 error.errorCode = 1003;
                 error.errLogMessage = ex.Message;
@@ -102,7 +102,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 DM2WebLib.DM2Cache.CacheImpl.DumpAllCachedData(DM2WebLib.dmConf.getFocus());
                 error.errLogMessage = "Dumped all data";
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
                 error.errorCode = 1003;
                 error.errLogMessage = ex.Message;
@@ -186,7 +186,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     Logger.Write(Severity.Info, $"Total number of keys removed : [{totalNumberOfKeysRemoved}]. (this will not included if any keys that depends on this, so actual removed key count would be more)", "RemoveCacheKeysHelper");
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
                 error.errorCode = 1003;
                 error.errLogMessage = ex.Message;
