@@ -40,5 +40,23 @@ namespace DM2WebLib
                 return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), aes.IV));
             }
         }
+
+        /// <summary>Time-out of calls to the content preview service, in milliseconds ("CIPreviewTimeoutInMS" setting, 60 s without it).</summary>
+        public static int getCIPreviewTimeoutInMS()
+        {
+            return int.TryParse(CommServe.Store.Setting("CIPreviewTimeoutInMS"), out int timeout) ? timeout : 60000;
+        }
+
+        /// <summary>URL of the content extractor / preview service ("ContentPreviewServiceURL" setting).</summary>
+        public static string GetContentPreviewServiceURL(CustomGen.ExtractorServiceCallMode mode)
+        {
+            return CommServe.Store.Setting("ContentPreviewServiceURL");
+        }
+
+        /// <summary>Comma-separated client groups whose data the file-level analytics aggregate.</summary>
+        public static string GetClientGroupsForFLAAggregate()
+        {
+            return CommServe.Store.Setting("ClientGroupsForFLAAggregate") ?? string.Empty;
+        }
     }
 }

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 
 namespace ApiMsg
 {
-    public class GenericResp
+    public partial class GenericResp
     {
         public int errorCode;
         public string errorMessage;
     }
 
-    public class ClearCacheRequest
+    public partial class ClearCacheRequest
     {
         public List<string> keys;
     }

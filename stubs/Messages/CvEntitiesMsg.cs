@@ -1,15 +1,36 @@
 // Stand-in for the product's CvEntitiesMsg message classes.
 namespace CvEntitiesMsg
 {
-    public class UserEntity
+    public enum EntityType
+    {
+        CLIENT = 3,
+        SUBCLIENT = 7,
+        MAILBOX = 37
+    }
+
+    public partial class UserEntity
     {
         public int userId;
         public string userName;
         public string userGUID;
     }
 
-    public class LocaleEntity
+    public partial class LocaleEntity
     {
         public int localeId;
+    }
+
+    public partial class ClientEntity
+    {
+        public int clientId;
+        public string clientName;
+        public string hostName;
+    }
+
+    public partial class GenericEntity
+    {
+        public EntityType _type_;
+        public int clientId;
+        public int subclientId;
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Net;
 using System.Reflection;
 using System.ServiceModel.Web;
-using System.Xml.Serialization;
 using GALLANIX.WebServer.Handlers;
 using GALLANIX.WebServer.Handlers.DM2;
 using GALLANIX.WebServer.Services;
@@ -18,6 +17,7 @@ namespace GALLANIX.WebServer.Host
         public static readonly Type[] Handlers =
         {
             typeof(CacheUtilHandler),
+            typeof(DM2MessagesHandler),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -31,6 +31,7 @@ namespace GALLANIX.WebServer.Host
             WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
             builder.Configuration.AddCommandLine(args, new Dictionary<string, string> { { "--data", "CommServe:DataFile" } });
             builder.Services.AddHttpContextAccessor();
+            builder.Services.AddTransient<IXMLMessageHelperService, XMLMessageHelperService>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
             return builder;
         }
@@ -93,7 +94,7 @@ namespace GALLANIX.WebServer.Host
                 await Write(context, ex.Body ?? ex.Message);
                 return;
             }
-            catch (Exception ex) when (ex is FormatException || ex is JsonException || ex is InvalidOperationException && ex.InnerException is System.Xml.XmlException)
+            catch (Exception ex) when (ex is FormatException || ex is JsonException || ex is System.Xml.XmlException)
             {
                 context.Response.StatusCode = StatusCodes.Status400BadRequest;
                 await context.Response.WriteAsync(ex.Message);
@@ -205,7 +206,7 @@ namespace GALLANIX.WebServer.Host
         {
             if (contentType != null && contentType.Contains("xml", StringComparison.OrdinalIgnoreCase))
             {
-                return new XmlSerializer(type).Deserialize(new MemoryStream(body));
+                return XmlManagedMsg.XMLDecoder.ReadXml(System.Text.Encoding.UTF8.GetString(body), Activator.CreateInstance(type));
             }
             string text = System.Text.Encoding.UTF8.GetString(body);
             return typeof(JToken).IsAssignableFrom(type) ? JToken.Parse(text) : JsonConvert.DeserializeObject(text, type);

@@ -5,19 +5,19 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using com.pelvevel.biz.dm;
 using com.pelvevel.biz.search;
 using com.pelvevel.biz.sea;
 using GALLANIX.WebServer.Services;
 using databrowseMsg;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
-using DM2WebBusiness;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using static DM2WebLib.HttpUtil;
 using XmlManagedMsg;
+using SiteMode = DM2ContentIndexingMsg.SiteMode;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace GALLANIX.WebServer.Handlers
 {

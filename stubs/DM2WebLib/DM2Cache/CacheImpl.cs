@@ -17,6 +17,13 @@ namespace DM2WebLib.DM2Cache
             public DateTime? Expires;
         }
 
+        /// <summary>Kinds of cached data; each keeps its entries apart from the others.</summary>
+        public enum CacheEntity
+        {
+            CLIENT_DATA_SIZE,
+            GLOBALPARAM
+        }
+
         private static readonly TimeSpan DefaultExpiry = TimeSpan.FromMinutes(30);
         private static readonly ConcurrentDictionary<string, Entry> entries = new ConcurrentDictionary<string, Entry>();
 
@@ -33,6 +40,22 @@ namespace DM2WebLib.DM2Cache
         public static object Get(string key)
         {
             return Live().TryGetValue(key, out Entry entry) ? entry.Value : null;
+        }
+
+        /// <summary>The entry of the key kept apart for one owner (a user, an entity kind).</summary>
+        public static object Get(string key, string owner)
+        {
+            return Get(key + "|" + owner);
+        }
+
+        public static object Get(string key, CacheEntity entity)
+        {
+            return Get(key, entity.ToString());
+        }
+
+        public static void AddWithExpiry(string key, object value, CacheEntity entity)
+        {
+            Add(key + "|" + entity, value);
         }
 
         public static int Remove(List<string> keys)

@@ -3,6 +3,7 @@ using System;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 
 using AppMgrCppSharp;
 

@@ -1,0 +1,133 @@
+// Stand-in for the DM2WebDB readers that the served jobs do not reach yet: case manager, entity extraction, containers, time zones, web analytics, queries, stored procedures.
+using System;
+using System.Data;
+
+namespace DM2WebDB
+{
+    public partial class dmCaseManager
+    {
+        public string getCaseNamesForReviewSet(string containerGuid)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DM2ContentIndexingMsg.CaseJobResponse getCaseJobDetails(int refCopyClientId, DM2ContentIndexingMsg.PagingConfig pagingConfig)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DM2ContentIndexingMsg.CaseInfo getCaseUserClients(DM2ContentIndexingMsg.CaseInfo caseInfo)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class dmEntityExtraction
+    {
+        public DM2ContentIndexingMsg.EntityDetailsResp GetEntityExtractorInfo(string request)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DM2ContentIndexingDataContract.ContentAnalyzerDetails GetContentAnalyzerCloud(int userId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class dmContainer
+    {
+        public DM2ContentIndexingDataContract.Container GetContainer(int containerId, string containerGuid)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DM2ContentIndexingDataContract.Container GetTagSet(int tagId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class dmTimeZone
+    {
+        public DM2ContentIndexingDataContract.TimeZoneList GetListOfTimeZones()
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class dmWebAnalytics
+    {
+        public DataTable deleteSite(int userId, string siteGuid)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable deleteView(string email, string siteGuid, int userId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class dmPreviewEngine
+    {
+        public int SetupCATppmPort(int ownerClientId, int caClientId, int port)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class dmQuery : dmInterface.IdmQuery
+    {
+        public enum DMQueryAttributes
+        {
+            RECENT_SEARCHES
+        }
+
+        public enum Columns
+        {
+            QSEARCH_TERMS,
+            QUERY_XML,
+            QUERY_ID,
+            QUERY_TOT_HITS,
+            EXEC_TIME
+        }
+
+        public static dmInterface.IdmQuery instance()
+        {
+            return new dmQuery();
+        }
+
+        public DataTable Select(string userGuid, DMQueryAttributes opt, string containerGUID, int startIndex, int pageSize, out int totalRows)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public enum EDMDownloadFileType : int
+    {
+    }
+
+    public enum EDMJobState : int
+    {
+    }
+}
+
+namespace DM2WebDB.dmInterface
+{
+    public interface IdmQuery
+    {
+        DataTable Select(string userGuid, dmQuery.DMQueryAttributes opt, string containerGUID, int startIndex, int pageSize, out int totalRows);
+    }
+}
+
+namespace DM2WebDB.WebReports.DBLayer
+{
+    public static partial class CommServ
+    {
+        public static T GetMsgObjectFromStoredProc<T>(string procName, object[] args)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for GALLANIX.CloudWebServices.Security.ArchiverClient: data-source and archiving configuration of Datacube clients on the CommServe.
+using System;
+using System.Linq;
+using CommServe;
+using Newtonsoft.Json.Linq;
+
+namespace GALLANIX.CloudWebServices.Security
+{
+    public partial class ArchiverClient
+    {
+        public bool ConfigureAnalyticsSchedule(ref CvEntitiesMsg.ClientEntity client, int nmaClientId, string jobSchedule, bool disable, bool runJobNow, bool deleteSchedule, ref AppMsg.GenericResp status)
+        {
+            throw new NotImplementedException();
+        }
+
+        public CVIMWSDataContract.ConfigureDataSourceResp ConfigureNewDataSource(CVIMWSDataContract.ConfigureDataSourceReq request, AppMsg.Associations associations)
+        {
+            throw new NotImplementedException();
+        }
+
+        public CVIMWSDataContract.SetArchivingPropertiesResp SetArchivingProperties(CVIMWSDataContract.SetArchivingPropertiesReq request, AppMsg.Associations associations)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Removes the subclient's association with its index server (its cloudId); false when there is no such subclient.</summary>
+        public bool ResetSubclientToCoreAssociation(int subClientId)
+        {
+            lock (Store.Sync)
+            {
+                JObject subclient = Store.Table("subclients").FirstOrDefault(s => (int?)s["subclientId"] == subClientId);
+                subclient?.Remove("cloudId");
+                return subclient != null;
+            }
+        }
+    }
+}

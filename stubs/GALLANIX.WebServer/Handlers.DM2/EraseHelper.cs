@@ -1,0 +1,105 @@
+// Stand-in for the DM2 handlers' EraseHelper: reads and extends erase requests and collects their errors.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommServe;
+using DM2ContentIndexingMsg;
+using Newtonsoft.Json.Linq;
+
+namespace GALLANIX.WebServer.Handlers.DM2
+{
+    public static partial class EraseHelper
+    {
+        /// <summary>The app types named by the request's APPTYPE filters.</summary>
+        public static List<int> ExtractAppTypesFromRequest(CVSearchReq req)
+        {
+            return Filters(req)
+                .Where(fv => string.Equals(fv.field, "APPTYPE", StringComparison.OrdinalIgnoreCase))
+                .SelectMany(fv => fv.fieldValues?.values ?? new List<string>())
+                .Select(v => int.TryParse(v, out int appType) ? appType : 0)
+                .Where(appType => appType > 0)
+                .Distinct()
+                .ToList();
+        }
+
+        /// <summary>The client kinds of the app types (the store's apptypes rows) as CVClientType bits; 0 when none is known.</summary>
+        public static int GetAppTypesBitmapVal(List<int> appTypes)
+        {
+            List<JObject> rows;
+            lock (Store.Sync)
+            {
+                rows = Store.Table("apptypes").Where(r => appTypes?.Contains((int?)r["appType"] ?? 0) ?? false).ToList();
+            }
+            return rows.Aggregate(0, (bits, r) => Enum.TryParse((string)r["clientType"], out DM2WebLib.CVClientType kind) ? bits | (int)kind : bits);
+        }
+
+        public static void AddQueryParameterInSearchReq(CVSearchReq req, string param, string value)
+        {
+            req.searchProcessingInfo = req.searchProcessingInfo ?? new SearchProcessingInfo();
+            req.searchProcessingInfo.queryParams = req.searchProcessingInfo.queryParams ?? new List<SearchParameters>();
+            req.searchProcessingInfo.queryParams.Add(new SearchParameters { param = param, value = value });
+        }
+
+        /// <summary>Limits the request to the items in the content-indexing states of the result type (the store's cistates rows).</summary>
+        public static void AddCIStatesInSearchReq(CVSearchReq req, CIResultType resultType)
+        {
+            List<string> states;
+            lock (Store.Sync)
+            {
+                states = Store.Table("cistates").Where(r => (string)r["resultType"] == resultType.ToString()).Select(r => (string)r["state"]).ToList();
+            }
+            if (states.Count == 0)
+            {
+                return;
+            }
+            req.advSearchGrp = req.advSearchGrp ?? new CvAdvancedSearchGroup();
+            req.advSearchGrp.commonFilter = req.advSearchGrp.commonFilter ?? new List<CVSearchGroup>();
+            req.advSearchGrp.commonFilter.Add(new CVSearchGroup
+            {
+                filter = new CVSearchFilter
+                {
+                    interFilterOP = IRBooleanOperator.eCVBinaryBooleanOperator_And,
+                    filters = new List<FieldValue> { new FieldValue { field = "CISTATE", intraFieldOp = IRBooleanOperator.OR, fieldValues = new Value { values = states } } }
+                }
+            });
+        }
+
+        public static void AddEraseError(CVSimpleSearchResp resp, int errorCode, string errLogMessage)
+        {
+            resp.errList = resp.errList ?? new List<Error>();
+            resp.errList.Add(new Error { errorCode = errorCode, errLogMessage = errLogMessage });
+        }
+
+        public static void ExtractClientInfo(CVSearchGroup searchGroup, out int domainID, out int directoryID, out int clientId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static List<databrowseMsg.BrowsePath> ExtractFilesToErase(CVSearchGroup searchGroup)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static databrowseMsg.BrowseRequest CreateBrowseRequestForErase(int directoryID, int clientId, int domainID, List<databrowseMsg.BrowsePath> paths)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void ProcessBrowseRespErrors(databrowseMsg.BrowseResponseList browseResp, CVSimpleSearchResp resp)
+        {
+            throw new NotImplementedException();
+        }
+
+        private static IEnumerable<FieldValue> Filters(CVSearchReq req)
+        {
+            IEnumerable<CVSearchGroup> groups = (req?.advSearchGrp?.commonFilter ?? new List<CVSearchGroup>())
+                .Concat(req?.advSearchGrp?.fileFilter ?? new List<CVSearchGroup>())
+                .Concat(req?.advSearchGrp?.emailFilter ?? new List<CVSearchGroup>());
+            return groups.Where(g => g != null)
+                .SelectMany(g => new[] { g.filter }.Concat(g.filters ?? new List<CVSearchFilter>()))
+                .Where(f => f?.filters != null)
+                .SelectMany(f => f.filters)
+                .Where(fv => fv != null);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+// Stand-in for the product's global ProcessingInfoBase message base class.
+public partial class ProcessingInfoBase
+{
+}

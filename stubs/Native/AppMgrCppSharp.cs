@@ -1,0 +1,28 @@
+// Stand-in for the native AppMgrCppSharp wrappers: XML requests to the CommServe and client network names.
+using System;
+
+namespace AppMgrCppSharp
+{
+    public partial class XMLHandlerCppSharp
+    {
+        public int handleXMLRequest(uint userId, uint localeId, uint messageType, ref string xml, ref string errMsg, string features)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class CVClientCppSharp
+    {
+        private readonly uint clientId;
+
+        public CVClientCppSharp(uint clientId)
+        {
+            this.clientId = clientId;
+        }
+
+        public int getNetworkHostnameMangled(ref string hostName)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

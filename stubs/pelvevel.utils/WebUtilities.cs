@@ -1,0 +1,13 @@
+// Stand-in for pelvevel.utils.WebUtilities: facts about the web server's own client.
+using System;
+
+namespace pelvevel.utils
+{
+    public static partial class WebUtilities
+    {
+        public static int getDestinationClientID(bool refresh = false)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
