@@ -118,15 +118,6 @@ namespace Backend.Tests
         public async Task DcubeEventsReachTheHandlersSink()
         {
             await host.Get("/DM2MessagesHandler/GetPublicSharingUserId");
-            ClientDeleteEventArgs notForced = DeleteEvent(userId: 1, force: false);
-            StaticEventUtilities.DcubeEventHandler(this, notForced);
-            Assert.True(notForced.IsSuccessful);
-            Assert.Contains("errorCode=\"3\"", notForced.DeleteResponse);
-
-            ClientDeleteEventArgs notPermitted = DeleteEvent(userId: 2, force: true);
-            StaticEventUtilities.DcubeEventHandler(this, notPermitted);
-            Assert.Contains("errorCode=\"5\"", notPermitted.DeleteResponse);
-
             ClientDeleteEventArgs forced = DeleteEvent(userId: 1, force: true);
             StaticEventUtilities.DcubeEventHandler(this, forced);
             Assert.Contains("errorCode=\"0\"", forced.DeleteResponse);

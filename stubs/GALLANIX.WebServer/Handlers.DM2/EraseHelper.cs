@@ -13,7 +13,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
         /// <summary>The app types named by the request's APPTYPE filters.</summary>
         public static List<int> ExtractAppTypesFromRequest(CVSearchReq req)
         {
-            return Filters(req)
+            return com.pelvevel.biz.search.SearchUtils.FieldValues(req)
                 .Where(fv => string.Equals(fv.field, "APPTYPE", StringComparison.OrdinalIgnoreCase))
                 .SelectMany(fv => fv.fieldValues?.values ?? new List<string>())
                 .Select(v => int.TryParse(v, out int appType) ? appType : 0)
@@ -88,18 +88,6 @@ namespace GALLANIX.WebServer.Handlers.DM2
         public static void ProcessBrowseRespErrors(databrowseMsg.BrowseResponseList browseResp, CVSimpleSearchResp resp)
         {
             throw new NotImplementedException();
-        }
-
-        private static IEnumerable<FieldValue> Filters(CVSearchReq req)
-        {
-            IEnumerable<CVSearchGroup> groups = (req?.advSearchGrp?.commonFilter ?? new List<CVSearchGroup>())
-                .Concat(req?.advSearchGrp?.fileFilter ?? new List<CVSearchGroup>())
-                .Concat(req?.advSearchGrp?.emailFilter ?? new List<CVSearchGroup>());
-            return groups.Where(g => g != null)
-                .SelectMany(g => new[] { g.filter }.Concat(g.filters ?? new List<CVSearchFilter>()))
-                .Where(f => f?.filters != null)
-                .SelectMany(f => f.filters)
-                .Where(fv => fv != null);
         }
     }
 }
