@@ -92,11 +92,7 @@ namespace CommServe
         public static List<string> Terms(string prefix, string field, bool findAny, Func<JObject, bool> scope)
         {
             prefix = (prefix ?? string.Empty).Trim().ToLowerInvariant();
-            List<JObject> rows;
-            lock (Store.Sync)
-            {
-                rows = Store.Table(Table).Where(row => scope == null || scope(row)).ToList();
-            }
+            List<JObject> rows = Store.Rows(Table).Where(row => scope == null || scope(row)).ToList();
             IEnumerable<string> values = rows.SelectMany(row => string.IsNullOrEmpty(field)
                 ? row.Properties().Where(p => p.Value.Type == JTokenType.String).Select(p => (string)p.Value)
                 : Values(Field(row, field)));

@@ -32,6 +32,15 @@ namespace CommServe
             }
         }
 
+        /// <summary>A copy of the table's row list, taken under the store's lock.</summary>
+        public static List<JObject> Rows(string name)
+        {
+            lock (Sync)
+            {
+                return Table(name).ToList();
+            }
+        }
+
         /// <summary>Adds a row, giving it the next free integer in idField; returns that id.</summary>
         public static int Insert(string table, JObject row, string idField = "id")
         {

@@ -9,34 +9,26 @@ namespace DM2WebDB
 {
     internal static class UserDirectory
     {
-        public static List<JObject> Rows(string table)
-        {
-            lock (Store.Sync)
-            {
-                return Store.Table(table).ToList();
-            }
-        }
-
         public static JObject UserById(int userId)
         {
-            return Rows("users").FirstOrDefault(u => (int?)u["userId"] == userId);
+            return Store.Rows("users").FirstOrDefault(u => (int?)u["userId"] == userId);
         }
 
         public static JObject UserByGuid(string userGuid)
         {
-            return Rows("users").FirstOrDefault(u => string.Equals((string)u["userGUID"], userGuid, StringComparison.OrdinalIgnoreCase));
+            return Store.Rows("users").FirstOrDefault(u => string.Equals((string)u["userGUID"], userGuid, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The user of that name; of that directory domain when one is given and the login is not a CommCell login.</summary>
         public static JObject UserByName(string userName, string domain = null, bool commCellLogin = true)
         {
-            return Rows("users").FirstOrDefault(u => string.Equals((string)u["userName"], userName, StringComparison.OrdinalIgnoreCase)
+            return Store.Rows("users").FirstOrDefault(u => string.Equals((string)u["userName"], userName, StringComparison.OrdinalIgnoreCase)
                 && (commCellLogin || string.IsNullOrEmpty(domain) || string.Equals((string)u["domainName"], domain, StringComparison.OrdinalIgnoreCase)));
         }
 
         public static List<int> GroupIdsOfUser(int userId)
         {
-            return Rows("usergroups")
+            return Store.Rows("usergroups")
                 .Where(g => g["userIds"]?.Values<int>().Contains(userId) ?? false)
                 .Select(g => (int)g["userGroupId"])
                 .ToList();
@@ -46,7 +38,7 @@ namespace DM2WebDB
         public static List<JObject> PermissionsOf(int userId, string entityType, int entityTypeValue, int? entityId)
         {
             List<int> groups = GroupIdsOfUser(userId);
-            return Rows("permissions").Where(p =>
+            return Store.Rows("permissions").Where(p =>
                 ((int?)p["userId"] == userId || (p["userGroupId"] != null && groups.Contains((int)p["userGroupId"])))
                 && IsEntityType(p["entityType"], entityType, entityTypeValue)
                 && (entityId == null || (int?)p["entityId"] == entityId)).ToList();

@@ -62,7 +62,8 @@ namespace DM2WebDB
             throw new NotImplementedException();
         }
 
-        private static JObject Find(int subclientId)
+        /// <summary>The store's subclients row of that id; null when there is none.</summary>
+        internal static JObject Find(int subclientId)
         {
             lock (Store.Sync)
             {

@@ -26,12 +26,12 @@ namespace GALLANIX.CloudWebServices.Security
         /// <summary>Removes the subclient's association with its index server (its cloudId); false when there is no such subclient.</summary>
         public bool ResetSubclientToCoreAssociation(int subClientId)
         {
+            JObject subclient = DM2WebDB.dmClient.Find(subClientId);
             lock (Store.Sync)
             {
-                JObject subclient = Store.Table("subclients").FirstOrDefault(s => (int?)s["subclientId"] == subClientId);
                 subclient?.Remove("cloudId");
-                return subclient != null;
             }
+            return subclient != null;
         }
     }
 }

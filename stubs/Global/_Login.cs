@@ -41,7 +41,7 @@ public partial class _Login
         }
         List<int> clientIds = UserDirectory.PermissionsOf((int)user["userId"], CvEntitiesMsg.EntityType.CLIENT.ToString(), (int)CvEntitiesMsg.EntityType.CLIENT, null)
             .Select(p => (int)p["entityId"]).Distinct().ToList();
-        JArray clients = new JArray(UserDirectory.Rows("clients")
+        JArray clients = new JArray(CommServe.Store.Rows("clients")
             .Where(c => clientIds.Contains((int?)c["clientId"] ?? 0))
             .Select(c => new JObject { ["id"] = c["clientId"], ["name"] = c["clientName"], ["clientHostName"] = c["hostName"] }));
         return new JObject { ["clientList"] = new JObject { ["searchClient"] = clients } }.ToObject<CheckCredentialResp>();
@@ -50,7 +50,7 @@ public partial class _Login
     /// <summary>The CommServe's logon domains (the store's domains rows).</summary>
     public GetLogonListResp GetDomains(GetLogonListReq req)
     {
-        return new JObject { ["domains"] = new JArray(UserDirectory.Rows("domains")) }.ToObject<GetLogonListResp>();
+        return new JObject { ["domains"] = new JArray(CommServe.Store.Rows("domains")) }.ToObject<GetLogonListResp>();
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ public partial class _Login
     {
         JObject user = UserDirectory.UserByName(userName);
         string secret = user == null ? null
-            : (string)UserDirectory.Rows("accesskeys").FirstOrDefault(k => (int?)k["userId"] == (int)user["userId"])?["secretKey"];
+            : (string)CommServe.Store.Rows("accesskeys").FirstOrDefault(k => (int?)k["userId"] == (int)user["userId"])?["secretKey"];
         if (string.IsNullOrEmpty(secret))
         {
             return Failure(1137, "No secret key found for user [" + userName + "]");

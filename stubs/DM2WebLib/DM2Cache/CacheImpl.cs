@@ -39,7 +39,16 @@ namespace DM2WebLib.DM2Cache
 
         public static object Get(string key)
         {
-            return Live().TryGetValue(key, out Entry entry) ? entry.Value : null;
+            if (!entries.TryGetValue(key, out Entry entry))
+            {
+                return null;
+            }
+            if (entry.Expires < DateTime.Now)
+            {
+                entries.TryRemove(key, out _);
+                return null;
+            }
+            return entry.Value;
         }
 
         /// <summary>The entry of the key kept apart for one owner (a user, an entity kind).</summary>

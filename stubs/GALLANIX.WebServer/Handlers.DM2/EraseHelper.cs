@@ -43,11 +43,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
         /// <summary>Limits the request to the items in the content-indexing states of the result type (the store's cistates rows).</summary>
         public static void AddCIStatesInSearchReq(CVSearchReq req, CIResultType resultType)
         {
-            List<string> states;
-            lock (Store.Sync)
-            {
-                states = Store.Table("cistates").Where(r => (string)r["resultType"] == resultType.ToString()).Select(r => (string)r["state"]).ToList();
-            }
+            List<string> states = new com.pelvevel.biz.search.SearchWrapper().GetCIState(resultType).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (states.Count == 0)
             {
                 return;

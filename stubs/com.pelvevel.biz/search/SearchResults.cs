@@ -88,11 +88,7 @@ namespace com.pelvevel.biz.search
         public static BrowseData Folders(string user, int mode, string root)
         {
             Func<JObject, bool> scope = Scope(user, mode, null);
-            List<JObject> rows;
-            lock (Store.Sync)
-            {
-                rows = Store.Table(IndexServer.Table).Where(scope).ToList();
-            }
+            List<JObject> rows = Store.Rows(IndexServer.Table).Where(scope).ToList();
             string parent = string.IsNullOrEmpty(root) || root == "*" ? string.Empty : root.TrimEnd('/', '\\');
             List<string> folders = rows.Select(r => ChildFolder(IndexServer.Text(IndexServer.Field(r, "FOLDER")), parent))
                 .Where(f => f != null)
@@ -180,11 +176,7 @@ namespace com.pelvevel.biz.search
         public static AppMsg.CVCentralIndexItemResp AllNodes(AppMsg.CVCentralIndexItemReq req, string parentField, string childField,
             bool includeCurrentItem, bool topToBottom, bool includeDeletedItems)
         {
-            List<JObject> rows;
-            lock (Store.Sync)
-            {
-                rows = Store.Table(IndexServer.Table).Where(r => includeDeletedItems || !IsDeleted(r)).ToList();
-            }
+            List<JObject> rows = Store.Rows(IndexServer.Table).Where(r => includeDeletedItems || !IsDeleted(r)).ToList();
             List<JObject> start = req?.items?.Count > 0 ? rows.Where(r => InScope(req, r)).ToList() : new List<JObject>();
             string from = topToBottom ? childField : parentField;
             string to = topToBottom ? parentField : childField;
