@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using databrowseMsg = CVWebService.message.databrowse.v3_0;
-using DM2ContentIndexingMsg = CVWebService.message.DM2ContentIndexing.v3_0;
 using CoreUtils = DM2WebLib.Utils;
 using System.IO;
-using CvEntitiesMsg = CVWebService.message.Common.v5_0;
 using DM2WebDB;
 
 namespace CVWebService

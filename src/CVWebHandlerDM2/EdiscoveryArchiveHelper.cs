@@ -2,36 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using cvWeb = com.pelvevel.web;
-using dm2entities = GALLANIX.WebServer.Entities.DM2Entities;
-using GALLANIX.WebServer.Extensions;
 using System.Net;
 using DM2WebLib;
-using DM2WebBusiness;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.Ediscovery;
 
-using setup = com.pelvevel.web.setup;
 using DM2WebDB;
-using DM2WebLib.util;
 using DM2WebLib.Utils;
 using System.Web;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
-using CommonMsg;
 using CvEntitiesMsg;
 using AppMsg;
 using System.Security.Principal;
 using DM2ContentIndexingMsg;
-using Api.Utils;
 using GALLANIX.WebServer.Services;
 using System.Security.Cryptography.X509Certificates;
 using XmlManagedMsg;
-using systemMgmt = com.pelvevel.web.systemMgmt;
-using transcommon = com.pelvevel.web.transcommon;
-using common = com.pelvevel.web.common;
 
-using AuthorizationWS;
 using GALLANIX.WebServer.Handlers.DM2;
 
 
@@ -766,7 +754,7 @@ namespace CVWebService
 
     public class BrowseConverterFactory
     {
-        public static BrowseConverter Create(cvWeb.databrowseMsg.BrowseRequest browseReq)
+        public static BrowseConverter Create(databrowseMsg.BrowseRequest browseReq)
         {
             BrowseConverter retVal = null;
 

@@ -12,7 +12,7 @@ namespace DM2WebLib
             logger.DebugLvl(function, level, message);
         }
 
-        public void DebugLvl(string function, int level, string format, object[] args)
+        public void DebugLvl(string function, int level, string format, params object[] args)
         {
             logger.DebugLvl(function, level, string.Format(format, args));
         }

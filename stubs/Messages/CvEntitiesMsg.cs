@@ -5,7 +5,10 @@ namespace CvEntitiesMsg
     {
         CLIENT = 3,
         SUBCLIENT = 7,
-        MAILBOX = 37
+        MAILBOX = 37,
+        BACKUPSET = 6,
+        PLAN = 38,
+        DM2_SUBCLIENT_TYPE = 39
     }
 
     public partial class UserEntity

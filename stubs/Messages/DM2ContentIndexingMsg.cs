@@ -13,7 +13,11 @@ namespace DM2ContentIndexingMsg
         SECONDARY = 5,
         CARBON = 6,
         PUBLIC = 7,
-        MODE_NO_CUSTOMIZATION = 8
+        MODE_NO_CUSTOMIZATION = 8,
+        NO_ACCESS = 9,
+        SITE_MODE_EXPLORE = NO_ACCESS,
+        SITE_MODE_RESTORE = 10,
+        SITE_MODE_BROWSE = 11
     }
 
     public enum ComplianceSearchMode
@@ -71,7 +75,10 @@ namespace DM2ContentIndexingMsg
     public enum SortDir
     {
         ASCENDING = 0,
-        DESCENDING = 1
+        DESCENDING = 1,
+        ASC = ASCENDING,
+        DESC = DESCENDING,
+        SORT_DESCENDING = DESCENDING
     }
 
     public enum CVIndexOpType
@@ -91,7 +98,14 @@ namespace DM2ContentIndexingMsg
         OR = 1,
         NOT_EQUAL = 2,
         eCVBinaryBooleanOperator_And = AND,
-        eCVBinaryBooleanOperator_Or = OR
+        eCVBinaryBooleanOperator_Or = OR,
+        OP_AND = AND,
+        OP_OR = OR,
+        OP_NOT = NOT_EQUAL,
+        op_AND = AND,
+        ENUM_IRBO_AND = AND,
+        ENUM_IRBO_OR = OR,
+        ENUM_IRBO_NOT = NOT_EQUAL
     }
 
     public enum CVSearchType

@@ -27,7 +27,9 @@ namespace IdaMsg
 {
     public enum MailboxType
     {
-        USER = 1
+        USER = 1,
+        INDIVIDUAL_MAILBOX = USER,
+        O365SHAREPOINT = 3
     }
 }
 

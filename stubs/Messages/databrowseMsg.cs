@@ -6,7 +6,11 @@ namespace databrowseMsg
     public enum BrowseErrorCode
     {
         none = 0,
-        generalError = 1
+        generalError = 1,
+        indexnotexist = 2,
+        indexnotsearchable = 3,
+        invalidquerygroup = 4,
+        indexaccessdenied = 5
     }
 
     public partial class BrowseRequest

@@ -5,6 +5,7 @@ using DM2WebDB;
 using DM2WebLib;
 using databrowseMsg;
 using DM2WebLib.Utils;
+using BrowseData = databrowseMsg.BrowseData;
 
 namespace CVWebService
 {
