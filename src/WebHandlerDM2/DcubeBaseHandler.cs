@@ -10,7 +10,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 {
     public class DcubeBaseHandler : CVWebHandlerBase
     {
-        public DcubeBaseHandler()
+        public DcubeBaseHandler(IServiceProvider provider = null) : base(provider)
         {
             if (StaticEventUtilities.DcubeEventHandler == null)
             {

@@ -41,7 +41,7 @@ namespace AppMsg
         CONTENT = 1
     }
 
-    public partial class ResponseInfo
+    public partial class GenericEntityResponse
     {
         public int errorCode;
         public string errorString;
@@ -50,7 +50,7 @@ namespace AppMsg
 
     public partial class GenericResponse
     {
-        public List<ResponseInfo> response;
+        public List<GenericEntityResponse> response;
     }
 
     public partial class CreateBackupSetRequest
@@ -141,7 +141,7 @@ namespace AppMsg
 
     public partial class CreateSubClientResponse
     {
-        public ResponseInfo response;
+        public GenericEntityResponse response;
     }
 
     public partial class GetSubClientPropertiesResponse
@@ -157,7 +157,7 @@ namespace AppMsg
 
     public partial class UpdateSubClientPropertiesResponse
     {
-        public List<ResponseInfo> response;
+        public List<GenericEntityResponse> response;
     }
 
     public partial class GetBackupsetPropertiesRequest

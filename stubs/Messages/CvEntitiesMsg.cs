@@ -8,7 +8,11 @@ namespace CvEntitiesMsg
         MAILBOX = 37,
         BACKUPSET = 6,
         PLAN = 38,
-        DM2_SUBCLIENT_TYPE = 39
+        DM2_SUBCLIENT_TYPE = 39,
+        CLIENT_ENTITY = 3,
+        APPTYPE_ENTITY = 4,
+        BACKUPSET_ENTITY = 6,
+        TASK_ENTITY = 69
     }
 
     public partial class UserEntity

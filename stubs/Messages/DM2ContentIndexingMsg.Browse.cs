@@ -69,10 +69,10 @@ namespace DM2ContentIndexingMsg
         public string osName;
         public string clientName;
         public List<CvEntitiesMsg.ClientEntity> accessNodes;
-        public ArchiveRequest archiveRequest;
+        public EDiscoveryActionReq archiveRequest;
     }
 
-    public partial class ArchiveRequest
+    public partial class EDiscoveryActionReq
     {
         public string activateURLCriteria;
     }

@@ -45,7 +45,7 @@ namespace XmlManagedMsg
         }
     }
 
-    public static class XMLDecoder
+    public static partial class XMLDecoder
     {
         /// <summary>
         /// Fills target from the XML message and returns it.

@@ -18,6 +18,7 @@ namespace GALLANIX.WebServer.Host
         {
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
+            typeof(EdiscoveryHandler),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -32,6 +33,8 @@ namespace GALLANIX.WebServer.Host
             builder.Configuration.AddCommandLine(args, new Dictionary<string, string> { { "--data", "CommServe:DataFile" } });
             builder.Services.AddHttpContextAccessor();
             builder.Services.AddTransient<IXMLMessageHelperService, XMLMessageHelperService>();
+            builder.Services.AddTransient<ICVClientDbContext, CVClientDbContext>();
+            builder.Services.AddTransient<IWorkflowDbContext, WorkflowDbContext>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
             return builder;
         }

@@ -5,7 +5,6 @@ using System.Net;
 using System.Threading.Tasks;
 
 using com.pelvevel.biz.common;
-using com.pelvevel.biz.http;
 using com.pelvevel.biz.Ediscovery;
 using static com.pelvevel.biz.Ediscovery.TaskManager;
 using com.pelvevel.biz.sea.DCubeDataContract;
@@ -14,7 +13,6 @@ using com.pelvevel.biz.DM2Audit;
 using GALLANIX.WebServer.Handlers.Plan;
 using GALLANIX.WebServer.Services;
 using GALLANIX.WebServer.Handlers.Edge;
-using GALLANIX.WebServer.Handlers.Edge.Helpers;
 
 using DM2ContentIndexingMsg;
 using DM2ContentIndexingDataContract;
@@ -24,12 +22,10 @@ using CvEntitiesMsg;
 using ApiMsg;
 using AppMsg;
 using IdaMsg;
-using databrowseMsg = PelvevelWebApi.Model.Browse.BrowseMsg;
-using databrowseDataContract = PelvevelWebApi.Model.Browse.BrowseDataContract;
 using WebReportMsg;
 using WorkflowMsg;
-using JobManagerMsg;
 using JobManagerDataContract;
+using JobStatusResponse = DM2ContentIndexingDataContract.JobStatusResponse;
 
 namespace GALLANIX.WebServer.Handlers.DM2
 {
@@ -1624,7 +1620,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                 tEx.errorCode,
                                 tEx.errorMessage);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HandlerException))
             {
                 Logger.Write(Severity.Error, ex);
                 throw new HandlerException(HttpStatusCode.InternalServerError,

@@ -1,0 +1,37 @@
+// Stand-in for the web server's handler base class: messages to the CommServe (ProcessMessage, CommServRef).
+using System;
+using GALLANIX.WebServer.Services;
+
+namespace GALLANIX.WebServer.Handlers
+{
+    public partial class CVWebHandlerBase
+    {
+        protected CommServRef CommServRef
+        {
+            get { return new CommServRef(); }
+        }
+
+        protected object ProcessMessage(object message, bool async, int userId, int localeId)
+        {
+            return CommServe.Messages.Handle(message, userId, localeId).resp;
+        }
+    }
+}
+
+namespace GALLANIX.WebServer.Services
+{
+    /// <summary>The connection to the CommServe that handlers send requests on.</summary>
+    public partial class CommServRef
+    {
+        public (int errorCode, ProcessingInfoBase resp) HandleMessage(object message, int userId, int localeId)
+        {
+            (int errorCode, object resp) = CommServe.Messages.Handle(message, userId, localeId);
+            return (errorCode, resp as ProcessingInfoBase);
+        }
+
+        public (int errorCode, ProcessingInfoBase resp) HandleMessage(object message, Type responseType, int userId, int localeId)
+        {
+            return HandleMessage(message, userId, localeId);
+        }
+    }
+}

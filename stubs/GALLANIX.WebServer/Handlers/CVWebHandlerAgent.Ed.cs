@@ -1,0 +1,130 @@
+// Stand-in for the CommServe handlers that eDiscovery calls: agents (CVWebHandlerAgent), CommServe servers, security, Office 365, web utilities and constants.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppMsg;
+using CommServe;
+using Newtonsoft.Json.Linq;
+
+namespace GALLANIX.WebServer.Handlers
+{
+    public partial class CVWebHandlerAgent
+    {
+        /// <summary>
+        /// Sets an agent's properties on a client; with createAgent, each hold of its eDiscovery info gets a subclient of the hold's
+        /// agent on the client unless one of that hold type and agent is there.
+        /// </summary>
+        public SetAgentPropertiesResponse UpdateAgentProperties(SetAgentPropertiesRequest request, int userId, int localeId)
+        {
+            int clientId = request?.agentProperties?.idaEntity?.clientId ?? 0;
+            lock (Store.Sync)
+            {
+                if (!Store.Table("clients").Any(c => (int?)c["clientId"] == clientId))
+                {
+                    return Response(2, "Client [" + clientId + "] not found");
+                }
+                if (request.createAgent)
+                {
+                    foreach (CMHoldInfo hold in request.agentProperties.eDiscoveryInfo?.holdInfo ?? new List<CMHoldInfo>())
+                    {
+                        if (!Store.Table("subclients").Any(s => (int?)s["clientId"] == clientId && (int?)s["holdType"] == hold.holdType && (int?)s["applicationId"] == hold.appTypeId))
+                        {
+                            Store.Insert("subclients", new JObject
+                            {
+                                ["clientId"] = clientId, ["applicationId"] = hold.appTypeId, ["holdType"] = hold.holdType, ["subclientName"] = "hold-" + hold.holdType + "-" + hold.appTypeId
+                            }, "subclientId");
+                        }
+                    }
+                }
+            }
+            return Response(0, null);
+        }
+
+        private static SetAgentPropertiesResponse Response(int errorCode, string errorString)
+        {
+            return new SetAgentPropertiesResponse { response = new List<AgentPropertiesError> { new AgentPropertiesError { errorCode = errorCode, errorString = errorString } } };
+        }
+    }
+}
+
+namespace GALLANIX.WebServer.Handlers
+{
+    public partial class CVSubclient
+    {
+        public object DeleteSubclient(Associations associations, int userId, int localeId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class CVWebHandlerCommServe
+    {
+        public object GetSPMemberServers()
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class CVSecurity
+    {
+        public CvEntitiesMsg.GenericEntity GetEntityId(string clientName, string agent, object instance, string backupSetName)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public partial class CVOffice365
+    {
+        public GetOffice365ClientInfoResp GetOffice365ClientInfo(int backupSetId, int userId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object GetCloudAppsUserPolicyAssociation(GetCloudAppPolicyAssociationReq request, int userId, int localeId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public static partial class CVWebUtil
+    {
+        public static Associations GetAssociationEntity(CvEntitiesMsg.EntityType entityType, int backupSetId, string backupSetName)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public static partial class WebServerConstants
+    {
+        public static string roleName = "WebServer";
+    }
+
+    public partial class CVClient
+    {
+        public string BrowseClientFS(int clientId, string path, bool showFloppyDrives, bool showCDROMDrives, bool showNetworkDrives, bool showRemovableDrives, bool isNasShareBrowse, string interfacePath)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object MachineBrowse(object request, int userId, int localeId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object CreateClient(CreatePseudoClientRequest request)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
+
+namespace GALLANIX.WebServer.Handlers.Plan
+{
+    public partial class CVEdgePlanV2
+    {
+        public object GetPlanObject(int planId, int planClass, int planType, int planSubType, int level, ref ApiMsg.GenericResp resp, int userId, int localeId)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

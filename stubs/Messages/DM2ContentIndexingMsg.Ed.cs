@@ -1,0 +1,255 @@
+// Stand-in for the product's DM2ContentIndexingMsg classes of eDiscovery: case definitions and holds, data sources, nodes, rule sets.
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public enum CMHoldType
+    {
+        cmHoldTypeFS = 1,
+        cmHoldTypeMailBox = 2,
+        cmHoldTypeNAS = 3,
+        cmHoldTypeMailBox365 = 4,
+        cmHoldTypeEFS = 5
+    }
+
+    public enum CMDefinitionOpType
+    {
+        CM_DEFINITION_OP_CREATE = 1,
+        CM_DEFINITION_OP_EDIT = 2,
+        CM_DEFINITION_OP_DELETE_CASE_HARD = 3,
+        CM_DEFINITION_OP_GET_DETAILS = 4
+    }
+
+    public enum SEDSType
+    {
+        DM2_CLIENTTYPE_EDISCMANAGER = 1,
+        DM2_CLIENTTYPE_EDISCEXCHANGE = 2
+    }
+
+    public enum DCubeCrawlType
+    {
+        DCUBED_CRAWLTYPE_INCREMENTAL = 1,
+        DCUBED_CRAWLTYPE_NONINCREMENTAL = 2
+    }
+
+    public enum ContentIndexing_Target_App
+    {
+        NONE = 0
+    }
+
+    public partial class CMDefinitionReq
+    {
+        public int mode;
+        public CMDefinitionEntity cmDef;
+
+        public bool iscmDefSet
+        {
+            get { return cmDef != null; }
+        }
+    }
+
+    public partial class CMDefinitionResp : ProcessingInfoBase
+    {
+        public int result;
+        public string errorString;
+        public List<CMDefinitionEntity> cmDef;
+    }
+
+    public partial class CMDefinitionEntity
+    {
+        public int id;
+        public int caseId;
+        public string name;
+        public CMDefinitionXml defXml;
+
+        public bool iscaseIdSet
+        {
+            get { return caseId != 0; }
+        }
+
+        public bool isnameSet
+        {
+            get { return name != null; }
+        }
+
+        public bool isdefXmlSet
+        {
+            get { return defXml != null; }
+        }
+    }
+
+    public partial class CMDefinitionXml
+    {
+        public List<CMHold> holdInfo;
+        public CMSearchReq searchReq;
+        public List<CvEntitiesMsg.GenericEntity> associations;
+
+        public bool isholdInfoSet
+        {
+            get { return holdInfo != null; }
+        }
+
+        public bool issearchReqSet
+        {
+            get { return searchReq != null; }
+        }
+    }
+
+    public partial class CMSearchReq
+    {
+        public CMAdvSearchGroup advSearchGrp;
+
+        public bool isadvSearchGrpSet
+        {
+            get { return advSearchGrp != null; }
+        }
+    }
+
+    public partial class CMAdvSearchGroup
+    {
+        public List<CVSearchGroup> fileFilter;
+        public List<CVSearchGroup> emailFilter;
+
+        public bool isfileFilterSet
+        {
+            get { return fileFilter != null; }
+        }
+
+        public bool isemailFilterSet
+        {
+            get { return emailFilter != null; }
+        }
+    }
+
+    public partial class CMHold
+    {
+        public CMHoldType? holdType;
+        public string holdName;
+        public int subclientId;
+        public string appName;
+
+        public bool isholdTypeSet
+        {
+            get { return holdType != null; }
+        }
+
+        public bool isholdNameSet
+        {
+            get { return holdName != null; }
+        }
+
+        public bool issubclientIdSet
+        {
+            get { return subclientId != 0; }
+        }
+
+        public bool isappNameSet
+        {
+            get { return appName != null; }
+        }
+    }
+
+    public partial class CMCaseDetailsResp : ProcessingInfoBase
+    {
+        public List<CMHold> holdInfo;
+
+        public bool isholdInfoSet
+        {
+            get { return holdInfo != null; }
+        }
+    }
+
+    public partial class ContainerTypes
+    {
+        public List<RuleContainer> container;
+    }
+
+    public partial class RuleContainer
+    {
+        public int containerId;
+        public string containerName;
+        public bool enabled;
+    }
+
+    public partial class SEProperty
+    {
+        public string propertyName;
+        public string propertyValue;
+    }
+
+    public partial class GetCollectionsResp
+    {
+        public Error error;
+        public List<SECollectionInfo> collections;
+    }
+
+    public partial class SECollectionInfo
+    {
+        public List<SEDataSource> datasources;
+    }
+
+    public partial class SEDataSource
+    {
+        public SEDSType datasourceType;
+        public int datasourceId;
+        public List<SEProperty> properties;
+    }
+
+    public partial class SearchHandlerInfoResp
+    {
+        public Error error;
+    }
+
+    public partial class EDiscoveryNodeInfoList
+    {
+        public Error error;
+    }
+
+    public partial class GDPRDatasourceStatsResp
+    {
+        public GetCollectionsResp statusResp;
+    }
+
+    public partial class EDiscoveryBrowseReq
+    {
+    }
+
+    public partial class EDiscoveryBrowseResp
+    {
+        public Error error;
+    }
+
+    public partial class DataSourceBasicInfo
+    {
+        public Error error;
+    }
+
+    public partial class DataSourceHistoryResp
+    {
+    }
+
+    public partial class SEJobResp
+    {
+    }
+
+    public partial class ClientDatasource
+    {
+    }
+
+    public partial class IndexServerNodeDiskResp
+    {
+    }
+
+    public partial class EdiscoveryArchiveReq
+    {
+        public string archiveName;
+        public bool executeJobImmediately;
+    }
+
+    public partial class EDiscoveryActionReq
+    {
+        public int subClientId;
+        public string searchRequest;
+        public string files;
+    }
+}
