@@ -18,9 +18,18 @@ namespace GALLANIX.CloudWebServices.Security
             throw new NotImplementedException();
         }
 
+        /// <summary>Stores the archiving rule on the associated subclients (their archivingProperties).</summary>
         public CVIMWSDataContract.SetArchivingPropertiesResp SetArchivingProperties(CVIMWSDataContract.SetArchivingPropertiesReq request, AppMsg.Associations associations)
         {
-            throw new NotImplementedException();
+            foreach (CvEntitiesMsg.GenericEntity entity in associations.entity)
+            {
+                JObject subclient = DM2WebDB.dmClient.Find(entity.subclientId) ?? throw new ArgumentException("Subclient [" + entity.subclientId + "] not found");
+                lock (Store.Sync)
+                {
+                    subclient["archivingProperties"] = new JObject { ["adHocRules"] = request.archivingDataSource.adHocRules };
+                }
+            }
+            return new CVIMWSDataContract.SetArchivingPropertiesResp();
         }
 
         /// <summary>Removes the subclient's association with its index server (its cloudId); false when there is no such subclient.</summary>

@@ -7,7 +7,7 @@ namespace GALLANIX.WebServer.Handlers
     {
         protected T ProcessMessage<T>(object request, bool useGlobalUser = false, int userId = 0, int localeId = 0)
         {
-            throw new NotImplementedException();
+            return (T)CommServe.Messages.Handle(request, userId, localeId).resp;
         }
     }
 }

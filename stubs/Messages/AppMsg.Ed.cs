@@ -35,6 +35,7 @@ namespace AppMsg
     public partial class PseudoClientInfo
     {
         public CloudConnectorProperties cloudClonnectorProperties;
+        public EDiscoveryInfo eDiscoveryInfo;
     }
 
     public partial class CloudConnectorProperties
@@ -111,6 +112,16 @@ namespace AppMsg
 
     public partial class UpdateSecurityAssociationRequest
     {
+        public int associationsOperationType;
+        public Associations entityAssociated;
+        public List<SecurityAssociation> associations;
+    }
+
+    public partial class SecurityAssociation
+    {
+        public int userId;
+        public int userGroupId;
+        public string permissionName;
     }
 
     public partial class SetEDiscoveryClientPropertiesRequest
@@ -124,6 +135,7 @@ namespace AppMsg
         public CvEntitiesMsg.ClientEntity eDiscoveryClient;
         public EDiscoverySubType eDiscoverySubType;
         public string description;
+        public List<SecurityAssociation> securityAssociations;
     }
 
     public partial class GetEDiscoveryClientPropertiesResponse : ProcessingInfoBase
@@ -186,6 +198,7 @@ namespace AppMsg
     public partial class InventoryInfo
     {
         public int inventoryId;
+        public string inventoryName;
         public List<InventoryAsset> assets;
     }
 
@@ -203,10 +216,15 @@ namespace AppMsg
 
     public partial class ProxyRoleResp
     {
+        public int clientId;
+        public string roleName;
+        public bool isProxy;
     }
 
     public partial class ActivateSummaryResponse
     {
+        public string summaryType;
+        public NameValueMaps summary;
     }
 
     public partial class GetEntityAuditDetailResp

@@ -190,6 +190,8 @@ namespace DM2ContentIndexingMsg
 
     public partial class SEDataSource
     {
+        public string datasourceName;
+        public int clientId;
         public SEDSType datasourceType;
         public int datasourceId;
         public List<SEProperty> properties;
@@ -198,11 +200,24 @@ namespace DM2ContentIndexingMsg
     public partial class SearchHandlerInfoResp
     {
         public Error error;
+        public List<CIServer> servers;
     }
 
     public partial class EDiscoveryNodeInfoList
     {
         public Error error;
+        public int totalCount;
+        public List<EDiscoveryNodeInfo> nodes;
+    }
+
+    public partial class EDiscoveryNodeInfo
+    {
+        public int clientId;
+        public string clientName;
+        public int datasourceId;
+        public string datasourceName;
+        public string datasourceType;
+        public int docCount;
     }
 
     public partial class GDPRDatasourceStatsResp
@@ -212,32 +227,59 @@ namespace DM2ContentIndexingMsg
 
     public partial class EDiscoveryBrowseReq
     {
+        public int clientId;
+        public string path;
+        public bool isNasShareBrowse;
     }
 
     public partial class EDiscoveryBrowseResp
     {
         public Error error;
+        public List<string> folders;
     }
 
     public partial class DataSourceBasicInfo
     {
         public Error error;
+        public List<SEDataSource> datasources;
     }
 
     public partial class DataSourceHistoryResp
     {
+        public List<SEJobInfo> jobs;
     }
 
     public partial class SEJobResp
     {
+        public SEJobInfo job;
+    }
+
+    public partial class SEJobInfo
+    {
+        public long jobId;
+        public string jobType;
+        public string status;
     }
 
     public partial class ClientDatasource
     {
+        public int clientId;
+        public SEDataSource datasource;
     }
 
     public partial class IndexServerNodeDiskResp
     {
+        public List<IndexServerNodeStats> nodes;
+    }
+
+    public partial class IndexServerNodeStats
+    {
+        public int clientId;
+        public int cloudId;
+        public string engineName;
+        public string role;
+        public int docCount;
+        public long sizeInKB;
     }
 
     public partial class EdiscoveryArchiveReq

@@ -67,6 +67,7 @@ namespace JobManagerDataContract
 {
     public partial class EDiscoveryArchClientInfoResponse
     {
+        public List<CvEntitiesMsg.ClientEntity> clients;
     }
 }
 

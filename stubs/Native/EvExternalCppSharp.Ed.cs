@@ -23,9 +23,14 @@ namespace EvExternalCppSharp
             return 0;
         }
 
+        /// <summary>Submits the work to the client: a WorkQueue job; its id.</summary>
         public int SubmitWorkQueueRequestManaged(WorkToken token, int clientId, int clientGroupId, string sentInfo)
         {
-            throw new System.NotImplementedException();
+            if (clientId <= 0 && clientGroupId <= 0)
+            {
+                return 0;
+            }
+            return Store.Insert("jobs", new JObject { ["jobType"] = "WorkQueue", ["token"] = (int)token, ["clientId"] = clientId, ["clientGroupId"] = clientGroupId, ["sentInfo"] = sentInfo, ["status"] = "Running" }, "jobId");
         }
     }
 

@@ -555,7 +555,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     throw new HandlerException(HttpStatusCode.BadRequest, "Invalid ediscovery subtype: [" + ediscoverySubType + "]");
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HandlerException))
             {
                 Logger.Write(Severity.Error, ex);
                 throw new HandlerException((HttpStatusCode)(eDiscoverySvc != null && eDiscoverySvc.HttpStatusCode != HttpStatusCode.OK ?
@@ -979,7 +979,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try
             {
                 eDiscoverySvc = InitializeEdiscoverySvcObj();
-                outResp = InitializeEdiscoverySvcObj().EDiscoveryStatus(datasourceId);
+                outResp = eDiscoverySvc.EDiscoveryStatus(datasourceId);
             }
             catch (Exception ex)
             {
@@ -1939,7 +1939,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                             string searchStr = request.archiveRequest?.searchRequest ?? request.archiveRequest?.files;
                             lstSubclients = getArchiveSubClients(archiveBackupSetId, request.clientId, outArchiveHelper.getSourceSubclientIdForDS(request.dataSourceId));
 
-                            CvEntitiesMsg.SubClientEntity matchingSubClient = outArchiveHelper.checkifArchivingRuleExists(lstSubclients, request.clientId, request.archiveName, searchStr).subClientInfo?.subClientEntity;
+                            CvEntitiesMsg.SubClientEntity matchingSubClient = outArchiveHelper.checkifArchivingRuleExists(lstSubclients, request.clientId, request.archiveName, searchQuery).subClientInfo?.subClientEntity;
                             if (matchingSubClient == null)
                             {
                                 Logger.Write(Severity.Trace, string.Format("Archiving rule does not exists for client - {0} , creating new subclient", request.clientId));

@@ -101,9 +101,13 @@ namespace GALLANIX.WebServer.Handlers
 
     public partial class CVClient
     {
+        /// <summary>The folders right under the path on the client (from the folders of its indexed documents), as browse XML.</summary>
         public string BrowseClientFS(int clientId, string path, bool showFloppyDrives, bool showCDROMDrives, bool showNetworkDrives, bool showRemovableDrives, bool isNasShareBrowse, string interfacePath)
         {
-            throw new NotImplementedException();
+            string parent = path.TrimEnd('/') + "/";
+            IEnumerable<string> folders = Store.Rows(IndexServer.Table).Where(d => (int?)d["CLIENTID"] == clientId).Select(d => (string)d["FOLDER"] + "/")
+                .Where(f => f.StartsWith(parent) && f.Length > parent.Length).Select(f => parent + f.Substring(parent.Length).Split('/')[0]).Distinct().OrderBy(f => f);
+            return new System.Xml.Linq.XElement("BrowseResult", folders.Select(f => new System.Xml.Linq.XElement("folder", new System.Xml.Linq.XAttribute("path", f)))).ToString();
         }
 
         public object MachineBrowse(object request, int userId, int localeId)
@@ -113,7 +117,7 @@ namespace GALLANIX.WebServer.Handlers
 
         public object CreateClient(CreatePseudoClientRequest request)
         {
-            throw new NotImplementedException();
+            return CommServe.Messages.Handle(request, 0, 0).resp;
         }
     }
 }

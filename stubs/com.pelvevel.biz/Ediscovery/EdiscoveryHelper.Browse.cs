@@ -7,7 +7,7 @@ namespace com.pelvevel.biz.Ediscovery
     {
         public static bool isWindowsPath(string path)
         {
-            throw new NotImplementedException();
+            return !string.IsNullOrEmpty(path) && ((path.Length > 1 && path[1] == ':') || path.StartsWith(@"\\"));
         }
     }
 }
