@@ -17,7 +17,7 @@ namespace CommServe
         public JArray StatsResult = new JArray();
     }
 
-    public static class IndexServer
+    public static partial class IndexServer
     {
         public const string Table = "documents";
         private static readonly string[] SizeFields = { "SIZEINKB" };
@@ -55,7 +55,7 @@ namespace CommServe
             IndexSearchResult result = new IndexSearchResult();
             lock (Store.Sync)
             {
-                result.Hits = Store.Table(Table).Where(row => Matches(req, row)).ToList();
+                result.Hits = Collapse(req, Store.Table(Table).Where(row => Matches(req, row)).ToList());
             }
             List<JObject> sorted = Sort(req, result.Hits);
             JToken info = req["searchProcessingInfo"];
@@ -180,7 +180,7 @@ namespace CommServe
             {
                 return true;
             }
-            if ((bool?)fieldValues["isRange"] == true)
+            if ((bool?)fieldValues["isRange"] == true || IsRangeField(fieldValue))
             {
                 return InRange(value, values[0], values.Count > 1 ? values[1] : "*");
             }

@@ -18,6 +18,7 @@ namespace GALLANIX.WebServer.Host
         {
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
+            typeof(CVBrowse),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -42,6 +43,8 @@ namespace GALLANIX.WebServer.Host
             string dataFile = app.Configuration["CommServe:DataFile"] ?? Path.Combine(app.Environment.ContentRootPath, "commserve.json");
             CommServe.Store.Load(dataFile);
             RequestContext.Root = app.Services;
+            CVBrowse.ConvertedBrowse = (request, user) => CVWebService.BrowseConverterFactory.Create(request)?.PerformOperation(user);
+            CVBrowse.ConvertedCompare = (request, user, outputType) => CVWebService.BrowseConverterFactory.Create(request)?.PITCompareBrowse(user, request, outputType);
             app.MapMethods("/{handler}/{method}", new[] { "GET", "POST" }, Dispatch);
             return app;
         }

@@ -66,24 +66,49 @@ namespace GALLANIX.WebServer.Handlers.DM2
             resp.errList.Add(new Error { errorCode = errorCode, errLogMessage = errLogMessage });
         }
 
+        /// <summary>The app type (APPTYPE), backup set (BACKUPSETID) and subclient (APPID) the group's filters name; 0 when not named.</summary>
         public static void ExtractClientInfo(CVSearchGroup searchGroup, out int domainID, out int directoryID, out int clientId)
         {
-            throw new NotImplementedException();
+            Func<string, int> first = field => GroupValues(searchGroup, field).Select(v => int.TryParse(v, out int id) ? id : 0).FirstOrDefault();
+            domainID = first("APPTYPE");
+            directoryID = first("BACKUPSETID");
+            clientId = first("APPID");
         }
 
+        /// <summary>The browse paths of the items the group's LINKS filters name.</summary>
         public static List<databrowseMsg.BrowsePath> ExtractFilesToErase(CVSearchGroup searchGroup)
         {
-            throw new NotImplementedException();
+            return GroupValues(searchGroup, "LINKS").Where(v => !string.IsNullOrEmpty(v)).Distinct().Select(v => new databrowseMsg.BrowsePath { path = v }).ToList();
         }
 
+        /// <summary>An erase browse of the paths in the subclient (clientId) of the backup set (directoryID) and app type (domainID).</summary>
         public static databrowseMsg.BrowseRequest CreateBrowseRequestForErase(int directoryID, int clientId, int domainID, List<databrowseMsg.BrowsePath> paths)
         {
-            throw new NotImplementedException();
+            return new databrowseMsg.BrowseRequest
+            {
+                opType = databrowseMsg.BrowseOperation.ERASE,
+                entity = new CvEntitiesMsg.GenericEntity { _type_ = CvEntitiesMsg.EntityType.SUBCLIENT, subclientId = clientId, backupsetId = directoryID, applicationId = domainID },
+                paths = paths
+            };
         }
 
         public static void ProcessBrowseRespErrors(databrowseMsg.BrowseResponseList browseResp, CVSimpleSearchResp resp)
         {
-            throw new NotImplementedException();
+            foreach (databrowseMsg.BrowseError error in browseResp?.browseResponses?.Where(r => r?.messages != null).SelectMany(r => r.messages) ?? Enumerable.Empty<databrowseMsg.BrowseError>())
+            {
+                if (error.errorCode != databrowseMsg.BrowseErrorCode.none)
+                {
+                    AddEraseError(resp, (int)error.errorCode, error.errorMessage);
+                }
+            }
+        }
+
+        private static IEnumerable<string> GroupValues(CVSearchGroup searchGroup, string field)
+        {
+            return new[] { searchGroup?.filter }.Concat(searchGroup?.filters ?? new List<CVSearchFilter>())
+                .Where(f => f?.filters != null).SelectMany(f => f.filters)
+                .Where(fv => string.Equals(fv?.field, field, StringComparison.OrdinalIgnoreCase))
+                .SelectMany(fv => fv.fieldValues?.values ?? new List<string>());
         }
     }
 }

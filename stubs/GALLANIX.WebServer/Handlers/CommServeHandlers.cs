@@ -8,7 +8,7 @@ namespace GALLANIX.WebServer.Handlers
     {
         public databrowseMsg.BrowseResponseList DoBrowse(databrowseMsg.BrowseRequest request, bool fromIndex, bool erase)
         {
-            throw new NotImplementedException();
+            return Browse(request);
         }
     }
 

@@ -174,7 +174,7 @@ namespace com.pelvevel.biz.search
 
         public Stream CompareResults(PITCompareSearchReq req, int outputType)
         {
-            throw new NotImplementedException();
+            return Compare(req);
         }
 
         public List<int> GetSubClientListForUser(uint searchMode, string userName)

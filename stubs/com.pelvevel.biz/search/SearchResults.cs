@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.search
 {
-    internal static class SearchResults
+    internal static partial class SearchResults
     {
         /// <summary>Result-item members and the index fields they are read from.</summary>
         private static readonly Dictionary<string, string> ItemFields = new Dictionary<string, string>
@@ -30,6 +30,7 @@ namespace com.pelvevel.biz.search
                     item[field.Key] = value.DeepClone();
                 }
             }
+            item["appSpecific"] = AppSpecific(row);
             return item;
         }
 

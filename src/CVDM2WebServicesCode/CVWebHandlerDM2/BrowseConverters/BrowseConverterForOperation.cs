@@ -67,7 +67,7 @@ namespace CVWebService
             }
 
             var fieldValue = BrowseConverterUtils.CreateFieldValue("CISTATE", values, IRBooleanOperator.ENUM_IRBO_AND, 0);
-            BrowseConverterUtils.AddFilter(commonFilterGroup, fieldValue, IRBooleanOperator.ENUM_IRBO_OR);
+            BrowseConverterUtils.AddFilter(commonFilterGroup, fieldValue, IRBooleanOperator.ENUM_IRBO_AND);
         }
 
         public virtual bool HandleFolderPathsAsLinks
