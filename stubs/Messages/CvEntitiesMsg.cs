@@ -5,7 +5,8 @@ namespace CvEntitiesMsg
     {
         CLIENT = 3,
         SUBCLIENT = 7,
-        MAILBOX = 37
+        MAILBOX = 37,
+        CLIENT_ENTITY = 1003
     }
 
     public partial class UserEntity

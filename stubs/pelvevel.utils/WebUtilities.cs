@@ -5,9 +5,10 @@ namespace pelvevel.utils
 {
     public static partial class WebUtilities
     {
+        /// <summary>The client id of this web server ("WebServerClientId" setting); 0 when it is not set.</summary>
         public static int getDestinationClientID(bool refresh = false)
         {
-            throw new NotImplementedException();
+            return int.TryParse(CommServe.Store.Setting("WebServerClientId"), out int clientId) ? clientId : 0;
         }
     }
 }

@@ -1,7 +1,6 @@
 // This class handles the Web APIs for managing Metrics file.
 
 using GALLANIX.WebServer.Handlers.Edge;
-using GALLANIX.WebServer.Handlers.Edge.Upload;
 using GALLANIX.WebServer.Services;
 using CvEntitiesMsg;
 using DM2WebLib;
@@ -9,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.ServiceModel.Activation;
-using CVWebHandlerBase;
 using DM2WebDB;
 using System.ServiceModel.Web;
 
