@@ -13,6 +13,8 @@ namespace Backend.Tests
         public UploadTests(HostFixture host)
         {
             this.host = host;
+            Directory.CreateDirectory(Path.Combine(Directory.GetParent(MetricsPath).FullName, "Public", "CC3001"));
+            Directory.CreateDirectory(MetricsPath);
         }
 
         private static byte[] Message(int requestType, int eof, string request, string payload)
