@@ -71,9 +71,17 @@ namespace DM2WebDB
 
     public partial class dmPreviewEngine
     {
+        /// <summary>Opens the route from the owner client to the Content Analyzer's port (a tppms row, once); 1 when the route is there.</summary>
         public int SetupCATppmPort(int ownerClientId, int caClientId, int port)
         {
-            throw new NotImplementedException();
+            lock (CommServe.Store.Sync)
+            {
+                if (!CommServe.Store.Table("tppms").Exists(r => (int)r["ownerClientId"] == ownerClientId && (int)r["caClientId"] == caClientId && (int)r["port"] == port))
+                {
+                    CommServe.Store.Insert("tppms", new Newtonsoft.Json.Linq.JObject { ["ownerClientId"] = ownerClientId, ["caClientId"] = caClientId, ["port"] = port });
+                }
+            }
+            return 1;
         }
     }
 

@@ -20,9 +20,12 @@ namespace AppMgrCppSharp
             this.clientId = clientId;
         }
 
+        /// <summary>The client's network host name from its clients row; 0 when found, 1 when the client is unknown.</summary>
         public int getNetworkHostnameMangled(ref string hostName)
         {
-            throw new NotImplementedException();
+            Newtonsoft.Json.Linq.JObject client = CommServe.Store.Rows("clients").Find(r => (uint?)r["clientId"] == clientId);
+            hostName = (string)client?["hostName"];
+            return client == null ? 1 : 0;
         }
     }
 }

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GALLANIX.WebServer.Host
 {
-    public static class WebServerHost
+    public static partial class WebServerHost
     {
         /// <summary>The served handler classes; helpers that derive from the base are not served.</summary>
         public static readonly Type[] Handlers =
@@ -19,6 +19,7 @@ namespace GALLANIX.WebServer.Host
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
             typeof(MetricsUploadHandler),
+            typeof(MLHandler),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -134,11 +135,17 @@ namespace GALLANIX.WebServer.Host
             IQueryCollection query = context.Request.Query;
             ParameterInfo[] parameters = method.GetParameters();
             bool bodyTaken = parameters.Any(p => !IsSimple(p.ParameterType) && !IsContext(p.ParameterType));
+            JObject wrapped = WrappedBody(parameters, body, context.Request.ContentType);
             object[] arguments = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)
             {
                 ParameterInfo parameter = parameters[i];
                 Type type = parameter.ParameterType;
+                if (wrapped != null && !IsSimple(type) && !IsContext(type))
+                {
+                    arguments[i] = wrapped[parameter.Name]?.ToObject(type);
+                    continue;
+                }
                 if (IsSimple(type) && query.ContainsKey(parameter.Name))
                 {
                     arguments[i] = ConvertSimple(query[parameter.Name].ToString(), type);

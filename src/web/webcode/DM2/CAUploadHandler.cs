@@ -1,6 +1,7 @@
 using CvEntitiesMsg;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
+using ContentAnalyzer = DM2ContentIndexingDataContract.ContentAnalyzer;
 using DM2WebLib;
 using Newtonsoft.Json.Linq;
 using System;
@@ -50,7 +51,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
         {
             try
             {
-                if (this.UploadRequest.destEntity._type_ == EntityType.SEARe)
+                if (this.UploadRequest.destEntity._type_ == CvEntitiesMsg.EntityType.SEARe)
                 {
                     this.UploadRequest.destEntity.clientId = CACloud.clientId;
                     this.UploadRequest.destFilePath = GetUploadPath;
@@ -170,9 +171,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
                             DM2ContentIndexingMsg.EntityDetails entityDetails = AuthenticatedAppHelper.SAppHelper.DataSourceHandler.GetEntity(userID, numericEntityID).entityDetails[0];
                             entityDetails.entityXML.classifierDetails.lastUploadTime = Convert.ToInt64(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 
-                            int ret;
-                            string errMsg;
-                            AuthenticatedAppHelper.SAppHelper.DataSourceHandler.UpdateEntityById(userID, entityDetails.entityId, entityDetails, 0, out ret, out errMsg);
+                            int ret = 0;
+                            string errMsg = null;
+                            AuthenticatedAppHelper.SAppHelper.DataSourceHandler.UpdateEntityById(userID, entityDetails.entityId, entityDetails, 0, ref ret, ref errMsg);
                         }
                         catch(Exception ex)
                         {
