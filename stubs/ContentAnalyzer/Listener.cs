@@ -17,7 +17,7 @@ namespace ContentAnalyzer
             WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
             builder.Configuration.AddCommandLine(args, new Dictionary<string, string> { { "--data-dir", "ContentAnalyzer:DataDir" } });
             WebApplication app = builder.Build();
-            string dataDir = Path.GetFullPath(app.Configuration["ContentAnalyzer:DataDir"] ?? "ca-data");
+            string dataDir = Path.GetFullPath(app.Configuration["ContentAnalyzer:DataDir"] ?? Path.Combine(Path.GetTempPath(), "ContentAnalyzer"));
 
             app.MapGet(App, () => Results.Text("OK"));
             app.MapPost(Queue + "/classifier/train/model", (HttpContext context) =>
