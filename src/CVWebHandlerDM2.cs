@@ -514,9 +514,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 var us = new SessionHelper().GetUserSessionInfo(this.SessionGuid);
                 if (us.sessionDetail.siteMode == (uint) DM2WebLib.CVSiteMode.eUserPageSearch)
                 {
-                    req.mode = SiteMode.Compliance;
                     if (req != null)
                     {
+                        req.mode = SiteMode.Compliance;
                         if (req.listOfCIServer?.Count > 0 && com.pelvevel.biz.search.IndexServerImpl.IsIndexServer(req.listOfCIServer[0]?.cloudID ?? 0))
                         {
                             Logger.Write(Severity.Info, string.Format("Delete items called from index server cloud [{0}].. ", req.listOfCIServer[0]?.cloudID));
@@ -677,7 +677,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 }
                 resp = new com.pelvevel.biz.container.ContainerManagement().getContainers(req);
             }
-            catch (System.Exception ex)
+            catch (System.Exception ex) when (!(ex is HandlerException))
             {
                 // Handle err
                 throw new HandlerException(HttpStatusCode.InternalServerError,
@@ -706,7 +706,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                          "Valid authentication token not found");
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception ex) when (!(ex is HandlerException))
             {
                 // Handle err
                 throw new HandlerException(HttpStatusCode.InternalServerError,
@@ -740,7 +740,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 resp.errList = resp.errList ?? new List<ContainerDO.Error>();
                 resp.errList.Add(new ContainerDO.Error() { errorCode = dce.ErrorCode, errLogMessage = dce.Message });
             }
-            catch (System.Exception ex)
+            catch (System.Exception ex) when (!(ex is HandlerException))
             {
                 // Handle err
                 throw new HandlerException(HttpStatusCode.InternalServerError,
@@ -776,7 +776,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 resp.errList = resp.errList ?? new List<ContainerDO.Error>();
                 resp.errList.Add(new ContainerDO.Error() { errorCode = dce.ErrorCode, errLogMessage = dce.Message });
             }
-            catch (System.Exception ex)
+            catch (System.Exception ex) when (!(ex is HandlerException))
             {
                 // Handle err
                 throw new HandlerException(HttpStatusCode.InternalServerError,
@@ -810,7 +810,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 resp.errList = resp.errList ?? new List<ContainerDO.Error>();
                 resp.errList.Add(new ContainerDO.Error() { errorCode = dce.ErrorCode, errLogMessage = dce.Message });
             }
-            catch (System.Exception ex)
+            catch (System.Exception ex) when (!(ex is HandlerException))
             {
                 // Handle err
                 throw new HandlerException(HttpStatusCode.InternalServerError,
@@ -2185,7 +2185,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                         }
                     };
                 }
-                resp = new com.pelvevel.biz.container.ContainerManagement().getUserAndGroupsForSharing(request, ContainerDO.SiteMode.Compliance);
+                resp = resp ?? new com.pelvevel.biz.container.ContainerManagement().getUserAndGroupsForSharing(request, ContainerDO.SiteMode.Compliance);
             }
             catch (System.Exception ex)
             {
@@ -3418,7 +3418,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 resp.status.errorCode = 1003;
-                resp.status.errorMessage = ex.Data.ToString();
+                resp.status.errorMessage = ex.Message;
                 Logger.Write(Severity.Warning, ex);
             }
             return resp;

@@ -1,6 +1,8 @@
 // Stand-in for the DM2WebDB readers that the served jobs do not reach yet: case manager, entity extraction, containers, time zones, web analytics, queries, stored procedures.
 using System;
 using System.Data;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace DM2WebDB
 {
@@ -8,7 +10,7 @@ namespace DM2WebDB
     {
         public string getCaseNamesForReviewSet(string containerGuid)
         {
-            throw new NotImplementedException();
+            return string.Join(",", CommServe.Store.Rows("cases").Where(c => c["reviewSets"]?.Values<string>().Contains(containerGuid) ?? false).Select(c => (string)c["caseName"]));
         }
 
         public DM2ContentIndexingMsg.CaseJobResponse getCaseJobDetails(int refCopyClientId, DM2ContentIndexingMsg.PagingConfig pagingConfig)
@@ -39,12 +41,13 @@ namespace DM2WebDB
     {
         public DM2ContentIndexingDataContract.Container GetContainer(int containerId, string containerGuid)
         {
-            throw new NotImplementedException();
+            return global::com.pelvevel.biz.container.ContainerStore.ToContainer(global::com.pelvevel.biz.container.ContainerStore.Find(containerId, containerGuid));
         }
 
         public DM2ContentIndexingDataContract.Container GetTagSet(int tagId)
         {
-            throw new NotImplementedException();
+            int? tagSetId = (int?)CommServe.Store.Rows("tags").FirstOrDefault(t => (int?)t["tagId"] == tagId)?["tagSetId"];
+            return GetContainer(tagSetId ?? -1, null);
         }
     }
 
@@ -100,16 +103,21 @@ namespace DM2WebDB
 
         public DataTable Select(string userGuid, DMQueryAttributes opt, string containerGUID, int startIndex, int pageSize, out int totalRows)
         {
-            throw new NotImplementedException();
+            return RecentSearches(userGuid, containerGUID, startIndex, pageSize, out totalRows);
         }
     }
 
     public enum EDMDownloadFileType : int
     {
+        CSV = 1,
+        JSON = 2
     }
 
     public enum EDMJobState : int
     {
+        Running = 1,
+        Completed = 2,
+        Failed = 3
     }
 }
 

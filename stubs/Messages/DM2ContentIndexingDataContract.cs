@@ -30,13 +30,18 @@ namespace DM2ContentIndexingDataContract
 
     public enum EJobStatus
     {
-        EDJOB_NONE = 0
+        EDJOB_NONE = 0,
+        EDJOB_RUNNING = 1,
+        EDJOB_COMPLETED = 2,
+        EDJOB_FAILED = 3
     }
 
     public enum ContainerItemOpType
     {
         ADDTAG = 1,
-        EDITTAG = 2
+        EDITTAG = 2,
+        ADD = 3,
+        DELETE = 4
     }
 
     public enum WebConsoleDownloadMode

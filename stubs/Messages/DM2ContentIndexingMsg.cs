@@ -28,12 +28,19 @@ namespace DM2ContentIndexingMsg
 
     public enum ContainerType
     {
-        TAGSET = 1
+        TAGSET = 1,
+        REVIEWSET = 2,
+        QUERYSET = 3,
+        DOWNLOADSET = 4,
+        EXPORTSET = 5
     }
 
     public enum DM2EntityType
     {
-        None = 0
+        None = 0,
+        Q_CONTAINER_REVIEWSET = 1,
+        Q_CONTAINER_DOWNLOADSET = 2,
+        Q_CONTAINER_EXPORTSET = 3
     }
 
     public enum CIResultType

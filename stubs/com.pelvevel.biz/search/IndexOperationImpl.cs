@@ -8,12 +8,9 @@ using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.search
 {
-    public partial class IndexOperationImpl
+    public abstract partial class IndexOperationImpl
     {
-        public virtual CVIndexOperationResp PerformIndexOperation(CVIndexOperationReq req, bool inBulkJobContext)
-        {
-            throw new NotImplementedException();
-        }
+        public abstract CVIndexOperationResp PerformIndexOperation(CVIndexOperationReq req, bool inBulkJobContext);
     }
 
     public partial class IndexOperationDeleteImpl : IndexOperationImpl

@@ -124,57 +124,57 @@ namespace com.pelvevel.biz.search
 
         public AppMsg.GenericResp EnableInheritance(AppMsg.CVCentralIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.EnableInheritance(req);
         }
 
         public AppMsg.GenericResp InsertExtents(AppMsg.CVCentralIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.InsertItems(req);
         }
 
         public AppMsg.GenericResp InsertNewItems(AppMsg.CVCentralIndexItemReq req, bool commit)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.InsertItems(req);
         }
 
         public AppMsg.GenericResp ProcessExchangeIdxRetentionRules(AppMsg.CVExchangeIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Retention(req.clientId, req.appId, req.retentionDays);
         }
 
         public AppMsg.GenericResp ProcessExchangeIdxReparation(AppMsg.ExchangeIdxReparationReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Reparation(req);
         }
 
         public AppMsg.GenericResp processExchangeIdxStatsReq(IndexingMsg.ExchangeIdxStatsReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Stats(req.clientId, req.appId);
         }
 
         public AppMsg.GenericResp ProcessIdxRetentionRules(AppMsg.IdxRetentionReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Retention(req.clientId, req.appId, req.retentionDays);
         }
 
         public AppMsg.GenericResp populateIdxStatsReq(IndexingMsg.PopulateIdxStatsReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Stats(req.clientId, req.appId);
         }
 
         public AppMsg.GenericResp StartSpaceReclamation(IndexingMsg.StartSpaceReclamationReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Reclaim(req.clientId, req.appId);
         }
 
         public Stream ExportSearchResults(CVSearchReq req, int writer)
         {
-            throw new NotImplementedException();
+            return new MemoryStream(ExportWriter.Write(IndexServer.Search(req).Hits, writer));
         }
 
         public Stream CompareResults(PITCompareSearchReq req, int outputType)
         {
-            throw new NotImplementedException();
+            return new MemoryStream(ExportWriter.Compare(req, outputType));
         }
 
         public List<int> GetSubClientListForUser(uint searchMode, string userName)
@@ -184,32 +184,32 @@ namespace com.pelvevel.biz.search
 
         public AppMsg.CVCentralIndexItemResp PollCollectStatus(AppMsg.CVCentralIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Collect(req, false);
         }
 
         public AppMsg.CVCentralIndexItemResp ProcessCollect(AppMsg.CVCentralIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.Collect(req, true);
         }
 
         public AsyncTaskResp BeginAsyncTask(AsyncTaskReq req)
         {
-            throw new NotImplementedException();
+            return AsyncTasks.Begin(req);
         }
 
         public AsyncTaskResp PollAsyncTaskStatus(AsyncTaskReq req)
         {
-            throw new NotImplementedException();
+            return AsyncTasks.Poll(req);
         }
 
         public AsyncTaskResp EndAsyncTask(AsyncTaskReq req)
         {
-            throw new NotImplementedException();
+            return AsyncTasks.End(req);
         }
 
         public AppMsg.GenericAsyncResp ProcessCIPreviewRetention(AppMsg.CVCentralIndexItemReq req)
         {
-            throw new NotImplementedException();
+            return IndexMaintenance.PreviewRetention(req);
         }
     }
 }
