@@ -8,7 +8,9 @@ namespace CvEntitiesMsg
         MAILBOX = 37,
         BACKUPSET = 6,
         PLAN = 38,
-        DM2_SUBCLIENT_TYPE = 39
+        DM2_SUBCLIENT_TYPE = 39,
+        CLIENT_ENTITY = 1003,
+        SEARe = 4001
     }
 
     public partial class UserEntity

@@ -19,12 +19,6 @@ namespace DM2ContentIndexingMsg
         public bool useCaching;
     }
 
-    public partial class PITCompareSearchReq
-    {
-        public CvEntitiesMsg.CVTimeRange timeRange1;
-        public CvEntitiesMsg.CVTimeRange timeRange2;
-    }
-
     public partial class CVIndexOperationReq
     {
         public bool bulkMode;

@@ -76,10 +76,8 @@ namespace Backend.Tests
         public async Task BRW_5_PointInTimeCompareMarksEachObject()
         {
             string body = "{\"opType\":\"BROWSE\"," + Directory + ",\"timeRange1\":{\"fromTime\":1767000000,\"toTime\":1767050000},\"timeRange2\":{\"fromTime\":1767000000,\"toTime\":1767200000}}";
-            string[] lines = (await (await host.Post("/CVBrowse/PITCompareBrowse?outputType=0", body)).Content.ReadAsStringAsync()).Trim().Split('\n');
-            string[] header = lines[0].Split(',');
-            Dictionary<string, string> results = lines.Skip(1).Select(l => l.Split(',')).ToDictionary(c => c[Array.IndexOf(header, "AD_ID")], c => c[Array.IndexOf(header, "COMPARE_RESULT")]);
-            Assert.Equal(new Dictionary<string, string> { { "g-6001", "UNCHANGED" }, { "u-6001", "MODIFIED" }, { "u-6002", "ADDED" } }, results);
+            JArray rows = JArray.Parse(await (await host.Post("/CVBrowse/PITCompareBrowse?outputType=1", body)).Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "g-6001 Unchanged", "u-6001 Modified", "u-6002 Added" }, rows.Select(r => (string)r["PATH"] + " " + (string)r["STATUS"]));
         }
 
         [Fact]
