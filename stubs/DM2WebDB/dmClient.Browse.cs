@@ -16,11 +16,11 @@ namespace DM2WebDB
         /// Start of the backup cycle that holds toTime (now when 0): the start time of the subclient's last full backup job
         /// that started by then; 0 when it has none.
         /// </summary>
-        public long GetBkpJobCycleStartTime(int subclientId, long toTime)
+        public int GetBkpJobCycleStartTime(int subclientId, long toTime)
         {
             return Store.Rows("jobs")
                 .Where(j => (int?)j["subclientId"] == subclientId && (string)j["backupLevel"] == "FULL")
-                .Select(j => (long?)j["startTime"] ?? 0)
+                .Select(j => (int?)j["startTime"] ?? 0)
                 .Where(start => toTime <= 0 || start <= toTime)
                 .DefaultIfEmpty(0).Max();
         }

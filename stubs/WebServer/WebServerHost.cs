@@ -19,6 +19,8 @@ namespace GALLANIX.WebServer.Host
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
             typeof(CVBrowse),
+            typeof(DM2CloudOperations),
+            typeof(IndexingGatewayHandler),
             typeof(MetricsUploadHandler),
             typeof(MLHandler),
         };
@@ -35,6 +37,8 @@ namespace GALLANIX.WebServer.Host
             builder.Configuration.AddCommandLine(args, new Dictionary<string, string> { { "--data", "CommServe:DataFile" } });
             builder.Services.AddHttpContextAccessor();
             builder.Services.AddTransient<IXMLMessageHelperService, XMLMessageHelperService>();
+            builder.Services.AddTransient<IJobManagerDbContext, JobManagerDbContext>();
+            builder.Services.AddTransient<ICVClientDbContext, CVClientDbContext>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
             return builder;
         }
@@ -48,6 +52,7 @@ namespace GALLANIX.WebServer.Host
             CVBrowse.ConvertedBrowse = (request, user) => CVWebService.BrowseConverterFactory.Create(request)?.PerformOperation(user);
             CVBrowse.ConvertedCompare = (request, user, outputType) => CVWebService.BrowseConverterFactory.Create(request)?.PITCompareBrowse(user, request, outputType);
             app.MapMethods("/{handler}/{method}", new[] { "GET", "POST" }, Dispatch);
+            CommServe.SolrEndpoint.Map(app);
             return app;
         }
 

@@ -1,35 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using com.pelvevel.cloud;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.common;
 using GALLANIX.WebServer.Services;
-using GALLANIX.WebServer.Models;
-using AppTypes = com.pelvevel.biz.indexing.AppTypes;
-using GALLANIX.WebLib;
 using IdaMsg;
 using com.pelvevel.biz.search;
 using DM2ContentIndexingMsg;
 using CvEntitiesMsg;
 using AppMsg;
-using CVAppMgrCppSharp;
 using System.ServiceModel.Web;
 using System.Net;
-using CVWebHandlerBase;
 using System.ServiceModel;
 using GALLANIX.WebServer.Handlers.Edge.Helpers;
 using DM2WebLib;
+using XmlManagedMsg;
 
-using IMA = com.pelvevel.biz.metadata;
-using IDA = com.pelvevel.ida.common;
 using Convert = System.Convert;
 
 using App = GALLANIX.WebServer.Handlers.IndexingGatewayHandler;
 using DM2WebDB;
-using System.ServiceModel.Activation;
 using com.pelvevel.biz.indexing.util;
-using com.pelvevel.ida.export;
 
 namespace GALLANIX.WebServer.Handlers
 {

@@ -4,34 +4,17 @@ using System.Linq;
 using System.Net;
 using GALLANIX.WebServer.Services;
 using GALLANIX.WebServer.Handlers.DM2;
-using CVWebServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DM2WebLib;
 using static DM2WebLib.CVJavaCallMgr;
-using AppMsg = CVXmlManagedMsgCoreAppMgr;
 using GALLANIX.WebServer;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.cloud;
-using openstackwrapper;
 using DM2WebDB;
-using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.datacontract;
-using DM2ContentIndexingMsg = CVXmlManagedMsgSearchMgr;
-using JobManagerMsg = CVXmlManagedMsgJobMgr;
-using CommonMsg = CVXmlManagedMsgCommon;
 using CommonUtils = com.pelvevel.biz.common.utils;
 using CVCICliWrapper;
-using CvEntitiesMsg = CVXmlManagedMsgCoreCvEntities;
-using CVXmlManagedMsgCoreAppMgr.CloudInfoXMLMessage;
-using CVJobMgmtCliWrapper;
-using com.pelvevel.biz.tasks;
-using CVBizTasks;
-using CVTaskScheduleMgmtCliWrapper;
-using CVIntelliSnapCliWrapper;
-using CVCloudAppInfraCliWrapper;
-using CVWebHandlerHelper;
-using CVWebLib;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -384,7 +367,7 @@ namespace GALLANIX.WebServer.Handlers
                                 foreach (JToken item in oBackupFacet.Value<JArray>(FacetResponseConstants.BUCKETS))
                                 {
                                     string value = item.Value<string>(FacetResponseConstants.VAL);
-                                    TimeSpan startTimeSpan = (DateTime.Parse(value) - unixStart);
+                                    TimeSpan startTimeSpan = (DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture) - unixStart);
                                     double bytesWritten = item.Value<double?>(FacetResponseConstants.BYTESWRITTEN) ?? 0;
                                     double appSize = item.Value<double?>(FacetResponseConstants.APPLICATIONSIZE) ?? 0;
                                     long numFiles = item.Value<long?>(FacetResponseConstants.TOTALFILES) ?? 0;
