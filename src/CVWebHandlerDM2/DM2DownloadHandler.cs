@@ -2,28 +2,20 @@ using DM2ContentIndexingDataContract;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using CVWebHandlerBase;
-using GALLANIX.WebServer.Attributes;
 using GALLANIX.WebServer.Handlers;
 using GALLANIX.WebServer.Services;
 using CVGuiDataContract;
 using DM2WebLib;
 using com.pelvevel.biz.restore;
 using com.pelvevel.biz.container;
-using GALLANIX.WebServer.Messages;
 using JobManagerMsg;
 using System.Web;
 using com.pelvevel.biz.container.type;
-using System.Runtime.Serialization.Config;
-using System.Runtime.Serialization.Xml;
 using com.pelvevel.biz.search;
-using CVWebHandlerCore;
 using AppMsg;
 using System.Security;
 using System.Security.Principal;
 using DM2WebDB;
-using DM2WebBusinessCore.Search;
-using DM2WebBusinessCore.Common;
 
 namespace GALLANIX.WebServer.Handlers.DM2
 {

@@ -21,6 +21,10 @@ using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
 using XmlManagedMsg;
+using GenericResp = DM2ContentIndexingDataContract.GenericResp;
+using GetContainerItemReq = DM2ContentIndexingDataContract.GetContainerItemReq;
+using GetContainerItemResp = DM2ContentIndexingDataContract.GetContainerItemResp;
+using SiteMode = DM2ContentIndexingMsg.SiteMode;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -503,7 +507,7 @@ namespace GALLANIX.WebServer.Handlers
             errMsg = string.Empty;
             errCode = 0;
             //number of params a caller should know
-            HashSet<string> knownParams = new HashSet<string>() { templateName, "q", "start", "rows", "rawquery", "searchengine" };
+            HashSet<string> knownParams = new HashSet<string>() { templateName, "q", "start", "rows", "rawquery", "searchengine", "templatename", "keyword", "offset", "pagesize", "cloudname", "containerName" };
 
             //merge client params with method params
             if (clientKnownParams != null && clientKnownParams.Count > 0)

@@ -84,7 +84,8 @@ namespace DM2WebDB
     {
         public enum DMQueryAttributes
         {
-            RECENT_SEARCHES
+            RECENT_SEARCHES,
+            noAttributes
         }
 
         public enum Columns
@@ -93,7 +94,9 @@ namespace DM2WebDB
             QUERY_XML,
             QUERY_ID,
             QUERY_TOT_HITS,
-            EXEC_TIME
+            EXEC_TIME,
+            QueryName,
+            QueryXml
         }
 
         public static dmInterface.IdmQuery instance()

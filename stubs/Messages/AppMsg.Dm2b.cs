@@ -45,3 +45,11 @@ namespace AppMsg
         public GenericResp error;
     }
 }
+
+namespace AppMsg
+{
+    public partial class IndexServerListResp
+    {
+        public List<DM2ContentIndexingMsg.CIServer> indexServers;
+    }
+}

@@ -102,3 +102,75 @@ namespace DM2ContentIndexingDataContract
         public List<string> groups;
     }
 }
+
+namespace DM2ContentIndexingDataContract
+{
+    public partial class Error
+    {
+        public AppMsg.NameValueMap customMap;
+    }
+
+    public partial class DownloadItem
+    {
+        public string options;
+    }
+
+    public partial class GResultItem
+    {
+        public string fileName;
+        public string filePath;
+        public long sizeKB;
+        public long modifiedTime;
+        public string owner;
+    }
+
+    public partial class RestoreAllReq
+    {
+        public DM2ContentIndexingMsg.CVSearchReq searchReq;
+        public string destinationPath;
+    }
+
+    public partial class GetResultItemsMetaDataReq
+    {
+        public string itemId;
+        public long aFileId;
+        public long aFileOffset;
+        public int commcellNo;
+    }
+
+    public partial class EditDownloadReq
+    {
+        public Container downloadContainer;
+        public DownloadOptions options;
+    }
+
+    public partial class DownloadOptions
+    {
+        public string fileFormat;
+        public bool includeMetadata;
+        public string description;
+    }
+
+    /// <summary>The search request as the SOAP service's data contract carries it.</summary>
+    public partial class CVSearchReq
+    {
+        public SearchGroup advSearchGrp;
+        public Processing searchProcessingInfo;
+
+        public class SearchGroup
+        {
+            public Keyword cvSearchKeyword;
+        }
+
+        public class Keyword
+        {
+            public string keyword;
+        }
+
+        public class Processing
+        {
+            public int resultOffset;
+            public int pageSize;
+        }
+    }
+}

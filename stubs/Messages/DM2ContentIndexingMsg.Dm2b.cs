@@ -53,3 +53,29 @@ namespace CvEntitiesMsg
         public long toTime;
     }
 }
+
+namespace DM2ContentIndexingMsg
+{
+    public enum SearchMode
+    {
+        REGULAR = 0,
+        RAW = 1
+    }
+
+    public partial class CvAdvancedSearchGroup
+    {
+        public string rawQuery;
+        public SearchMode modeOfQuerying;
+    }
+
+    public partial class GProcessingInfo
+    {
+        public string queryString;
+    }
+
+    public partial class CustodianAssetInfo
+    {
+        public List<CvEntitiesMsg.ClientEntity> galaxyEntity;
+        public int totalCount;
+    }
+}

@@ -13,7 +13,8 @@ namespace DM2ContentIndexingMsg
         SECONDARY = 5,
         CARBON = 6,
         PUBLIC = 7,
-        MODE_NO_CUSTOMIZATION = 8
+        MODE_NO_CUSTOMIZATION = 8,
+        DM = 9
     }
 
     public enum ComplianceSearchMode
@@ -208,7 +209,7 @@ namespace DM2ContentIndexingMsg
     public partial class SearchProcessingInfo
     {
         public int resultOffset;
-        public int pageSize;
+        public long pageSize;
         public List<PagingConfig> sortParams;
         public List<SearchParameters> queryParams;
     }

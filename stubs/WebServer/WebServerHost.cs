@@ -18,6 +18,8 @@ namespace GALLANIX.WebServer.Host
         {
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
+            typeof(DM2DownloadHandler),
+            typeof(WebSearch),
         };
 
         /// <summary>Public methods that are not web calls.</summary>

@@ -18,6 +18,7 @@ using static DM2WebLib.HttpUtil;
 using XmlManagedMsg;
 using SiteMode = DM2ContentIndexingMsg.SiteMode;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
+using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
 
 namespace GALLANIX.WebServer.Handlers
 {

@@ -85,6 +85,10 @@ namespace com.pelvevel.biz.container
         /// <summary>Adds items (listed, or all results of a search run as a job) to a container, removes items, or adds and edits the tags of a tag set.</summary>
         public ContainerDO.GenericResp PerformContainerItemOperation(ContainerDO.ContainerItemOpearationReq req, bool resend = false)
         {
+            if (!string.IsNullOrEmpty(req.container?.legalHold?.id))
+            {
+                return LegalHold(req);
+            }
             string userGuid = req.userInfo?.userGuid;
             JObject container = ContainerStore.Usable(req.container, userGuid);
             string containerGuid = (string)container["containerGuid"];
@@ -120,6 +124,22 @@ namespace com.pelvevel.biz.container
                     break;
             }
             return resp;
+        }
+
+        /// <summary>Starts the legal-hold job: the listed items, or all results of the search, are put on the hold (LEGALHOLD field); the job id.</summary>
+        private static ContainerDO.GenericResp LegalHold(ContainerDO.ContainerItemOpearationReq req)
+        {
+            string holdId = req.container.legalHold.id;
+            List<string> items = !string.IsNullOrEmpty(req.searchRequest)
+                ? IndexServer.Search(XmlManagedMsg.XMLDecoder.ReadXml(req.searchRequest, new DM2ContentIndexingMsg.CVSearchReq())).Hits.Select(h => IndexServer.Text(IndexServer.Field(h, "CONTENTID"))).ToList()
+                : req.resultItems.resultItem.Select(i => i.ResultItemID).ToList();
+            int jobId = ContainerStore.StartJob("LegalHold", new JObject { ["legalHoldId"] = holdId, ["items"] = new JArray(items) });
+            lock (Store.Sync)
+            {
+                Store.Table(IndexServer.Table).Where(d => items.Contains(IndexServer.Text(IndexServer.Field(d, "CONTENTID")))).ToList().ForEach(d => d["LEGALHOLD"] = holdId);
+            }
+            ContainerStore.EndJob(jobId);
+            return new ContainerDO.GenericResp { genericRespObject = jobId.ToString(), errList = new List<ContainerDO.Error>() };
         }
 
         private static ContainerDO.Tag SaveTag(JObject tagSet, ContainerDO.Tag tag, bool edit)

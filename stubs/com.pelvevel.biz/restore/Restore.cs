@@ -162,6 +162,7 @@ namespace com.pelvevel.biz.restore
             }
             download["size"] = new FileInfo(path).Length;
             ContainerStore.EndJob(jobId);
+            download["status"] = (int)ContainerDO.EJobStatus.EDJOB_COMPLETED;
             return new ContainerDO.DownloadResp { downloadId = downloadId, jobId = jobId };
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the DM2 handlers' ExportSearchResultsHelper and the export program it starts: export containers, parameter file, download row, export file.
+// Stand-in for com.pelvevel.biz.search.ExportSearchResultsHelper and the export program it starts: export containers, parameter file, download row, export file.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,7 +9,7 @@ using DM2ContentIndexingMsg;
 using Newtonsoft.Json.Linq;
 using Downloads = global::com.pelvevel.biz.restore.Downloads;
 
-namespace GALLANIX.WebServer.Handlers.DM2
+namespace com.pelvevel.biz.search
 {
     public partial class ExportSearchResultsHelper
     {
@@ -96,8 +96,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 }).ToList();
             }
             int writer = (int)param["writer"];
-            string path = Path.Combine(Downloads.Folder(), guid + (writer == com.pelvevel.biz.search.ExportWriter.Json ? ".json" : ".csv"));
-            File.WriteAllBytes(path, com.pelvevel.biz.search.ExportWriter.Write(rows, writer));
+            string path = Path.Combine(Downloads.Folder(), guid + (writer == ExportWriter.Json ? ".json" : ".csv"));
+            File.WriteAllBytes(path, ExportWriter.Write(rows, writer));
             UpdateExportProgress(guid, DM2WebDB.EDMJobState.Completed, 100, new FileInfo(path).Length, path, 0, string.Empty);
             return Process.Start(new ProcessStartInfo("sh") { ArgumentList = { "-c", ":", "ExportSearchResults", guid, exportName ?? string.Empty } });
         }

@@ -1,0 +1,38 @@
+// Stand-in for com.pelvevel.biz.common.AnalyticsEngineImpl: the analytics servers (index servers and search engines) of the store's `ciservers` table.
+using System.Collections.Generic;
+using System.Linq;
+using CommServe;
+using DM2ContentIndexingMsg;
+using CIServerTable = global::com.pelvevel.biz.dataService.CIServerTable;
+
+namespace com.pelvevel.biz.common
+{
+    public static partial class AnalyticsEngineImpl
+    {
+        public static List<CIServer> GetServers()
+        {
+            return GetServers(null, 0);
+        }
+
+        public static List<CIServer> GetServers(int cloudId)
+        {
+            return GetServers(null, cloudId);
+        }
+
+        public static List<CIServer> GetServers(string roleName)
+        {
+            return GetServers(roleName, 0);
+        }
+
+        public static List<CIServer> GetServers(string roleName, int cloudId)
+        {
+            return CIServerTable.Find(0, cloudId, roleName, "INDEX_CORE_TYPE_UNKNOWN", true);
+        }
+
+        /// <summary>The cloud whose server runs on the client; 0 when none does.</summary>
+        public static int GetCloudIdByIndexServerClientId(int clientId)
+        {
+            return (int?)Store.Rows("ciservers").FirstOrDefault(r => (int?)r["clientId"] == clientId)?["cloudID"] ?? 0;
+        }
+    }
+}
