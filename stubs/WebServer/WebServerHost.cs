@@ -20,6 +20,7 @@ namespace GALLANIX.WebServer.Host
             typeof(DM2MessagesHandler),
             typeof(DM2DownloadHandler),
             typeof(WebSearch),
+            typeof(MetricsUploadHandler),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
