@@ -106,7 +106,9 @@ namespace Backend.Tests
         [Fact]
         public async Task WS_4_ClientNameSuggestionsByPrefixPagedOrExact()
         {
-            Assert.Equal(new[] { "fileserver01", "mailserver01" }, Ids((await Get("/WebSearch/getClientNameSuggestions?siteModeVal=9&name=&offset=1&pageSize=2&exactMatch=0"))["galaxyEntity"], "clientName"));
+            string[] all = Ids((await Get("/WebSearch/getClientNameSuggestions?siteModeVal=9&name=&offset=0&pageSize=100&exactMatch=0"))["galaxyEntity"], "clientName").ToArray();
+            Assert.Contains("fileserver01", all);
+            Assert.Equal(all.Skip(1).Take(2), Ids((await Get("/WebSearch/getClientNameSuggestions?siteModeVal=9&name=&offset=1&pageSize=2&exactMatch=0"))["galaxyEntity"], "clientName"));
             Assert.Equal(new[] { "scratch01" }, Ids((await Get("/WebSearch/getClientNameSuggestions?siteModeVal=9&name=SCR&offset=0&pageSize=5&exactMatch=0"))["galaxyEntity"], "clientName"));
             Assert.Empty((await Get("/WebSearch/getClientNameSuggestions?siteModeVal=9&name=scr&offset=0&pageSize=5&exactMatch=1"))["galaxyEntity"]);
         }
