@@ -14,7 +14,8 @@ namespace DM2ContentIndexingMsg
         CARBON = 6,
         PUBLIC = 7,
         MODE_NO_CUSTOMIZATION = 8,
-        NO_ACCESS = 9,
+        DM = 9,
+        NO_ACCESS = 12,
         SITE_MODE_EXPLORE = NO_ACCESS,
         SITE_MODE_RESTORE = 10,
         SITE_MODE_BROWSE = 11
@@ -223,7 +224,7 @@ namespace DM2ContentIndexingMsg
     public partial class SearchProcessingInfo
     {
         public int resultOffset;
-        public int pageSize;
+        public long pageSize;
         public List<PagingConfig> sortParams;
         public List<SearchParameters> queryParams;
     }

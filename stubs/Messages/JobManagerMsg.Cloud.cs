@@ -24,17 +24,6 @@ namespace JobManagerMsg
         LIST_ALL = 1
     }
 
-    public partial class Error
-    {
-        public int errorCode;
-        public string errLogMessage;
-    }
-
-    public partial class GenericResp
-    {
-        public List<Error> errList;
-    }
-
     public partial class JobListRequest
     {
         public JobListScope scope;

@@ -21,6 +21,8 @@ namespace GALLANIX.WebServer.Host
             typeof(CVBrowse),
             typeof(DM2CloudOperations),
             typeof(IndexingGatewayHandler),
+            typeof(DM2DownloadHandler),
+            typeof(WebSearch),
             typeof(MetricsUploadHandler),
             typeof(MLHandler),
         };
