@@ -1,6 +1,10 @@
 // Stand-in for the DM2WebDB readers that the served jobs do not reach yet: case manager, entity extraction, containers, time zones, web analytics, queries, stored procedures.
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using CommServe;
+using Newtonsoft.Json.Linq;
 
 namespace DM2WebDB
 {
@@ -13,12 +17,28 @@ namespace DM2WebDB
 
         public DM2ContentIndexingMsg.CaseJobResponse getCaseJobDetails(int refCopyClientId, DM2ContentIndexingMsg.PagingConfig pagingConfig)
         {
-            throw new NotImplementedException();
+            List<JObject> jobs = Store.Rows("jobs").Where(j => (int?)j["clientId"] == refCopyClientId && j["caseId"] != null)
+                .OrderBy(j => (pagingConfig?.sortDirection == DM2ContentIndexingMsg.SortDir.DESCENDING ? -1 : 1) * (int)j["jobId"]).ToList();
+            IEnumerable<JObject> page = pagingConfig?.pageSize > 0 ? jobs.Skip(pagingConfig.offset).Take(pagingConfig.pageSize) : jobs;
+            return new DM2ContentIndexingMsg.CaseJobResponse { totalCount = jobs.Count, jobs = page.Select(j => j.ToObject<DM2ContentIndexingMsg.CaseJob>()).ToList() };
         }
 
         public DM2ContentIndexingMsg.CaseInfo getCaseUserClients(DM2ContentIndexingMsg.CaseInfo caseInfo)
         {
-            throw new NotImplementedException();
+            JObject row = Store.Rows("cases").FirstOrDefault(c => (int)c["caseId"] == caseInfo.basicCaseInfo.caseId);
+            if (row == null)
+            {
+                throw new DM2WebLib.CustomException(3030, "Case [" + caseInfo.basicCaseInfo.caseId + "] not found");
+            }
+            DM2ContentIndexingMsg.CaseInfo stored = com.pelvevel.biz.CaseManager.CaseManager.ToCaseInfo(row);
+            stored.basicCaseInfo.modifiedBy = caseInfo.basicCaseInfo.modifiedBy;
+            stored.supportedAgents = caseInfo.supportedAgents;
+            List<int> clientIds = stored.custodians.Select(u => (int?)UserDirectory.UserByName(u.userName)?["userId"]).Where(id => id.HasValue)
+                .SelectMany(id => UserDirectory.PermissionsOf(id.Value, "CLIENT", (int)CvEntitiesMsg.EntityType.CLIENT, null)).Select(p => (int)p["entityId"]).Distinct().ToList();
+            stored.clients = Store.Rows("clients").Where(c => clientIds.Contains((int)c["clientId"])
+                && Store.Rows("subclients").Any(s => (int)s["clientId"] == (int)c["clientId"] && stored.supportedAgents.Contains((int?)s["applicationId"] ?? 0)))
+                .Select(c => c.ToObject<CvEntitiesMsg.ClientEntity>()).ToList();
+            return stored;
         }
     }
 
@@ -26,12 +46,13 @@ namespace DM2WebDB
     {
         public DM2ContentIndexingMsg.EntityDetailsResp GetEntityExtractorInfo(string request)
         {
-            throw new NotImplementedException();
+            JObject row = Store.Rows("entities").FirstOrDefault(e => string.Equals((string)e["entityName"], request, StringComparison.OrdinalIgnoreCase) || (string)e["entityId"] == request);
+            return row?.ToObject<DM2ContentIndexingMsg.EntityDetailsResp>() ?? throw new DM2WebLib.CustomException(1001, "Entity extractor [" + request + "] not found");
         }
 
         public DM2ContentIndexingDataContract.ContentAnalyzerDetails GetContentAnalyzerCloud(int userId)
         {
-            throw new NotImplementedException();
+            return new DM2ContentIndexingDataContract.ContentAnalyzerDetails { contentAnalyzerList = Store.Rows("contentanalyzers").Select(r => r.ToObject<DM2ContentIndexingDataContract.ContentAnalyzer>()).ToList() };
         }
     }
 
@@ -52,7 +73,7 @@ namespace DM2WebDB
     {
         public DM2ContentIndexingDataContract.TimeZoneList GetListOfTimeZones()
         {
-            throw new NotImplementedException();
+            return new DM2ContentIndexingDataContract.TimeZoneList { timeZones = Store.Rows("timezones").Select(r => r.ToObject<DM2ContentIndexingDataContract.CommServTimeZone>()).ToList() };
         }
     }
 
@@ -60,12 +81,14 @@ namespace DM2WebDB
     {
         public DataTable deleteSite(int userId, string siteGuid)
         {
-            throw new NotImplementedException();
+            return com.pelvevel.biz.webanalytics.WebAnalytics.Delete(siteGuid, site => (int?)site["userID"] == userId, site => Store.Table("websites").Remove(site));
         }
 
         public DataTable deleteView(string email, string siteGuid, int userId)
         {
-            throw new NotImplementedException();
+            return com.pelvevel.biz.webanalytics.WebAnalytics.Delete(siteGuid, site => (int?)site["userID"] == userId
+                && (site["viewOnlyUsers"]?.Values<string>().Contains(email, StringComparer.OrdinalIgnoreCase) ?? false),
+                site => site["viewOnlyUsers"] = new JArray(site["viewOnlyUsers"].Values<string>().Where(v => !string.Equals(v, email, StringComparison.OrdinalIgnoreCase))));
         }
     }
 
@@ -73,7 +96,15 @@ namespace DM2WebDB
     {
         public int SetupCATppmPort(int ownerClientId, int caClientId, int port)
         {
-            throw new NotImplementedException();
+            lock (Store.Sync)
+            {
+                if (Store.Table("tppms").Any(t => (int)t["ownerClientId"] == ownerClientId && (int)t["caClientId"] == caClientId && (int)t["port"] == port))
+                {
+                    return 0;
+                }
+                Store.Table("tppms").Add(new JObject { ["ownerClientId"] = ownerClientId, ["caClientId"] = caClientId, ["port"] = port });
+                return 1;
+            }
         }
     }
 
@@ -127,7 +158,7 @@ namespace DM2WebDB.WebReports.DBLayer
     {
         public static T GetMsgObjectFromStoredProc<T>(string procName, object[] args)
         {
-            throw new NotImplementedException();
+            return StoredProcedures.Run<T>(procName, (string)args[0]);
         }
     }
 }

@@ -54,12 +54,17 @@ namespace DM2WebDB
 
         public DM2ContentIndexingMsg.CaseClientEntities GetClientsOrClientGroupsForCaseManager(DM2ContentIndexingMsg.CaseClientEntities request, int userId)
         {
-            throw new NotImplementedException();
+            HashSet<int> visible = UserDirectory.PermissionsOf(userId, "CLIENT", (int)CvEntitiesMsg.EntityType.CLIENT, null).Select(p => (int)p["entityId"])
+                .Where(id => Store.Rows("subclients").Any(s => (int)s["clientId"] == id && Store.Rows("apptypes").Any(a => (int)a["appType"] == ((int?)s["applicationId"] ?? 0)))).ToHashSet();
+            request.clients = request.isClientGroup ? null : Store.Rows("clients").Where(c => visible.Contains((int)c["clientId"])).Select(c => c.ToObject<CvEntitiesMsg.ClientEntity>()).ToList();
+            request.clientGroups = !request.isClientGroup ? null : Store.Rows("clientgroups").Where(g => g["clientIds"]?.Values<int>().Any(visible.Contains) ?? false)
+                .Select(g => g.ToObject<DM2ContentIndexingMsg.ClientGroupEntity>()).ToList();
+            return request;
         }
 
         public long GetSubClientPruneDetails(List<int> subclientIds, string userGuid)
         {
-            throw new NotImplementedException();
+            return subclientIds.Select(id => (long?)Find(id)?["stubRetentionDays"]).Where(d => d.HasValue).Select(d => d.Value).DefaultIfEmpty(-1).Max();
         }
 
         /// <summary>The store's subclients row of that id; null when there is none.</summary>

@@ -37,12 +37,37 @@ namespace DM2WebDB
 
         public DM2ContentIndexingDataContract.AnalyticsApplicationsResponse GetAnalyticsApplications(int userId)
         {
-            throw new NotImplementedException();
+            List<int> groups = UserDirectory.GroupIdsOfUser(userId);
+            return new DM2ContentIndexingDataContract.AnalyticsApplicationsResponse
+            {
+                applications = CommServe.Store.Rows("analyticsapps").Where(a => a["userGroupIds"] == null || a["userGroupIds"].Values<int>().Any(groups.Contains))
+                    .Select(a => a.ToObject<DM2ContentIndexingDataContract.AnalyticsApplication>()).ToList()
+            };
         }
 
         public DM2ContentIndexingDataContract.AnalyticsGroupResp getGroupForAnalytics(string userGuid, int siteMode, int reqType, string clientId, string clientGrpId)
         {
-            throw new NotImplementedException();
+            int userId = (int?)UserDirectory.UserByGuid(userGuid)?["userId"] ?? 0;
+            HashSet<int> visible = UserDirectory.PermissionsOf(userId, "CLIENT", (int)CvEntitiesMsg.EntityType.CLIENT, null).Select(p => (int)p["entityId"]).ToHashSet();
+            List<DM2ContentIndexingDataContract.AnalyticsGroup> groups = new List<DM2ContentIndexingDataContract.AnalyticsGroup>();
+            foreach (JObject row in CommServe.Store.Rows("clientgroups").Where(g => clientGrpId == "0" || (string)g["clientGroupId"] == clientGrpId))
+            {
+                List<int> clientIds = row["clientIds"]?.Values<int>().Where(visible.Contains).ToList() ?? new List<int>();
+                JToken size = row["sizes"]?[reqType.ToString()];
+                if ((clientId != "0" && !clientIds.Contains(int.Parse(clientId))) || (reqType > 1 ? size == null : clientIds.Count == 0))
+                {
+                    continue;
+                }
+                groups.Add(new DM2ContentIndexingDataContract.AnalyticsGroup
+                {
+                    clientGroupName = (string)row["clientGroupName"],
+                    lastAnalyticsTime = (long?)row["lastAnalyticsTime"] ?? 0,
+                    sizeInBytes = (long?)size ?? 0,
+                    analyticsClients = CommServe.Store.Rows("clients").Where(c => clientIds.Contains((int)c["clientId"]))
+                        .Select(c => new DM2ContentIndexingDataContract.AnalyticsClient { clientId = (int)c["clientId"], clientName = (string)c["clientName"], commcellNumber = 2 }).ToList()
+                });
+            }
+            return new DM2ContentIndexingDataContract.AnalyticsGroupResp { analyticsGroups = groups };
         }
     }
 }

@@ -7,7 +7,7 @@ namespace AppMgrCppSharp
     {
         public int handleXMLRequest(uint userId, uint localeId, uint messageType, ref string xml, ref string errMsg, string features)
         {
-            throw new NotImplementedException();
+            return CommServeXml.Handle(userId, messageType, ref xml, ref errMsg);
         }
     }
 
@@ -22,7 +22,8 @@ namespace AppMgrCppSharp
 
         public int getNetworkHostnameMangled(ref string hostName)
         {
-            throw new NotImplementedException();
+            hostName = (string)System.Linq.Enumerable.FirstOrDefault(CommServe.Store.Rows("clients"), c => (uint)c["clientId"] == clientId)?["hostName"];
+            return hostName == null ? 1 : 0;
         }
     }
 }

@@ -748,9 +748,9 @@ namespace GALLANIX.WebServer.Handlers
                                         existingGroupItem.statistics.count += groupItem.statistics.count;
                                         existingGroupItem.statistics.sum = Convert.ToDouble(Convert.ToDecimal(existingGroupItem.statistics.sum) + Convert.ToDecimal(groupItem.statistics.sum));
                                     }
-                                    else
+                                    else if (!existingStatsGroup.groupItem.Any(e => e.groupItemName.Equals(groupItem.groupItemName)))
                                     {
-                                        missingGroupItemDict.Add(Tuple.Create(statsGroup.groupName, groupItem.groupItemName), groupItem);
+                                        missingGroupItemDict[Tuple.Create(statsGroup.groupName, groupItem.groupItemName)] = groupItem;
                                     }
                                 }
                             }
@@ -780,7 +780,7 @@ namespace GALLANIX.WebServer.Handlers
                         if (searchStatsDict.ContainsKey(keyTulpe))
                         {
                             object existingEntry = searchStatsDict[keyTulpe];
-                            if (existingEntry is databrowseDataContract.StatsDateParameter)
+                            if (existingEntry is StatsDateParameter)
                             {
                                 StatsDateParameter existingStatsDatetime = (StatsDateParameter)existingEntry;
 
@@ -1041,7 +1041,7 @@ namespace GALLANIX.WebServer.Handlers
                 foreach (KeyValuePair<Tuple<string, string>, object> paramPair in searchStatsDict)
                 {
 
-                    if (paramPair.Value is databrowseDataContract.StatsDateParameter)
+                    if (paramPair.Value is StatsDateParameter)
                     {
                         statsinfo.dateParameter.Add((StatsDateParameter)paramPair.Value);
                     }
@@ -1081,14 +1081,14 @@ namespace GALLANIX.WebServer.Handlers
                 //Update StatsGroups with missing group items
                 for (int j = statsinfo.statsGroup.Count - 1; j >= 0; j--) //To avoid iteration issues in foreach loop
                     {
-                        List<GroupItem> groupItemsList = statsinfo.statsGroup[j].groupItem;
+                        List<GroupItem> groupItemsList = missingGroupItemDict.Values.ToList();
                         for(int k = groupItemsList.Count -1; k >= 0; k--) 
                         {
                             GroupItem groupItem = groupItemsList[k];
                             Tuple<string, string> findMe = Tuple.Create(statsinfo.statsGroup[j].groupName, groupItem.groupItemName);
 
                             // find your item
-                            if (!missingGroupItemDict.ContainsKey(findMe))
+                            if (missingGroupItemDict.ContainsKey(findMe))
                             {
                                 statsinfo.statsGroup[j].groupItem.Add(missingGroupItemDict[findMe]); 
                             }

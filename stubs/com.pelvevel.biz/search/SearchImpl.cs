@@ -179,7 +179,11 @@ namespace com.pelvevel.biz.search
 
         public List<int> GetSubClientListForUser(uint searchMode, string userName)
         {
-            throw new NotImplementedException();
+            JObject user = DM2WebDB.UserDirectory.UserByName(userName);
+            HashSet<int> clients = DM2WebDB.UserDirectory.PermissionsOf((int?)user?["userId"] ?? 0, "CLIENT", (int)CvEntitiesMsg.EntityType.CLIENT, null).Select(p => (int)p["entityId"]).ToHashSet();
+            string mode = ((ComplianceSearchMode)searchMode).ToString();
+            return Store.Rows("subclients").Where(s => clients.Contains((int)s["clientId"]) && (s["searchModes"]?.Values<string>().Contains(mode) ?? false))
+                .Select(s => (int)s["subclientId"]).ToList();
         }
 
         public AppMsg.CVCentralIndexItemResp PollCollectStatus(AppMsg.CVCentralIndexItemReq req)

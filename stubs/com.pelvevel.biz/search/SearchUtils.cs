@@ -63,7 +63,23 @@ namespace com.pelvevel.biz.search
 
         public static CheckCredentialResp getCaseClientAppTypeInfo(int caseId)
         {
-            throw new NotImplementedException();
+            Newtonsoft.Json.Linq.JObject row = CommServe.Store.Rows("cases").FirstOrDefault(c => (int)c["caseId"] == caseId) ?? throw new DM2WebLib.CustomException(3030, "Case [" + caseId + "] not found");
+            CaseInfo caseInfo = new DM2WebDB.dmCaseManager().getCaseUserClients(new CaseInfo { basicCaseInfo = new BasicCaseInfo { caseId = caseId }, supportedAgents = row["supportedAgents"]?.Values<int>().ToList() });
+            return new CheckCredentialResp
+            {
+                errList = new List<Error>(),
+                clientList = new GSearchClients
+                {
+                    searchClient = caseInfo.clients.Select(c => new GSearchClient
+                    {
+                        id = c.clientId,
+                        name = c.clientName,
+                        clientHostName = c.hostName,
+                        appTypes = CommServe.Store.Rows("subclients").Where(s => (int)s["clientId"] == c.clientId).Select(s => (int?)s["applicationId"] ?? 0)
+                            .Where(caseInfo.supportedAgents.Contains).Distinct().ToList()
+                    }).ToList()
+                }
+            };
         }
     }
 }

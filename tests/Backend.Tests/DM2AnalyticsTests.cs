@@ -1,0 +1,192 @@
+using System.Text.RegularExpressions;
+using databrowseMsg;
+using DM2ContentIndexingMsg;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using DataContract = DM2ContentIndexingDataContract;
+
+namespace Backend.Tests
+{
+    /// <summary>The other servers the jobs call, on 127.0.0.1: two remote CommCells (5184, 5186), the web-analytics engine (5185), the content analyzer (5187).</summary>
+    public sealed class RemoteServers : IDisposable
+    {
+        private readonly WebApplication app;
+
+        public RemoteServers()
+        {
+            WebApplicationBuilder builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:5184", "http://127.0.0.1:5185", "http://127.0.0.1:5186", "http://127.0.0.1:5187");
+            app = builder.Build();
+            app.Run(Answer);
+            app.StartAsync().GetAwaiter().GetResult();
+        }
+
+        private static async Task Answer(HttpContext context)
+        {
+            HttpRequest req = context.Request;
+            int port = context.Connection.LocalPort;
+            string body = await new StreamReader(req.Body).ReadToEndAsync();
+            var form = System.Web.HttpUtility.ParseQueryString(body);
+            string answer = req.Path.Value switch
+            {
+                "/api/getAnalyticsGroups/" => XmlManagedMsg.XMLEncoder.encode(new DataContract.AnalyticsGroupResp { analyticsGroups = new List<DataContract.AnalyticsGroup>
+                    {
+                        new DataContract.AnalyticsGroup { clientGroupName = "fla FINANCE", sizeInBytes = port == 5184 ? 1000 : 500, lastAnalyticsTime = 1767312000 + port },
+                        new DataContract.AnalyticsGroup { clientGroupName = "FLA Legal", sizeInBytes = 7 }
+                    } }),
+                "/api/doWebSearch" => XmlManagedMsg.XMLEncoder.encode(port == 5184 ? Remote("qA", 5, 5000, ("2001", 3, 3000), ("2101", 2, 2000)) : Remote("qB", 1, 100, ("2201", 1, 100))),
+                "/waengine2001/updateHandler/track" => "stored " + body,
+                "/waengine2001/queryHandler/visits" => "report " + req.Query["_json"] + " " + req.Query["datatable"],
+                "/CvContentPreviewGenApp" => "up",
+                "/CvContentPreviewGenApp/rest/messagequeue/validateRegex" => new JArray(Regex.Matches(form["inputText"], form["regularExp"]).Select(m => m.Value)).ToString(),
+                "/CvContentPreviewGenApp/messagequeue/DoAnalysis" => "analyzed " + JObject.Parse(req.Query["CEConfigParams"])["inputText"],
+                _ => null
+            };
+            context.Response.StatusCode = answer == null ? 404 : 200;
+            await context.Response.WriteAsync(answer ?? string.Empty);
+        }
+
+        private static CVSearchResp Remote(string queryId, long hits, long size, params (string name, long count, double sum)[] clients)
+        {
+            return new CVSearchResp
+            {
+                queryId = queryId,
+                proccessingInfo = new GProcessingInfo { totalHits = hits, totalSize = size },
+                facetResults = new FacetResults { statsResult = new List<StatsInfo> { new StatsInfo
+                {
+                    statsField = "SIZE_KB_ROUND",
+                    statistics = new Stats { count = hits, sum = size },
+                    statsGroup = new List<StatsGroup> { new StatsGroup { groupName = "CLIENTID", groupItem = clients.Select(c => new GroupItem { groupItemName = c.name, statistics = new Stats { count = c.count, sum = c.sum } }).ToList() } },
+                    dateParameter = new List<StatsDateParameter> { new StatsDateParameter { displayName = "2026", startUnixDate = 1767225600, statistics = new Stats { count = hits, sum = size } } }
+                } } }
+            };
+        }
+
+        public void Dispose()
+        {
+            app.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+
+    [Collection("host")]
+    public class DM2AnalyticsTests : IClassFixture<RemoteServers>
+    {
+        private const string Analyst = "QSDK analyst2001-token";
+        private const string Site = "2001aaaa-0000-0000-0000-000000002001";
+        private readonly HostFixture host;
+
+        public DM2AnalyticsTests(HostFixture host)
+        {
+            this.host = host;
+        }
+
+        private async Task<JToken> Call(string path, string body = null, string token = Analyst)
+        {
+            HttpResponseMessage response = body == null ? await host.Get("/DM2MessagesHandler/" + path, token) : await host.Post("/DM2MessagesHandler/" + path, body, token);
+            string text = await response.Content.ReadAsStringAsync();
+            return text.Length == 0 ? null : text.StartsWith('{') || text.StartsWith('[') ? JToken.Parse(text) : new JValue(text);
+        }
+
+        private async Task<JToken> Form(string path, string form)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "/DM2MessagesHandler/" + path) { Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded") };
+            request.Headers.Add("Authtoken", Analyst);
+            return JToken.Parse(await (await host.Client.SendAsync(request)).Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task DM2_17_AnalyticsGroupsCarryTheIndexedSizeOfTheirClients()
+        {
+            JToken groups = await Call("GetAnalyticsGroups?siteMode=0&analyticsReqType=1&clientGrpId=2001");
+            JToken finance = groups["analyticsGroups"].Single();
+            Assert.Equal(1792, (long)finance["sizeInBytes"]);
+            Assert.Equal(new long[] { 1536, 256 }, finance["analyticsClients"].Select(c => (long)c["sizeInBytes"]));
+            Assert.Equal(1536, (long)(await Call("GetAnalyticsClients?siteMode=0&clientId=2001"))["analyticsGroups"][0]["analyticsClients"][0]["sizeInBytes"]);
+            Assert.Equal(3013, (int)(await Call("GetAnalyticsClients?siteMode=0&clientId=2003"))["err"]["errorCode"]);
+            JToken cache = await HostFixture.Json(await host.Get("/CacheUtilHandler/GetWebServerCacheInfo"));
+            Assert.Contains(cache.Children<JProperty>(), e => e.Name.StartsWith("FLA_CLIENT_STATS_20012001"));
+        }
+
+        [Fact]
+        public async Task DM2_17_MultiCommCellGroupsAddTheRemoteSizesOfListedGroups()
+        {
+            JToken groups = await Call("GetAnalyticsGroupsMultiCS?analyticsReqType=3");
+            JToken finance = groups["analyticsGroups"].Single();
+            Assert.Equal("FLA Finance", (string)finance["clientGroupName"]);
+            Assert.Equal(4096 + 1000 + 500, (long)finance["sizeInBytes"]);
+            Assert.Equal(1767312000 + 5186, (long)finance["lastAnalyticsTime"]);
+        }
+
+        [Fact]
+        public async Task DM2_17_FLAAggregatesMergeTheStatisticsOfAllCommCells()
+        {
+            string req = "{\"advSearchGrp\":{\"commonFilter\":[{\"filter\":{\"filters\":[{\"field\":\"CLIENTID\",\"fieldValues\":{\"values\":[\"2001\",\"2002\"]}}]}}]},"
+                + "\"facetRequests\":{\"statsRequest\":[{\"statsField\":\"SIZE_KB_ROUND\",\"statsGroup\":[{\"groupName\":\"CLIENTID\"}]}]}}";
+            JToken resp = await Call("GetFLAAggregates", req);
+            JToken stats = resp["facetResults"]["statsResult"].Single();
+            Assert.Equal(9, (long)resp["proccessingInfo"]["totalHits"]);
+            Assert.Equal(6892.0, (double)stats["statistics"]["sum"]);
+            Dictionary<string, double> clients = stats["statsGroup"].Single()["groupItem"].ToDictionary(i => (string)i["groupItemName"], i => (double)i["statistics"]["sum"]);
+            Assert.Equal(new Dictionary<string, double> { ["2001"] = 4536, ["2002"] = 256, ["2101"] = 2000, ["2201"] = 100 }, clients);
+            Assert.Equal(5100.0, (double)stats["dateParameter"].Single()["statistics"]["sum"]);
+        }
+
+        [Fact]
+        public async Task DM2_17_ApplicationsEnginesAndRolesAsNamed()
+        {
+            Assert.Equal(new[] { "File Analytics" }, (await Call("GetAnalyticsApplication"))["applications"].Select(a => (string)a["appName"]));
+            Assert.Equal(2, (await Call("GetAnalyticsApplication", token: HostFixture.AdminToken))["applications"].Count());
+            Assert.Equal("waengine2001", (string)(await Call("GetAnalyticsEngineByType?type=webanalytics"))["errLogMessage"]);
+            Assert.Equal(12010, (int)(await Call("GetAnalyticsEngineByType?type=Reports"))["errorCode"]);
+            Assert.Equal(0, (int)(await Call("configureAnalyticsRole?clientID=2003&indexPath=/var/index&roleType=2&memory=4096"))["errorCode"]);
+            Assert.Equal(4096, (int)CommServe.Store.Rows("analyticsengines").Single(e => (int)e["clientId"] == 2003)["memory"]);
+            Assert.Equal(12009, (int)(await Call("configureAnalyticsRole?clientID=2999&indexPath=/var/index&roleType=2&memory=1"))["errorCode"]);
+        }
+
+        [Fact]
+        public async Task DM2_18_SitesAreRegisteredViewedAndDeleted()
+        {
+            JToken added = await Call("RegisterWASite", "{\"userID\":2001,\"siteUrl\":\"http://shop.test.local\",\"siteName\":\"Shop\",\"engineClientId\":2001}");
+            string guid = (string)added["errLogMessage"];
+            Assert.Equal(12001, (int)(await Call("RegisterWASite", "{\"userID\":2001,\"siteUrl\":\"http://SHOP.test.local\"}"))["errorCode"]);
+            Assert.Equal(0, (int)(await Call("UpdateRegisteredWASite", "{\"userID\":2001,\"siteGUID\":\"" + guid + "\",\"siteTitle\":\"Web shop\",\"domains\":[\"shop.test.local\"]}"))["errorCode"]);
+            Assert.Equal(12002, (int)(await Call("UpdateRegisteredWASite", "{\"userID\":2002,\"siteGUID\":\"" + guid + "\"}"))["errorCode"]);
+            Assert.Equal(0, (int)(await Call("addWAViewOnlyUser", "{\"siteGUID\":\"" + guid + "\",\"email\":\"viewer2001@test.local\"}"))["errorCode"]);
+            Assert.Equal(12003, (int)(await Call("addWAViewOnlyUser", "{\"siteGUID\":\"" + guid + "\",\"email\":\"x@test.local\"}", HostFixture.AdminToken))["errorCode"]);
+            Assert.Equal(new[] { "viewer2001@test.local" }, (await Call("GetWAViewOnlyUser?GUID=" + guid))["viewOnlyUsers"].Values<string>());
+            Assert.Equal("Web shop", (string)(await Call($"GetWASiteTitle?guid={guid}&email=viewer2001@test.local&userID=0"))["siteTitle"]);
+            Assert.Null(await Call($"GetWASiteTitle?guid={guid}&email=other@test.local&userID=0"));
+            Assert.Equal(new[] { "shop.test.local" }, (await Call("GetWADomains?guid=" + guid))["domains"].Values<string>());
+            Assert.Equal("http://shop.test.local", (string)(await Call("GetWASiteData?guid=" + guid))["siteUrl"]);
+            Assert.Equal(2, (await Call("GetWASites?email=viewer2001@test.local&userID=0"))["sites"].Count());
+            Assert.Equal(12008, (int)(await Call("DeleteWAView", "{\"siteGUID\":\"" + guid + "\"}"))["errorCode"]);
+            Assert.Equal(0, (int)(await Call("DeleteWAView", "{\"siteGUID\":\"" + guid + "\",\"email\":\"viewer2001@test.local\"}"))["errorCode"]);
+            Assert.Equal(12005, (int)(await Call("DeleteWASite", "{\"userID\":2002,\"siteGUID\":\"" + guid + "\"}"))["errorCode"]);
+            Assert.Equal(0, (int)(await Call("DeleteWASite", "{\"userID\":2001,\"siteGUID\":\"" + guid + "\"}"))["errorCode"]);
+            Assert.Null(await Call("GetWASiteData?guid=" + guid));
+        }
+
+        [Fact]
+        public async Task DM2_18_SiteDataAndReportQueriesGoToTheAnalyticsEngine()
+        {
+            Assert.Equal("stored {\"page\":\"/home\"}", (string)(await Form("addWAData", "id=" + Site + "&methodName=track&data=%7B%22page%22%3A%22%2Fhome%22%7D"))["errLogMessage"]);
+            Assert.Equal("report {\"days\":7} daily", (string)(await Form("GetWAReports", "id=" + Site + "&methodName=visits&dataTable=daily&data=%7B%22days%22%3A7%7D"))["errLogMessage"]);
+            Assert.Equal(404, (int)(await Form("GetWAReports", "id=" + Site + "&methodName=unknown&data=1"))["errorCode"]);
+        }
+
+        [Fact]
+        public async Task DM2_19_AnalyzerCallsReachTheAnalyzerAndReturnItsAnswer()
+        {
+            Assert.Equal("http://127.0.0.1:5187", (string)(await Call("getContentAnalyzerCloud"))["contentAnalyzerList"].Single()["caUrl"]);
+            Assert.Equal("invoice", (string)(await Call("GetEntityExtractorInfo?strReq=invoice number"))["entityKey"]);
+            JToken matches = await Call("ValidateRegularExpression", "{\"nameValues\":[{\"name\":\"inputText\",\"value\":\"INV-1234 and INV-99 and INV-5678\"},{\"name\":\"regularExp\",\"value\":\"INV-\\\\d{4}\"}]}");
+            Assert.Equal(new[] { "INV-1234", "INV-5678" }, matches.Values<string>());
+            Assert.Contains(CommServe.Store.Rows("tppms"), t => (int)t["caClientId"] == 2003 && (int)t["port"] == 5187);
+            Assert.Equal(1003, (int)(await Call("ValidateRegularExpression", "{\"nameValues\":[{\"name\":\"inputText\",\"value\":\"x\"}]}"))["errorCode"]);
+            Assert.Equal("analyzed INV-1", (string)(await Call("InvokeDoAnalysis", "{\"inputText\":\"INV-1\"}"))["errorMessage"]);
+        }
+    }
+}
