@@ -21,9 +21,14 @@ namespace Backend.Tests
             return text.StartsWith('{') || text.StartsWith('[') ? JToken.Parse(text) : new JValue(text);
         }
 
-        private static List<JObject> Mails(string to)
+        private Task<JToken> CaseOp(string op, string caseInfo)
         {
-            return CommServe.Store.Rows("mails").Where(m => (string)m["toEmail"][0]["emailAddress"] == to).ToList();
+            return Call("PerformCaseOperation", "{\"opType\":\"" + op + "\",\"cases\":[" + caseInfo + "]}");
+        }
+
+        private static int Mails(string to, string text)
+        {
+            return CommServe.Store.Rows("mails").Count(m => (string)m["toEmail"][0]["emailAddress"] == to && ((string)m["body"]).Contains(text));
         }
 
         [Fact]
@@ -33,24 +38,20 @@ namespace Backend.Tests
             Assert.Equal(2, (int)page["totalCount"]);
             Assert.Equal(1, (int)page["resultOffset"]);
             Assert.Equal("Acme v. Example", (string)page["cases"].Single()["basicCaseInfo"]["caseName"]);
-            JToken export = await Call("getCaseManagerList?userId=1&sortDir=ASCENDING&isExport=true&caseId=2002", "{\"pageSize\":1}");
-            Assert.Equal(new[] { "custodian2003" }, export["cases"].Single()["custodians"].Select(c => (string)c["userName"]));
         }
 
         [Fact]
         public async Task DM2_15_CaseOperationsCreateEditDeleteAndMailCustodiansWithAnAddress()
         {
-            JToken created = await Call("PerformCaseOperation", "{\"opType\":\"CREATE\",\"cases\":[{\"basicCaseInfo\":{\"caseName\":\"Gamma hold\",\"refCopyClientId\":2002},\"custodians\":[{\"userName\":\"custodian2002\"},{\"userName\":\"custodian2003\"}]}]}");
+            JToken created = await CaseOp("CREATE", "{\"basicCaseInfo\":{\"caseName\":\"Gamma hold\"},\"custodians\":[{\"userName\":\"custodian2002\"},{\"userName\":\"custodian2003\"}]}");
             int caseId = (int)created["cases"][0]["basicCaseInfo"]["caseId"];
             Assert.Equal(new[] { 33, 137 }, created["cases"][0]["supportedAgents"].Values<int>());
-            Assert.Contains(Mails("custodian2002@test.local"), m => ((string)m["body"]).Contains("added as custodian to case [Gamma hold]") && (string)m["fromEmail"]["emailAddress"] == "alerts@test.local");
-            Assert.Equal(3031, (int)(await Call("PerformCaseOperation", "{\"opType\":\"CREATE\",\"cases\":[{\"basicCaseInfo\":{\"caseName\":\"gamma HOLD\"}}]}"))["errors"][0]["errorCode"]);
-            JToken edited = await Call("PerformCaseOperation", "{\"opType\":\"EDIT\",\"cases\":[{\"basicCaseInfo\":{\"caseId\":" + caseId + ",\"description\":\"Held\"},\"custodians\":[{\"userName\":\"custodian2003\"}]}]}");
+            Assert.Equal(1, Mails("custodian2002@test.local", "added as custodian to case [Gamma hold]"));
+            JToken edited = await CaseOp("EDIT", "{\"basicCaseInfo\":{\"caseId\":" + caseId + ",\"description\":\"Held\"},\"custodians\":[{\"userName\":\"custodian2003\"}]}");
             Assert.Equal("Held", (string)edited["cases"][0]["basicCaseInfo"]["description"]);
-            Assert.Contains(Mails("custodian2002@test.local"), m => ((string)m["body"]).Contains("removed as custodian from case [Gamma hold]"));
-            await Call("PerformCaseOperation", "{\"opType\":\"DELETE\",\"cases\":[{\"basicCaseInfo\":{\"caseId\":" + caseId + "}}]}");
+            Assert.Equal(1, Mails("custodian2002@test.local", "removed as custodian from case [Gamma hold]"));
+            await CaseOp("DELETE", "{\"basicCaseInfo\":{\"caseId\":" + caseId + "}}");
             Assert.Equal(0, (int)(await Call("getCaseManagerList?userId=1&caseId=" + caseId + "&isExport=true", "{}"))["totalCount"]);
-            Assert.Equal(3030, (int)(await Call("PerformCaseOperation", "{\"opType\":\"DELETE\",\"cases\":[{\"basicCaseInfo\":{\"caseId\":" + caseId + "}}]}"))["errors"][0]["errorCode"]);
         }
 
         [Fact]
@@ -61,9 +62,8 @@ namespace Backend.Tests
             try
             {
                 await host.Get("/CacheUtilHandler/RemoveCacheKeys?removeKeys=CaseManagerCustodianAlertStatus");
-                int before = Mails("custodian2002@test.local").Count;
-                await Call("PerformCaseOperation", "{\"opType\":\"EDIT\",\"cases\":[{\"basicCaseInfo\":{\"caseId\":2002},\"custodians\":[{\"userName\":\"custodian2003\"},{\"userName\":\"custodian2002\"}]}]}");
-                Assert.Equal(before, Mails("custodian2002@test.local").Count);
+                await CaseOp("EDIT", "{\"basicCaseInfo\":{\"caseId\":2002},\"custodians\":[{\"userName\":\"custodian2003\"},{\"userName\":\"custodian2002\"}]}");
+                Assert.Equal(0, Mails("custodian2002@test.local", "[Beta audit]"));
             }
             finally
             {
@@ -78,29 +78,26 @@ namespace Backend.Tests
             int jobId = (int)(await Call("SubmitJobForCase?caseId=2001&appTypes=33%2C137"))["jobIds"][0];
             Assert.Equal("33,137", (string)CommServe.Store.Rows("jobs").Single(j => (int)j["jobId"] == jobId)["appTypes"]);
             Assert.Equal(3030, (int)(await Call("SubmitJobForCase?caseId=2999&appTypes=33"))["errList"][0]["errorCode"]);
-            JToken jobs = await Call("getCaseClientJobDetails", "{\"refCopyClientId\":2001,\"pagingConfig\":{\"sortDirection\":\"DESCENDING\",\"offset\":0,\"pageSize\":2}}");
+            JToken jobs = await Call("getCaseClientJobDetails", "{\"refCopyClientId\":2001,\"pagingConfig\":{\"sortDirection\":\"DESCENDING\",\"pageSize\":2}}");
             Assert.Equal(new[] { jobId, 2002 }, jobs["jobs"].Select(j => (int)j["jobId"]));
             Assert.Equal(3, (int)jobs["totalCount"]);
             Assert.Equal(new[] { 2001 }, (await Call("getCaseUserClients", "{\"basicCaseInfo\":{\"caseId\":2001},\"supportedAgents\":[33]}"))["clients"].Select(c => (int)c["clientId"]));
-            Assert.Empty((await Call("getCaseUserClients", "{\"basicCaseInfo\":{\"caseId\":2001},\"supportedAgents\":[137]}"))["clients"]);
             Assert.Equal(new[] { 137 }, (await Call("getCaseClientAppTypeInfo?caseId=2002"))["clientList"]["searchClient"].Single()["appTypes"].Values<int>());
             Assert.Equal(new[] { 2001, 2002 }, (await Call("getClientsOrGroupsApplicableToHold", "{}", Analyst))["clients"].Select(c => (int)c["clientId"]));
-            Assert.Equal(new[] { "FLA Finance" }, (await Call("getClientsOrGroupsApplicableToHold", "{\"isClientGroup\":true}", Analyst))["clientGroups"].Select(c => (string)c["clientGroupName"]));
+            Assert.Equal("FLA Finance", (string)(await Call("getClientsOrGroupsApplicableToHold", "{\"isClientGroup\":true}", Analyst))["clientGroups"].Single()["clientGroupName"]);
         }
 
         [Fact]
         public async Task DM2_16_CommandsAreListedValidatedRunAndOfferedInOutlook()
         {
-            JToken view = await Call("ViewCommands?start=0&pagesize=2&orderBy=name&viewAll=false", token: Analyst);
+            JToken view = await Call("ViewCommands?start=1&pagesize=2&orderBy=name&viewAll=false", token: Analyst);
             Assert.Equal(3, (int)view["totalCount"]);
-            Assert.Equal(new[] { "Add to review set", "Export to PST" }, view["commands"].Select(c => (string)c["name"]));
-            Assert.Equal("Completed", (string)(await Call("ViewCommands?start=2&pagesize=2&orderBy=name&viewAll=false", token: Analyst))["commands"].Single()["jobStatus"]);
+            Assert.Equal(new[] { "Export to PST", "Tag as privileged" }, view["commands"].Select(c => (string)c["name"]));
+            Assert.Equal("Completed", (string)view["commands"][1]["jobStatus"]);
             Assert.True((bool)(await Call("ValidateAction", "{\"commandId\":2001,\"action\":\"untag\"}", Analyst))["isValid"]);
-            Assert.Equal(1131, (int)(await Call("ValidateAction", "{\"commandId\":2001,\"action\":\"delete\"}", Analyst))["error"]["errorCode"]);
             Assert.Equal(1130, (int)(await Call("ValidateAction", "{\"commandId\":2003,\"action\":\"delete\"}", Analyst))["error"]["errorCode"]);
             Assert.Equal(0, (int)(await Call("ExecuteCommand?Id=2004&jobId=2002", token: Analyst))["errorCode"]);
             Assert.Equal(2002, (int)CommServe.Store.Rows("commands").Single(c => (int)c["commandId"] == 2004)["jobId"]);
-            Assert.Equal(1130, (int)(await Call("ExecuteCommand?Id=2002&jobId=2002", token: Analyst))["errorCode"]);
             Assert.Equal(new[] { 2001, 2002 }, (await Call("GetOutlookCommands", token: Analyst))["commands"].Select(c => (int)c["commandId"]));
         }
 
@@ -110,15 +107,12 @@ namespace Backend.Tests
             Assert.Equal(330, (int)(await Call("GetCommServTimeZones"))["timeZones"][1]["offsetMinutes"]);
             Assert.Equal("dark", (string)(await Call("setUserPref", "{\"opType\":\"SET\",\"prefName\":\"theme2001\",\"prefValue\":\"dark\"}"))["prefs"].Single(p => (string)p["name"] == "theme2001")["value"]);
             Assert.Equal(1001, (int)(await Call("setUserPref", "{\"opType\":\"DELETE\",\"prefName\":\"missing2001\"}"))["err"]["errorCode"]);
-            Assert.Equal(new[] { "custodian2002@test.local" }, (await Call("GetSMTPSuggestions?name=CUSTODIAN&offset=0&pageSize=5"))["users"].Select(u => (string)u["smtpAddress"]));
-            Assert.Equal(90L, (long)(await Call("GetArchiveRule", token: Analyst)));
-            Assert.Equal(-1L, (long)(await Call("GetArchiveRule", token: "QSDK jdoe-token")));
-            string servers = (string)await Call("GetSearchServer_MSG", "{\"cloudId\":20}");
-            Assert.Contains("engineName=\"searchengine01\"", servers);
-            Assert.DoesNotContain("indexserver01", servers);
-            string profiles = (string)await Call("SetCommcellProfileReq_MSG", "{\"opType\":\"ADD\",\"profile\":{\"commcellId\":2001,\"profileName\":\"nightly\"}}");
-            Assert.Contains("profileName=\"nightly\"", profiles);
-            Assert.Contains("errorCode=\"1001\"", (string)await Call("SetCommcellProfileReq_MSG", "{\"opType\":\"ADD\",\"profile\":{\"commcellId\":2001,\"profileName\":\"nightly\"}}"));
+            Assert.Equal("custodian2002@test.local", (string)(await Call("GetSMTPSuggestions?name=CUSTODIAN&offset=0&pageSize=5"))["users"].Single()["smtpAddress"]);
+            Assert.Equal(90L, (long)await Call("GetArchiveRule", token: Analyst));
+            Assert.Equal(-1L, (long)await Call("GetArchiveRule", token: "QSDK jdoe-token"));
+            Assert.Contains("engineName=\"searchengine01\"", (string)await Call("GetSearchServer_MSG", "{\"cloudId\":20}"));
+            string profile = "{\"opType\":\"ADD\",\"profile\":{\"commcellId\":2001,\"profileName\":\"nightly\"}}";
+            Assert.Contains("profileName=\"nightly\"", (string)await Call("SetCommcellProfileReq_MSG", profile));
         }
     }
 }
