@@ -12,7 +12,7 @@ namespace DM2WebDB
     {
         public string getCaseNamesForReviewSet(string containerGuid)
         {
-            throw new NotImplementedException();
+            return string.Join(",", CommServe.Store.Rows("cases").Where(c => c["reviewSets"]?.Values<string>().Contains(containerGuid) ?? false).Select(c => (string)c["caseName"]));
         }
 
         public DM2ContentIndexingMsg.CaseJobResponse getCaseJobDetails(int refCopyClientId, DM2ContentIndexingMsg.PagingConfig pagingConfig)
@@ -60,12 +60,13 @@ namespace DM2WebDB
     {
         public DM2ContentIndexingDataContract.Container GetContainer(int containerId, string containerGuid)
         {
-            throw new NotImplementedException();
+            return global::com.pelvevel.biz.container.ContainerStore.ToContainer(global::com.pelvevel.biz.container.ContainerStore.Find(containerId, containerGuid));
         }
 
         public DM2ContentIndexingDataContract.Container GetTagSet(int tagId)
         {
-            throw new NotImplementedException();
+            int? tagSetId = (int?)CommServe.Store.Rows("tags").FirstOrDefault(t => (int?)t["tagId"] == tagId)?["tagSetId"];
+            return GetContainer(tagSetId ?? -1, null);
         }
     }
 
@@ -94,17 +95,17 @@ namespace DM2WebDB
 
     public partial class dmPreviewEngine
     {
+        /// <summary>Opens the route from the owner client to the Content Analyzer's port (a tppms row, once); 1 when the route is there.</summary>
         public int SetupCATppmPort(int ownerClientId, int caClientId, int port)
         {
-            lock (Store.Sync)
+            lock (CommServe.Store.Sync)
             {
-                if (Store.Table("tppms").Any(t => (int)t["ownerClientId"] == ownerClientId && (int)t["caClientId"] == caClientId && (int)t["port"] == port))
+                if (!CommServe.Store.Table("tppms").Exists(r => (int)r["ownerClientId"] == ownerClientId && (int)r["caClientId"] == caClientId && (int)r["port"] == port))
                 {
-                    return 0;
+                    CommServe.Store.Insert("tppms", new Newtonsoft.Json.Linq.JObject { ["ownerClientId"] = ownerClientId, ["caClientId"] = caClientId, ["port"] = port });
                 }
-                Store.Table("tppms").Add(new JObject { ["ownerClientId"] = ownerClientId, ["caClientId"] = caClientId, ["port"] = port });
-                return 1;
             }
+            return 1;
         }
     }
 
@@ -112,7 +113,8 @@ namespace DM2WebDB
     {
         public enum DMQueryAttributes
         {
-            RECENT_SEARCHES
+            RECENT_SEARCHES,
+            noAttributes
         }
 
         public enum Columns
@@ -121,7 +123,9 @@ namespace DM2WebDB
             QUERY_XML,
             QUERY_ID,
             QUERY_TOT_HITS,
-            EXEC_TIME
+            EXEC_TIME,
+            QueryName,
+            QueryXml
         }
 
         public static dmInterface.IdmQuery instance()
@@ -131,16 +135,21 @@ namespace DM2WebDB
 
         public DataTable Select(string userGuid, DMQueryAttributes opt, string containerGUID, int startIndex, int pageSize, out int totalRows)
         {
-            throw new NotImplementedException();
+            return RecentSearches(userGuid, containerGUID, startIndex, pageSize, out totalRows);
         }
     }
 
     public enum EDMDownloadFileType : int
     {
+        CSV = 1,
+        JSON = 2
     }
 
     public enum EDMJobState : int
     {
+        Running = 1,
+        Completed = 2,
+        Failed = 3
     }
 }
 

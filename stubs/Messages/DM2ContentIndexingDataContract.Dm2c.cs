@@ -25,9 +25,8 @@ namespace DM2ContentIndexingDataContract
 
     public partial class CEConfigParam
     {
-        public string contentId;
         public string inputText;
-        public List<int> entityIds;
+        public List<DM2ContentIndexingMsg.EntityDetailsResp> entities;
     }
 
     public partial class AnalyticsApplicationsResponse

@@ -1,9 +1,8 @@
-// Stand-in for the other servers a run reaches: a remote CommCell's web console (api/getAnalyticsGroups, api/doWebSearch), the web-analytics engine and the content analyzer, each answering from this program's own data file.
+// Stand-in for the other servers a run reaches: a remote CommCell's web console (api/getAnalyticsGroups, api/doWebSearch) and the web-analytics engine, answering from this program's own data file.
 #:sdk Microsoft.NET.Sdk.Web
 #:project ../Stubs.csproj
 #:property Nullable=disable
 #:property RunWorkingDirectory=$(MSBuildStartupDirectory)
-using System.Text.RegularExpressions;
 using CommServe;
 using DM2ContentIndexingMsg;
 using Newtonsoft.Json.Linq;
@@ -35,21 +34,6 @@ app.MapPost("/{engine}/updateHandler/{method}", async (HttpContext context, stri
 });
 app.MapGet("/{engine}/queryHandler/{method}", (string engine, string method, string _json, string datatable) =>
     Results.Text(new JObject { ["query"] = _json, ["datatable"] = datatable, ["rows"] = Store.Rows("wadata").Count(r => (string)r["engine"] == engine) }.ToString()));
-
-// The content analyzer: its preview application, regular-expression checks and entity extraction with its `entities` rows.
-app.MapGet("/CvContentPreviewGenApp", () => "up");
-app.MapPost("/CvContentPreviewGenApp/rest/messagequeue/validateRegex", async (HttpContext context) =>
-{
-    IFormCollection form = await context.Request.ReadFormAsync();
-    return Results.Text(new JArray(Regex.Matches(form["inputText"].ToString(), form["regularExp"].ToString()).Select(m => m.Value)).ToString());
-});
-app.MapGet("/CvContentPreviewGenApp/messagequeue/DoAnalysis", (string CEConfigParams) =>
-{
-    JObject param = JObject.Parse(CEConfigParams);
-    List<int> ids = param["entityIds"]?.Values<int>().ToList() ?? new List<int>();
-    return Results.Text(new JObject(Store.Rows("entities").Where(e => ids.Count == 0 || ids.Contains((int)e["entityId"]))
-        .Select(e => new JProperty((string)e["entityKey"], new JArray(Regex.Matches((string)param["inputText"] ?? string.Empty, (string)e["regularExpression"]).Select(m => m.Value))))).ToString());
-});
 
 app.Run();
 

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -7,18 +6,20 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>The other servers the jobs call, on 127.0.0.1: two remote CommCells (5184, 5186), the web-analytics engine (5185), the content analyzer (5187).</summary>
+    /// <summary>The other servers the jobs call, on 127.0.0.1: two remote CommCells (5184, 5186), the web-analytics engine (5185), a Content Analyzer (5187).</summary>
     public sealed class RemoteServers : IDisposable
     {
         private readonly WebApplication app;
+        private readonly WebApplication analyzer = ContentAnalyzer.Listener.Build(new[] { "--urls", "http://127.0.0.1:5187" });
 
         public RemoteServers()
         {
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
-            builder.WebHost.UseUrls("http://127.0.0.1:5184", "http://127.0.0.1:5185", "http://127.0.0.1:5186", "http://127.0.0.1:5187");
+            builder.WebHost.UseUrls("http://127.0.0.1:5184", "http://127.0.0.1:5185", "http://127.0.0.1:5186");
             app = builder.Build();
             app.Run(Answer);
             app.StartAsync().GetAwaiter().GetResult();
+            analyzer.StartAsync().GetAwaiter().GetResult();
         }
 
         private static async Task Answer(HttpContext context)
@@ -26,7 +27,6 @@ namespace Backend.Tests
             HttpRequest req = context.Request;
             int port = context.Connection.LocalPort;
             string body = await new StreamReader(req.Body).ReadToEndAsync();
-            var form = System.Web.HttpUtility.ParseQueryString(body);
             string answer = req.Path.Value switch
             {
                 "/api/getAnalyticsGroups/" => $"<AnalyticsGroupResp><analyticsGroups clientGroupName=\"fla FINANCE\" sizeInBytes=\"{(port == 5184 ? 1000 : 500)}\" lastAnalyticsTime=\"{1767312000 + port}\"/>"
@@ -34,9 +34,6 @@ namespace Backend.Tests
                 "/api/doWebSearch" => port == 5184 ? Remote("qA", 5, 5000, ("2001", 3, 3000), ("2101", 2, 2000)) : Remote("qB", 1, 100, ("2201", 1, 100)),
                 "/waengine2001/updateHandler/track" => "stored " + body,
                 "/waengine2001/queryHandler/visits" => "report " + req.Query["_json"] + " " + req.Query["datatable"],
-                "/CvContentPreviewGenApp" => "up",
-                "/CvContentPreviewGenApp/rest/messagequeue/validateRegex" => new JArray(Regex.Matches(form["inputText"], form["regularExp"]).Select(m => m.Value)).ToString(),
-                "/CvContentPreviewGenApp/messagequeue/DoAnalysis" => "analyzed " + JObject.Parse(req.Query["CEConfigParams"])["inputText"],
                 _ => null
             };
             context.Response.StatusCode = answer == null ? 404 : 200;
@@ -54,6 +51,7 @@ namespace Backend.Tests
         public void Dispose()
         {
             app.StopAsync().GetAwaiter().GetResult();
+            analyzer.StopAsync().GetAwaiter().GetResult();
         }
     }
 
@@ -154,7 +152,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { "INV-1234", "INV-5678" }, matches.Values<string>());
             Assert.Contains(CommServe.Store.Rows("tppms"), t => (int)t["caClientId"] == 2003 && (int)t["port"] == 5187);
             Assert.Equal(1003, (int)(await Call("ValidateRegularExpression", "{\"nameValues\":[{\"name\":\"inputText\",\"value\":\"x\"}]}"))["errorCode"]);
-            Assert.Equal("analyzed INV-1", (string)(await Call("InvokeDoAnalysis", "{\"inputText\":\"INV-1\"}"))["errorMessage"]);
+            JToken found = JToken.Parse((string)(await Call("InvokeDoAnalysis", "{\"inputText\":\"Pay INV-4321\",\"entities\":[{\"entityKey\":\"invoice\",\"regularExpression\":\"INV-\\\\d{4}\"}]}"))["errorMessage"]);
+            Assert.Equal(new[] { "INV-4321" }, found["invoice"].Values<string>());
         }
     }
 }
