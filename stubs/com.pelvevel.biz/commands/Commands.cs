@@ -33,7 +33,7 @@ namespace com.pelvevel.biz.commands
         {
             string orderBy = string.IsNullOrEmpty(req.orderBy) ? "commandId" : req.orderBy;
             List<JObject> rows = Store.Rows("commands").Where(c => req.viewAll || c["userId"] == null || (int)c["userId"] == user?.userId)
-                .OrderBy(c => c[orderBy]?.Type == JTokenType.Integer ? ((long)c[orderBy]).ToString("D19") : (string)c[orderBy], StringComparer.OrdinalIgnoreCase).ToList();
+                .OrderBy(c => IndexServer.Text(IndexServer.Field(c, orderBy)), StringComparer.OrdinalIgnoreCase).ToList();
             List<DM2Command> commands = (req.pagesize > 0 ? rows.Skip(req.start).Take(req.pagesize) : rows.Skip(req.start)).Select(c => c.ToObject<DM2Command>()).ToList();
             foreach (DM2Command command in commands.Where(c => c.jobId > 0))
             {
