@@ -7,7 +7,7 @@ namespace AppMgrCppSharp
     {
         public int handleXMLRequest(uint userId, uint localeId, uint messageType, ref string xml, ref string errMsg, string features)
         {
-            throw new NotImplementedException();
+            return CommServeXml.Handle(userId, messageType, ref xml, ref errMsg);
         }
     }
 
