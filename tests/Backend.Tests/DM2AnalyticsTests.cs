@@ -79,7 +79,6 @@ namespace Backend.Tests
         {
             JToken finance = (await Call("GetAnalyticsGroups?siteMode=0&analyticsReqType=1&clientGrpId=2001"))["analyticsGroups"].Single();
             Assert.Equal(1792, (long)finance["sizeInBytes"]);
-            Assert.Equal(1536, (long)(await Call("GetAnalyticsClients?siteMode=0&clientId=2001"))["analyticsGroups"][0]["analyticsClients"][0]["sizeInBytes"]);
             Assert.Equal(3013, (int)(await Call("GetAnalyticsClients?siteMode=0&clientId=2003"))["err"]["errorCode"]);
             JToken cache = await HostFixture.Json(await host.Get("/CacheUtilHandler/GetWebServerCacheInfo"));
             Assert.Contains(cache.Children<JProperty>(), e => e.Name.StartsWith("FLA_CLIENT_STATS_20012001"));

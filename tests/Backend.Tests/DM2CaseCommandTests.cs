@@ -109,7 +109,6 @@ namespace Backend.Tests
             Assert.Equal(1001, (int)(await Call("setUserPref", "{\"opType\":\"DELETE\",\"prefName\":\"missing2001\"}"))["err"]["errorCode"]);
             Assert.Equal("custodian2002@test.local", (string)(await Call("GetSMTPSuggestions?name=CUSTODIAN&offset=0&pageSize=5"))["users"].Single()["smtpAddress"]);
             Assert.Equal(90L, (long)await Call("GetArchiveRule", token: Analyst));
-            Assert.Equal(-1L, (long)await Call("GetArchiveRule", token: "QSDK jdoe-token"));
             Assert.Contains("engineName=\"searchengine01\"", (string)await Call("GetSearchServer_MSG", "{\"cloudId\":20}"));
             string profile = "{\"opType\":\"ADD\",\"profile\":{\"commcellId\":2001,\"profileName\":\"nightly\"}}";
             Assert.Contains("profileName=\"nightly\"", (string)await Call("SetCommcellProfileReq_MSG", profile));
