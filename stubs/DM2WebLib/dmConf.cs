@@ -5,7 +5,7 @@ using System.Text;
 
 namespace DM2WebLib
 {
-    public static class dmConf
+    public static partial class dmConf
     {
         public static bool GetGenericBoolVal(string name, bool defaultValue)
         {

@@ -34,7 +34,9 @@ namespace GALLANIX.WebServer.Handlers
             get
             {
                 IWebSessionInfoService session = GetService<IWebSessionInfoService>();
-                return session != null && session.GetLoggedInUserInfo(out CvEntitiesMsg.UserEntity user) ? user : null;
+                CvEntitiesMsg.UserEntity user = null;
+                session?.GetLoggedInUserInfo(out user);
+                return user;
             }
         }
 

@@ -4,7 +4,7 @@ using System.Net;
 
 namespace GALLANIX.WebServer.Handlers
 {
-    public class HandlerException : Exception
+    public partial class HandlerException : Exception
     {
         public HttpStatusCode StatusCode { get; private set; }
         public object Body { get; private set; }

@@ -33,7 +33,8 @@ namespace DM2ContentIndexingMsg
 
     public enum DM2EntityType
     {
-        None = 0
+        None = 0,
+        CUSTOM_ENTITY = 40
     }
 
     public enum CIResultType

@@ -18,6 +18,7 @@ namespace GALLANIX.WebServer.Host
         {
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
+            typeof(SeaMessagesHandler),
         };
 
         /// <summary>Public methods that are not web calls.</summary>

@@ -7,7 +7,7 @@ namespace pelvevel.utils
     {
         public static int getDestinationClientID(bool refresh = false)
         {
-            throw new NotImplementedException();
+            return int.TryParse(CommServe.Store.Setting("WebServerClientId"), out int clientId) ? clientId : 0;
         }
     }
 }

@@ -66,6 +66,14 @@ namespace GALLANIX.WebServer.Handlers
         }
 
         /// <summary>
+        /// returns the web console URL of this web server
+        /// </summary>
+        public string getWebConsoleURL()
+        {
+            return DM2WebLib.dmConf.GetWebConsoleURL();
+        }
+
+        /// <summary>
         /// this function handles XML request
         /// </summary>
         /// <param name="function">functionname where this wrapper method is called, for logging purpose</param>

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Primitives;
 
 namespace GALLANIX.WebServer.Services
 {
-    public interface IWebSessionInfoService
+    public partial interface IWebSessionInfoService
     {
         IEnumerable<KeyValuePair<string, StringValues>> Parameters { get; }
         string Token { get; }

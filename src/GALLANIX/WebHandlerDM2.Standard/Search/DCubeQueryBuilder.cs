@@ -25,6 +25,7 @@ using DM2WebLib;
 using pelvevel.biz.pedmbackup;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -249,6 +250,7 @@ namespace GALLANIX.WebServer.Handlers
                     double diff = 0;
                     int gap = 1;
                     long minDiff = lUnique;
+                    string fallBackGroup = null;
 
                     DateTime From = Convert.ToDateTime(maxObj);
                     DateTime To = Convert.ToDateTime(minObj);
@@ -294,6 +296,7 @@ namespace GALLANIX.WebServer.Handlers
                         {
                             gap = count;
                             timeGap = $"+{gap}{timeGroup.ToUpper()}";
+                            fallBackGroup = timeGroup;
                             break;
                         }
 
@@ -301,12 +304,14 @@ namespace GALLANIX.WebServer.Handlers
 
                         if (fallBackCounts != null && fallBackCounts.Count() > 0)
                         {
-                            minDiff = fallBackCounts.Min();
-                            gap = fallBackCounts[fallBackCounts.IndexOf((int)minDiff)];
+                            gap = fallBackCounts.OrderBy(time => Math.Abs(lUnique - Math.Ceiling(diff / time))).First();
+                            minDiff = (long)Math.Abs(lUnique - Math.Ceiling(diff / gap));
 
                             timeGap = $"+{gap}{timeGroup.ToUpper()}";
+                            fallBackGroup = timeGroup;
                         }
                     }
+                    timeGroup = fallBackGroup ?? timeGroup;
                 }
             }
             catch (Exception)

@@ -12,6 +12,9 @@ using DM2MsgC;
 using DM2CISolr;
 using DM2ContentIndexingMsg;
 using DM2EntityMsg;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
+using ExportHandler = com.pelvevel.biz.sea.ExportHandler;
+using dmClient = DM2WebDB.dmClient;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -31,7 +34,7 @@ namespace GALLANIX.WebServer.Handlers
             , bool urlContext
             , string jsonDataStream
             , DCubeSearch.DCubeSearchType searchType
-            , object dataObject
+            , object dataObject = null
             , bool buildQueryOnly = false
             )
         {
@@ -62,7 +65,7 @@ namespace GALLANIX.WebServer.Handlers
                 }
 
                 // Get user session info
-                webSessionInfo.GetLoggedInUserInfo(ref loggedInUserGuid, ref loggedInUserId, ref loggedInUserName);
+                webSessionInfo.GetLoggedInUserInfo(out loggedInUserGuid, out loggedInUserId, out loggedInUserName);
                 int iViewID = 0;
                 int.TryParse(viewId, out iViewID);
 
@@ -81,7 +84,7 @@ namespace GALLANIX.WebServer.Handlers
             catch (Exception ex)
             {
                 status = System.Net.HttpStatusCode.InternalServerError;
-                errObj = pelvevel.biz.common.utils.AddMsgError((int)ManagementAgent.CVErrorCode.CV_BIZ_INTERNAL_ERROR, ex.Message, functionName);
+                errObj = com.pelvevel.biz.common.utils.AddMsgError((int)ManagementAgent.CVErrorCode.CV_BIZ_INTERNAL_ERROR, ex.Message, functionName);
                 Logger.Level2(ex);
             }
 
@@ -114,7 +117,7 @@ namespace GALLANIX.WebServer.Handlers
             , int handlerId
             , DCubeSearch.DCubeSearchType searchType
             , string jsonData
-            , object dataObject
+            , object dataObject = null
             )
         {
             Error errObj = null;
@@ -127,7 +130,7 @@ namespace GALLANIX.WebServer.Handlers
             }
             catch (Exception ex)
             {
-                errObj = pelvevel.biz.common.utils.AddMsgError((int)ManagementAgent.CVErrorCode.CV_BIZ_INTERNAL_ERROR, ex.Message, functionName);
+                errObj = com.pelvevel.biz.common.utils.AddMsgError((int)ManagementAgent.CVErrorCode.CV_BIZ_INTERNAL_ERROR, ex.Message, functionName);
                 Logger.Level2(ex);
             }
 
@@ -141,7 +144,7 @@ namespace GALLANIX.WebServer.Handlers
             , string solrUrl
             , string coreName
             , string jsonData
-            , object dataObject
+            , object dataObject = null
             )
         {
             Error errObj = null;
@@ -154,7 +157,7 @@ namespace GALLANIX.WebServer.Handlers
             }
             catch (Exception ex)
             {
-                errObj = pelvevel.biz.common.utils.AddMsgError((int)ManagementAgent.CVErrorCode.CV_BIZ_INTERNAL_ERROR, ex.Message, functionName);
+                errObj = com.pelvevel.biz.common.utils.AddMsgError((int)ManagementAgent.CVErrorCode.CV_BIZ_INTERNAL_ERROR, ex.Message, functionName);
                 Logger.Level2(ex);
             }
 
@@ -194,7 +197,7 @@ namespace GALLANIX.WebServer.Handlers
             string handler,
             int dsTypeId,
             bool applyExtendedFileSecurityFilter,
-            bool isVirtualServerData,
+            bool isVirtualServerData = false,
             bool reportsSearch = false)
         {
             entityId = entityId == null ? string.Empty : entityId.Trim();

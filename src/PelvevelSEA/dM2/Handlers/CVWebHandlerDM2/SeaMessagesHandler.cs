@@ -10,7 +10,7 @@ using GALLANIX.WebServer.Services;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.ExportHandler;
-using com.pelvevel.biz.sea.DCubeSearch;
+using static com.pelvevel.biz.sea.DCubeSearch;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using com.pelvevel.biz.search;
 using com.pelvevel.biz.http;
@@ -25,6 +25,10 @@ using System.Text.RegularExpressions;
 using GALLANIX.WebServer.Handlers.Edge.Helpers;
 using DM2Audit.DM2AuditMsg;
 using static com.pelvevel.biz.common.utils;
+using Error = DM2ContentIndexingMsg.Error;
+using GenericResp = DM2ContentIndexingMsg.GenericResp;
+using DM2EntityType = DM2ContentIndexingMsg.DM2EntityType;
+using ContentAnalyzer = DM2ContentIndexingDataContract.ContentAnalyzer;
 
 
 namespace GALLANIX.WebServer.Handlers.DM2
@@ -145,7 +149,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             var info = commonImpl.BuildDynamicEntityInfo(entityType, entityId, handler, dsTypeId, applyExtendedFileSecurityFilter);
             info.tags = validateTags(tagids);
 
-            DcubeSearchResp dcubeResp = commonImpl.CommonSearchImpl("TagOperation", string.Empty, string.Empty, true, jsonData, DCubeSearchType.DynamicFederated, info, useCNInfo: true);
+            DcubeSearchResp dcubeResp = commonImpl.CommonSearchImpl("TagOperation", string.Empty, string.Empty, true, jsonData, DCubeSearchType.DynamicFederated, info);
 
             if (dcubeResp.Statuscode == HttpStatusCode.OK)
             {
@@ -1612,7 +1616,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 int datasourceId = 0;
 
-                string query = GetQueryParameters().ToString();
+                string query = (webSessionInfo.QueryString ?? string.Empty).TrimStart('?');
                 Int32.TryParse(datasourceIdStr, out datasourceId);
 
                 error = new DatasourceHandler().PerformLukeHandler(LoggedInUserId, datasourceId, query, out responseActual);
@@ -2104,6 +2108,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     return dCubeResp.Response;
                 }
                 throw new HandlerException(HttpStatusCode.BadRequest, "Invalid request.");
+            }
+            catch (HandlerException)
+            {
+                throw;
             }
             catch (Exception ex)
             {

@@ -1,0 +1,65 @@
+// Stand-in for the data-cube configuration tables of the CommServe: data sources, handlers, their permissions and analytics engines in the store.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommServe;
+using DM2ContentIndexingMsg;
+using Newtonsoft.Json.Linq;
+
+namespace com.pelvevel.biz.sea
+{
+    internal static partial class SeaStore
+    {
+        public const int BadInput = 10551;
+        public const int NotFound = 10552;
+        public const int Forbidden = 10553;
+
+        /// <summary>The document field that holds each entity type, and the field of data-source and subclient rows that names it.</summary>
+        public static readonly Dictionary<CVEntityType, string> EntityFields = new Dictionary<CVEntityType, string>
+        {
+            { CVEntityType.CLIENT, "ClientId" }, { CVEntityType.SUBCLIENT, "ApplicationId" }, { CVEntityType.CLIENTGROUP, "ClientGroupId" },
+            { CVEntityType.PROJECT, "ProjectId" }, { CVEntityType.DATASOURCE, "SourceId" }
+        };
+
+        public static readonly Dictionary<CVEntityType, string> RowFields = new Dictionary<CVEntityType, string>
+        {
+            { CVEntityType.CLIENT, "clientId" }, { CVEntityType.SUBCLIENT, "subclientId" }, { CVEntityType.CLIENTGROUP, "clientGroupId" },
+            { CVEntityType.PROJECT, "projectId" }, { CVEntityType.DATASOURCE, "datasourceId" }
+        };
+
+        public static bool IsAll(string ids)
+        {
+            return ids == "*" || string.Equals(ids, "all", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static List<JObject> Rows(string table, string idField, int id)
+        {
+            return Store.Rows(table).Where(r => (int?)r[idField] == id).ToList();
+        }
+
+        /// <summary>A search handler by id, or else by name among the handlers of data sources the user may use.</summary>
+        public static JObject Handler(int handlerId, string name, int userId)
+        {
+            if (handlerId > 0)
+            {
+                return Rows("handlers", "handlerId", handlerId).FirstOrDefault();
+            }
+            return Store.Rows("handlers").Where(h => string.Equals((string)h["handlerName"], name, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(h => Rows("datasources", "datasourceId", (int?)h["datasourceId"] ?? 0).Any(d => CanUse(userId, d))).FirstOrDefault();
+        }
+
+        /// <summary>The owner of a data source, or a user holding a permission on it (himself or through a group), may use it.</summary>
+        public static bool CanUse(int userId, JObject datasource)
+        {
+            int id = (int?)datasource?["datasourceId"] ?? 0;
+            return datasource != null && userId > 0 && ((int?)datasource["ownerId"] == userId
+                || DM2WebDB.UserDirectory.PermissionsOf(userId, CVEntityType.DATASOURCE.ToString(), (int)CVEntityType.DATASOURCE, id).Count > 0);
+        }
+
+        public static List<CIServer> Servers(IEnumerable<int> cloudIds)
+        {
+            List<int> clouds = cloudIds.Distinct().ToList();
+            return Store.Rows("ciservers").Where(s => clouds.Contains((int?)s["cloudID"] ?? 0)).Select(s => s.ToObject<CIServer>()).ToList();
+        }
+    }
+}
