@@ -11,7 +11,6 @@ namespace com.pelvevel.biz.collection { internal static partial class SeaNamespa
 namespace com.pelvevel.biz.auth { internal static partial class SeaNamespace { } }
 namespace com.pelvevel.biz.csplan { internal static partial class SeaNamespace { } }
 namespace com.pelvevel.biz.http { internal static partial class SeaNamespace { } }
-
 namespace pelvevel.biz.pedmbackup { internal static partial class SeaNamespace { } }
 namespace GALLANIX.WebServer.Handlers.Edge.Helpers { internal static partial class SeaNamespace { } }
-
+namespace com.pelvevel.biz.sea.DML2Handler.ML { internal static partial class SeaNamespace { } }

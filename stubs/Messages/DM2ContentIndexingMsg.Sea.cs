@@ -96,12 +96,6 @@ namespace DM2ContentIndexingMsg
         public long numUpdated;
     }
 
-    public partial class AuditParamDetails
-    {
-        public int paramMsgId;
-        public List<string> paramDatas;
-    }
-
     public partial class ListOfString : ProcessingInfoBase
     {
         public List<string> row = new List<string>();
@@ -384,26 +378,11 @@ namespace DM2ContentIndexingMsg
         public string status;
     }
 
-    public partial class EntityDetailsResp
-    {
-        public Error err;
-        public List<EntityDetails> entityDetails;
-    }
-
     public partial class EntityDetails
     {
-        public int entityId;
-        public string entityName;
-        public string entityKey;
         public bool enabled = true;
         public string sensitivity;
         public int entityMode;
-        public EntityXML entityXML;
-    }
-
-    public partial class EntityXML
-    {
-        public ClassifierDetails classifierDetails;
     }
 
     public partial class ClassifierDetails

@@ -34,6 +34,7 @@ namespace DM2ContentIndexingMsg
     public enum DM2EntityType
     {
         None = 0,
+        EE = 1,
         CUSTOM_ENTITY = 40
     }
 

@@ -253,10 +253,6 @@ namespace com.pelvevel.biz.sea
             throw new NotImplementedException();
         }
 
-        public int UpdateEntityById(int userId, int entityId, EntityDetails entityDetails, int operation, ref int errorCode, ref string errorMessage)
-        {
-            throw new NotImplementedException();
-        }
 
         public EntityDetailsResp GetEntity(int userId, int entityId, bool getDisabled = false, int entityMode = 0)
         {
