@@ -11,6 +11,9 @@ namespace CommServe
 {
     public static partial class DataCube
     {
+        /// <summary>The query parameters the engine reads, in a search of one data source or of several.</summary>
+        public static readonly string[] SearchParams = { "q", "fq", "start", "rows", "fl", "sort", "facet", "facet.field", "facet.mincount", "json.facet" };
+
         /// <summary>The pairs of a URL query string ("a=1&b=2", with or without the leading '?').</summary>
         public static List<KeyValuePair<string, string>> ParseQuery(string queryString)
         {

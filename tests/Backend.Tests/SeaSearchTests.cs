@@ -51,7 +51,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Carol", "Bob" }, byName["response"]["docs"].Select(d => (string)d["Employee"]));
             JToken byId = await Get("PerformHandlerSearchById?handlerId=5001&q=Department:HR");
             Assert.Equal(new[] { "sea-5001", "sea-5002" }, Ids(Answer(byId)));
-            Assert.Equal("http://127.0.0.1:5193", (string)byId["SolrServers"][0]["cIServerURL"]);
+            Assert.Equal("http://127.0.0.1:5194", (string)byId["SolrServers"][0]["cIServerURL"]);
             JObject posted = Answer(await Post("PerformHandlerSearchByPostById?handlerIdStr=5001", Query(("q", "Employee:Carol"))));
             Assert.Equal(new[] { "sea-5003" }, Ids(posted));
             JObject federated = Answer(await Get("PerformFederatedSearch?handlerIdStr=5001&handler=&rows=10"));

@@ -1,6 +1,6 @@
 // Stand-in for com.pelvevel.biz.common.AnalyticsEngineImpl: the analytics engines of a cloud.
-using System;
 using System.Collections.Generic;
+using System.Linq;
 using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.common
@@ -9,7 +9,7 @@ namespace com.pelvevel.biz.common
     {
         public static List<CIServer> GetServers(int cloudId)
         {
-            throw new NotImplementedException();
+            return global::com.pelvevel.biz.sea.SEACommonUtils.getListOfSEAServers().Where(s => s.cloudID == cloudId).ToList();
         }
     }
 }

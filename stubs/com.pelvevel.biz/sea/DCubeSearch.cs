@@ -80,15 +80,17 @@ namespace com.pelvevel.biz.sea
                         {
                             return Fail(HttpStatusCode.NotFound, SeaStore.NotFound, $"Search handler [{(viewId > 0 ? viewId.ToString() : handler)}] not found");
                         }
+                        string userName = (string)DM2WebDB.UserDirectory.UserById(userId)?["userName"] ?? string.Empty;
                         foreach (JToken param in handlerRow["parameters"]?.Children() ?? Enumerable.Empty<JToken>())
                         {
                             string name = (string)param["name"];
                             if (name == "fq" || DataCube.Get(prms, name) == null)
                             {
-                                prms.Add(new KeyValuePair<string, string>(name, (string)param["value"]));
+                                string value = ((string)param["value"] ?? string.Empty).Replace(DynamicVariableConsts.UserId, userId.ToString()).Replace(DynamicVariableConsts.UserName, userName);
+                                prms.Add(new KeyValuePair<string, string>(name, value));
                             }
                         }
-                        sources = SeaStore.Rows("datasources", "datasourceId", (int?)handlerRow["datasourceId"] ?? 0);
+                        sources = SeaStore.Rows("datasources", "datasourceId", SeaStore.Int(handlerRow, "datasourceId"));
                         break;
                     case DCubeSearchType.Federated:
                         JObject federated = Store.Rows("federatedsearches").FirstOrDefault(f => viewId > 0 ? (int?)f["federatedId"] == viewId : string.Equals((string)f["federatedName"], handler, StringComparison.OrdinalIgnoreCase));
@@ -96,8 +98,8 @@ namespace com.pelvevel.biz.sea
                         {
                             return Fail(HttpStatusCode.NotFound, SeaStore.NotFound, $"Federated search [{(viewId > 0 ? viewId.ToString() : handler)}] not found");
                         }
-                        List<int> dsIds = federated["handlerIds"].Values<int>().Select(h => (int?)SeaStore.Rows("handlers", "handlerId", h).FirstOrDefault()?["datasourceId"] ?? 0).ToList();
-                        sources = Store.Rows("datasources").Where(d => dsIds.Contains((int)d["datasourceId"])).ToList();
+                        List<int> dsIds = federated["handlerIds"].Values<int>().Select(h => SeaStore.Int(SeaStore.Rows("handlers", "handlerId", h).FirstOrDefault(), "datasourceId")).ToList();
+                        sources = Store.Rows("datasources").Where(d => dsIds.Contains(SeaStore.Int(d, "datasourceId"))).ToList();
                         break;
                     case DCubeSearchType.DynamicFederated:
                         return Entities(userId, dataObject as DynamicEntityInfo, prms);
@@ -123,8 +125,8 @@ namespace com.pelvevel.biz.sea
                 {
                     return Fail(HttpStatusCode.Forbidden, SeaStore.Forbidden, "User has no access to the data sources of this search");
                 }
-                prms.Add(new KeyValuePair<string, string>("fq", "SourceId:(" + string.Join(" OR ", sources.Select(d => (int)d["datasourceId"])) + ")"));
-                SolrServers = SeaStore.Servers(sources.Select(d => (int?)d["cloudId"] ?? 0));
+                prms.Add(new KeyValuePair<string, string>("fq", "SourceId:(" + string.Join(" OR ", sources.Select(d => SeaStore.Int(d, "datasourceId"))) + ")"));
+                SolrServers = SeaStore.Servers(sources.Select(d => SeaStore.Int(d, "cloudId")));
                 return null;
             }
 
@@ -136,7 +138,8 @@ namespace com.pelvevel.biz.sea
                     return Fail(HttpStatusCode.BadRequest, SeaStore.BadInput, "Invalid entity type");
                 }
                 CVEntityType type = (CVEntityType)info.entityType;
-                List<int> permitted = DM2WebDB.UserDirectory.PermissionsOf(userId, type.ToString(), (int)type, null).Select(p => (int)p["entityId"]).Distinct().ToList();
+                List<int> permitted = type == CVEntityType.DATASOURCE ? Store.Rows("datasources").Where(d => SeaStore.CanUse(userId, d)).Select(d => SeaStore.Int(d, "datasourceId")).ToList()
+                    : DM2WebDB.UserDirectory.PermissionsOf(userId, type.ToString(), (int)type, null).Select(p => (int)p["entityId"]).Distinct().ToList();
                 List<int> ids = SeaStore.IsAll(info.entityIds) ? permitted
                     : info.entityIds.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(i => int.TryParse(i, out int id) ? id : 0).ToList();
                 if (ids.Count == 0 || ids.Except(permitted).Any())
@@ -145,14 +148,14 @@ namespace com.pelvevel.biz.sea
                 }
                 string field = SeaStore.EntityFields[type];
                 prms.Add(new KeyValuePair<string, string>("fq", field + ":(" + string.Join(" OR ", ids) + ")"));
-                List<JObject> sources = Store.Rows("datasources").Where(d => string.IsNullOrEmpty(info.DatasourceTypeName) || string.Equals((string)d["datasourceType"], info.DatasourceTypeName, StringComparison.OrdinalIgnoreCase)).ToList();
+                List<JObject> sources = Store.Rows("datasources").Where(d => string.IsNullOrEmpty(info.DatasourceTypeName) || string.Equals(SeaStore.Str(d, "datasourceType"), info.DatasourceTypeName, StringComparison.OrdinalIgnoreCase)).ToList();
                 if (!string.IsNullOrEmpty(info.DatasourceTypeName))
                 {
-                    prms.Add(new KeyValuePair<string, string>("fq", "SourceId:(" + string.Join(" OR ", sources.Select(d => (int)d["datasourceId"]).DefaultIfEmpty(0)) + ")"));
+                    prms.Add(new KeyValuePair<string, string>("fq", "SourceId:(" + string.Join(" OR ", sources.Select(d => SeaStore.Int(d, "datasourceId")).DefaultIfEmpty(0)) + ")"));
                 }
                 string rowField = SeaStore.RowFields[type];
-                List<int> clouds = sources.Where(d => ids.Contains((int?)d[rowField] ?? 0)).Select(d => (int?)d["cloudId"] ?? 0)
-                    .Concat(Store.Rows("subclients").Where(s => ids.Contains((int?)s[rowField] ?? 0)).Select(s => (int?)s["cloudId"] ?? 0)).ToList();
+                List<int> clouds = sources.Where(d => ids.Contains(SeaStore.Int(d, rowField))).Select(d => SeaStore.Int(d, "cloudId"))
+                    .Concat(Store.Rows("subclients").Where(s => ids.Contains(SeaStore.Int(s, rowField))).Select(s => SeaStore.Int(s, "cloudId"))).ToList();
                 SolrServers = SeaStore.Servers(clouds);
                 return null;
             }

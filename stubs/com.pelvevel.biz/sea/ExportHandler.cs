@@ -28,14 +28,14 @@ namespace com.pelvevel.biz.sea.ExportHandler
         /// <summary>Exports every match in the core of that name on the search server at solrUrl (a data source's core).</summary>
         public Error exportCSV(int userId, string userGuid, string solrUrl, string coreName, DCubeSearchRequest request, object dataObject)
         {
-            JObject datasource = Store.Rows("datasources").FirstOrDefault(d => (string)d["coreName"] == coreName
-                && SeaStore.Servers(new[] { (int?)d["cloudId"] ?? 0 }).Any(s => (s.cIServerURL ?? string.Empty).TrimEnd('/') == solrUrl.TrimEnd('/')));
+            JObject datasource = Store.Rows("datasources").FirstOrDefault(d => SeaStore.Str(d, "coreName") == coreName
+                && SeaStore.Servers(new[] { SeaStore.Int(d, "cloudId") }).Any(s => (s.cIServerURL ?? string.Empty).TrimEnd('/') == solrUrl.TrimEnd('/')));
             if (datasource == null)
             {
                 return new Error { errorCode = SeaStore.NotFound, errLogMessage = $"Core [{coreName}] not found on [{solrUrl}]" };
             }
             List<KeyValuePair<string, string>> prms = WithAllRows(request).searchParams.Select(p => new KeyValuePair<string, string>(p.key, p.value)).ToList();
-            prms.Add(new KeyValuePair<string, string>("fq", "SourceId:" + (int)datasource["datasourceId"]));
+            prms.Add(new KeyValuePair<string, string>("fq", "SourceId:" + SeaStore.Int(datasource, "datasourceId")));
             return Write(userId, 0, DataCube.Select(Store.Rows(IndexServer.Table), prms));
         }
 

@@ -13,6 +13,9 @@ namespace com.pelvevel.biz.sea
         public const int BadInput = 10551;
         public const int NotFound = 10552;
         public const int Forbidden = 10553;
+        public const int Exists = 10554;
+        public const int Busy = 10555;
+        public const int UnknownDatasource = 10627;
 
         /// <summary>The document field that holds each entity type, and the field of data-source and subclient rows that names it.</summary>
         public static readonly Dictionary<CVEntityType, string> EntityFields = new Dictionary<CVEntityType, string>
@@ -34,7 +37,30 @@ namespace com.pelvevel.biz.sea
 
         public static List<JObject> Rows(string table, string idField, int id)
         {
-            return Store.Rows(table).Where(r => (int?)r[idField] == id).ToList();
+            return Store.Rows(table).Where(r => Int(r, idField) == id).ToList();
+        }
+
+        /// <summary>A field of a row, its name matched without regard to case (datasourceId, dataSourceId).</summary>
+        public static int Int(JObject row, string field)
+        {
+            return (int?)IndexServer.Field(row, field) ?? 0;
+        }
+
+        public static string Str(JObject row, string field)
+        {
+            return IndexServer.Text(IndexServer.Field(row, field));
+        }
+
+        public static Error Fail(int code, string message)
+        {
+            return new Error { errorCode = code, errLogMessage = message };
+        }
+
+        /// <summary>Raises a Datacube event for the handlers that serve them; false when none did or it failed.</summary>
+        public static bool Raise(global::com.pelvevel.biz.Ediscovery.DatacubeEventArgs args)
+        {
+            global::com.pelvevel.biz.Ediscovery.StaticEventUtilities.DcubeEventHandler?.Invoke(null, args);
+            return args.IsSuccessful;
         }
 
         /// <summary>A search handler by id, or else by name among the handlers of data sources the user may use.</summary>
@@ -45,15 +71,14 @@ namespace com.pelvevel.biz.sea
                 return Rows("handlers", "handlerId", handlerId).FirstOrDefault();
             }
             return Store.Rows("handlers").Where(h => string.Equals((string)h["handlerName"], name, StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(h => Rows("datasources", "datasourceId", (int?)h["datasourceId"] ?? 0).Any(d => CanUse(userId, d))).FirstOrDefault();
+                .OrderByDescending(h => Rows("datasources", "datasourceId", Int(h, "datasourceId")).Any(d => CanUse(userId, d))).FirstOrDefault();
         }
 
-        /// <summary>The owner of a data source, or a user holding a permission on it (himself or through a group), may use it.</summary>
+        /// <summary>The owner of a data source, or a user holding a permission on it (SE_DATASOURCE, himself or through a group), may use it.</summary>
         public static bool CanUse(int userId, JObject datasource)
         {
-            int id = (int?)datasource?["datasourceId"] ?? 0;
-            return datasource != null && userId > 0 && ((int?)datasource["ownerId"] == userId
-                || DM2WebDB.UserDirectory.PermissionsOf(userId, CVEntityType.DATASOURCE.ToString(), (int)CVEntityType.DATASOURCE, id).Count > 0);
+            return datasource != null && userId > 0 && (Int(datasource, "ownerId") == userId
+                || DM2WebDB.UserDirectory.PermissionsOf(userId, "SE_DATASOURCE", 1132, Int(datasource, "datasourceId")).Count > 0);
         }
 
         public static List<CIServer> Servers(IEnumerable<int> cloudIds)

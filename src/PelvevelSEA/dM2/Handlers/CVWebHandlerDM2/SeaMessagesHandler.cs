@@ -1687,12 +1687,15 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     {
                         statusCode = HttpStatusCode.BadRequest;
                     }
+                    System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.StatusCode = statusCode;
 
                 } else {
                     Logger.Write (Severity.Error, "Input received is empty");
                     res = AddMsgError (MSGCommonId.IDS_SE_INPUT_REQUEST_EMPTY, String.Format("Input is empty"), logonUserInfo);
-                    throw new HandlerException (statusCode, "Input received is empty.");
+                    throw new HandlerException (HttpStatusCode.BadRequest, "Input received is empty.");
                 }
+            } catch (HandlerException) {
+                throw;
             } catch (Exception e) {
                 statusCode = HttpStatusCode.InternalServerError;
                 res = AddMsgError (MSGCommonId.IDS_OPERATION_FAILED, e.Message, logonUserInfo);
