@@ -13,7 +13,8 @@ namespace DM2ContentIndexingMsg
         SECONDARY = 5,
         CARBON = 6,
         PUBLIC = 7,
-        MODE_NO_CUSTOMIZATION = 8
+        MODE_NO_CUSTOMIZATION = 8,
+        DM = 9
     }
 
     public enum ComplianceSearchMode
@@ -28,13 +29,20 @@ namespace DM2ContentIndexingMsg
 
     public enum ContainerType
     {
-        TAGSET = 1
+        TAGSET = 1,
+        REVIEWSET = 2,
+        QUERYSET = 3,
+        DOWNLOADSET = 4,
+        EXPORTSET = 5
     }
 
     public enum DM2EntityType
     {
         None = 0,
-        EE = 1,
+        Q_CONTAINER_REVIEWSET = 1,
+        Q_CONTAINER_DOWNLOADSET = 2,
+        Q_CONTAINER_EXPORTSET = 3,
+        EE = 4001,
         CUSTOM_ENTITY = 40
     }
 
@@ -203,7 +211,7 @@ namespace DM2ContentIndexingMsg
     public partial class SearchProcessingInfo
     {
         public int resultOffset;
-        public int pageSize;
+        public long pageSize;
         public List<PagingConfig> sortParams;
         public List<SearchParameters> queryParams;
     }

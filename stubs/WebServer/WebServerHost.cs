@@ -19,6 +19,8 @@ namespace GALLANIX.WebServer.Host
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
             typeof(SeaMessagesHandler),
+            typeof(DM2DownloadHandler),
+            typeof(WebSearch),
             typeof(MetricsUploadHandler),
             typeof(MLHandler),
         };
