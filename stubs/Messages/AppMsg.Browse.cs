@@ -50,7 +50,14 @@ namespace AppMsg
 
     public partial class GenericResponse
     {
-        public List<ResponseInfo> response;
+        public List<GenericEntityResponse> response;
+    }
+
+    public partial class GenericEntityResponse
+    {
+        public int entityId;
+        public string entityType;
+        public CvEntitiesMsg.GenericEntity entity;
     }
 
     public partial class CreateBackupSetRequest

@@ -46,7 +46,8 @@ namespace DM2ContentIndexingMsg
         Q_CONTAINER_REVIEWSET = 1,
         Q_CONTAINER_DOWNLOADSET = 2,
         Q_CONTAINER_EXPORTSET = 3,
-        EE = 4001
+        EE = 4001,
+        CUSTOM_ENTITY = 40
     }
 
     public enum CIResultType

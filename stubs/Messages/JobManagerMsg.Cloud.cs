@@ -102,13 +102,3 @@ namespace JobManagerMsg
         public long dataWritten;
     }
 }
-
-namespace CommonMsg
-{
-    public enum OperationType
-    {
-        OP_CREATE = 1,
-        OP_EDIT = 2,
-        OP_DELETE = 3
-    }
-}

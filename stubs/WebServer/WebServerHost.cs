@@ -21,6 +21,7 @@ namespace GALLANIX.WebServer.Host
             typeof(CVBrowse),
             typeof(DM2CloudOperations),
             typeof(IndexingGatewayHandler),
+            typeof(SeaMessagesHandler),
             typeof(DM2DownloadHandler),
             typeof(WebSearch),
             typeof(MetricsUploadHandler),

@@ -22,7 +22,7 @@ namespace GALLANIX.WebServer.Handlers
         {
             try
             {
-                return ConvertedCompare?.Invoke(request, WebSessionUser, outputType)
+                return ConvertedCompare?.Invoke(request, LoggedInUser, outputType)
                     ?? throw new HandlerException(HttpStatusCode.BadRequest, (int)BrowseErrorCode.generalError, "No point-in-time compare for this application", null);
             }
             catch (DM2WebLib.CustomException ex)
@@ -31,11 +31,14 @@ namespace GALLANIX.WebServer.Handlers
             }
         }
 
+        /// <summary>The session's user, or null without a login.</summary>
+        private CvEntitiesMsg.UserEntity LoggedInUser => WebSessionUser?.userId > 0 ? WebSessionUser : null;
+
         private BrowseResponseList Browse(BrowseRequest request)
         {
             try
             {
-                return ConvertedBrowse?.Invoke(request, WebSessionUser) ?? BrowseDocuments(request);
+                return ConvertedBrowse?.Invoke(request, LoggedInUser) ?? BrowseDocuments(request);
             }
             catch (DM2WebLib.CustomException ex)
             {
@@ -51,7 +54,7 @@ namespace GALLANIX.WebServer.Handlers
         /// <summary>The documents in the request's folders (all of the entity without paths), on the clients the user may browse.</summary>
         private BrowseResponseList BrowseDocuments(BrowseRequest request)
         {
-            CvEntitiesMsg.UserEntity user = WebSessionUser;
+            CvEntitiesMsg.UserEntity user = LoggedInUser;
             if (user == null)
             {
                 return Answer(null, BrowseErrorCode.indexaccessdenied, "No logged-in user");

@@ -22,26 +22,40 @@ namespace com.pelvevel.biz.sea
             return new EntityDetailsResp { entityDetails = new List<EntityDetails> { row.ToObject<EntityDetails>() } };
         }
 
-        /// <summary>Replaces the entity's row by the given details; code and the return value are 0 on success.</summary>
+        /// <summary>
+        /// Replaces the entity's row by the given details (entity id 0 adds a row, flags 1 removes it); code is 0 on success and
+        /// the return value the entity's id.
+        /// </summary>
         public int UpdateEntityById(int userId, int entityId, EntityDetails entityDetails, int flags, ref int code, ref string msg)
         {
             lock (Store.Sync)
             {
                 List<JObject> rows = Store.Table("entities");
                 int index = rows.FindIndex(r => (int?)r["entityId"] == entityId);
-                if (index < 0)
+                if (entityId == 0 && flags != 1)
+                {
+                    entityId = Store.Insert("entities", JObject.FromObject(entityDetails), "entityId");
+                }
+                else if (index < 0)
                 {
                     code = ENTITY_NOT_FOUND;
                     msg = $"Entity [{entityId}] not found.";
                     return code;
                 }
-                JObject row = JObject.FromObject(entityDetails);
-                row["entityId"] = entityId;
-                rows[index] = row;
+                else if (flags == 1)
+                {
+                    rows.RemoveAt(index);
+                }
+                else
+                {
+                    JObject row = JObject.FromObject(entityDetails);
+                    row["entityId"] = entityId;
+                    rows[index] = row;
+                }
             }
             code = 0;
             msg = string.Empty;
-            return 0;
+            return entityId;
         }
     }
 }
