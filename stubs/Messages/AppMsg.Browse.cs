@@ -41,7 +41,7 @@ namespace AppMsg
         CONTENT = 1
     }
 
-    public partial class GenericEntityResponse
+    public partial class ResponseInfo
     {
         public int errorCode;
         public string errorString;
@@ -51,6 +51,13 @@ namespace AppMsg
     public partial class GenericResponse
     {
         public List<GenericEntityResponse> response;
+    }
+
+    public partial class GenericEntityResponse
+    {
+        public int entityId;
+        public string entityType;
+        public CvEntitiesMsg.GenericEntity entity;
     }
 
     public partial class CreateBackupSetRequest
@@ -141,7 +148,7 @@ namespace AppMsg
 
     public partial class CreateSubClientResponse
     {
-        public GenericEntityResponse response;
+        public ResponseInfo response;
     }
 
     public partial class GetSubClientPropertiesResponse
@@ -157,7 +164,7 @@ namespace AppMsg
 
     public partial class UpdateSubClientPropertiesResponse
     {
-        public List<GenericEntityResponse> response;
+        public List<ResponseInfo> response;
     }
 
     public partial class GetBackupsetPropertiesRequest

@@ -110,20 +110,6 @@ namespace AppMsg
         public Associations association;
     }
 
-    public partial class UpdateSecurityAssociationRequest
-    {
-        public int associationsOperationType;
-        public Associations entityAssociated;
-        public List<SecurityAssociation> associations;
-    }
-
-    public partial class SecurityAssociation
-    {
-        public int userId;
-        public int userGroupId;
-        public string permissionName;
-    }
-
     public partial class SetEDiscoveryClientPropertiesRequest
     {
         public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
@@ -135,7 +121,7 @@ namespace AppMsg
         public CvEntitiesMsg.ClientEntity eDiscoveryClient;
         public EDiscoverySubType eDiscoverySubType;
         public string description;
-        public List<SecurityAssociation> securityAssociations;
+        public List<DM2ContentIndexingMsg.SecurityAssociation> securityAssociations;
     }
 
     public partial class GetEDiscoveryClientPropertiesResponse : ProcessingInfoBase

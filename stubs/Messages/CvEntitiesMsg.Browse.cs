@@ -33,10 +33,4 @@ namespace CvEntitiesMsg
         public EntityType _type_;
         public int planId;
     }
-
-    public partial class CVTimeRange
-    {
-        public long fromTime;
-        public long toTime;
-    }
 }

@@ -9,10 +9,11 @@ namespace CvEntitiesMsg
         BACKUPSET = 6,
         PLAN = 38,
         DM2_SUBCLIENT_TYPE = 39,
-        CLIENT_ENTITY = 3,
         APPTYPE_ENTITY = 4,
         BACKUPSET_ENTITY = 6,
-        TASK_ENTITY = 69
+        TASK_ENTITY = 69,
+        CLIENT_ENTITY = 1003,
+        SEARe = 4001
     }
 
     public partial class UserEntity

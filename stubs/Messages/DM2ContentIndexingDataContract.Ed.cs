@@ -15,9 +15,4 @@ namespace DM2ContentIndexingDataContract
         public string jobType;
         public string status;
     }
-
-    public partial class DownloadResp
-    {
-        public List<Error> errList;
-    }
 }

@@ -20,18 +20,6 @@ namespace DM2ContentIndexingMsg
         CM_DEFINITION_OP_GET_DETAILS = 4
     }
 
-    public enum SEDSType
-    {
-        DM2_CLIENTTYPE_EDISCMANAGER = 1,
-        DM2_CLIENTTYPE_EDISCEXCHANGE = 2
-    }
-
-    public enum DCubeCrawlType
-    {
-        DCUBED_CRAWLTYPE_INCREMENTAL = 1,
-        DCUBED_CRAWLTYPE_NONINCREMENTAL = 2
-    }
-
     public enum ContentIndexing_Target_App
     {
         NONE = 0
@@ -171,35 +159,8 @@ namespace DM2ContentIndexingMsg
         public bool enabled;
     }
 
-    public partial class SEProperty
-    {
-        public string propertyName;
-        public string propertyValue;
-    }
-
-    public partial class GetCollectionsResp
-    {
-        public Error error;
-        public List<SECollectionInfo> collections;
-    }
-
-    public partial class SECollectionInfo
-    {
-        public List<SEDataSource> datasources;
-    }
-
-    public partial class SEDataSource
-    {
-        public string datasourceName;
-        public int clientId;
-        public SEDSType datasourceType;
-        public int datasourceId;
-        public List<SEProperty> properties;
-    }
-
     public partial class SearchHandlerInfoResp
     {
-        public Error error;
         public List<CIServer> servers;
     }
 
@@ -236,29 +197,6 @@ namespace DM2ContentIndexingMsg
     {
         public Error error;
         public List<string> folders;
-    }
-
-    public partial class DataSourceBasicInfo
-    {
-        public Error error;
-        public List<SEDataSource> datasources;
-    }
-
-    public partial class DataSourceHistoryResp
-    {
-        public List<SEJobInfo> jobs;
-    }
-
-    public partial class SEJobResp
-    {
-        public SEJobInfo job;
-    }
-
-    public partial class SEJobInfo
-    {
-        public long jobId;
-        public string jobType;
-        public string status;
     }
 
     public partial class ClientDatasource

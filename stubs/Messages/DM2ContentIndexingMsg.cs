@@ -14,7 +14,8 @@ namespace DM2ContentIndexingMsg
         CARBON = 6,
         PUBLIC = 7,
         MODE_NO_CUSTOMIZATION = 8,
-        NO_ACCESS = 9,
+        DM = 9,
+        NO_ACCESS = 12,
         SITE_MODE_EXPLORE = NO_ACCESS,
         SITE_MODE_RESTORE = 10,
         SITE_MODE_BROWSE = 11
@@ -32,12 +33,21 @@ namespace DM2ContentIndexingMsg
 
     public enum ContainerType
     {
-        TAGSET = 1
+        TAGSET = 1,
+        REVIEWSET = 2,
+        QUERYSET = 3,
+        DOWNLOADSET = 4,
+        EXPORTSET = 5
     }
 
     public enum DM2EntityType
     {
-        None = 0
+        None = 0,
+        Q_CONTAINER_REVIEWSET = 1,
+        Q_CONTAINER_DOWNLOADSET = 2,
+        Q_CONTAINER_EXPORTSET = 3,
+        EE = 4001,
+        CUSTOM_ENTITY = 40
     }
 
     public enum CIResultType
@@ -215,7 +225,7 @@ namespace DM2ContentIndexingMsg
     public partial class SearchProcessingInfo
     {
         public int resultOffset;
-        public int pageSize;
+        public long pageSize;
         public List<PagingConfig> sortParams;
         public List<SearchParameters> queryParams;
     }

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GALLANIX.WebServer.Host
 {
-    public static class WebServerHost
+    public static partial class WebServerHost
     {
         /// <summary>The served handler classes; helpers that derive from the base are not served.</summary>
         public static readonly Type[] Handlers =
@@ -19,6 +19,14 @@ namespace GALLANIX.WebServer.Host
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
             typeof(EdiscoveryHandler),
+            typeof(CVBrowse),
+            typeof(DM2CloudOperations),
+            typeof(IndexingGatewayHandler),
+            typeof(SeaMessagesHandler),
+            typeof(DM2DownloadHandler),
+            typeof(WebSearch),
+            typeof(MetricsUploadHandler),
+            typeof(MLHandler),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -33,6 +41,7 @@ namespace GALLANIX.WebServer.Host
             builder.Configuration.AddCommandLine(args, new Dictionary<string, string> { { "--data", "CommServe:DataFile" } });
             builder.Services.AddHttpContextAccessor();
             builder.Services.AddTransient<IXMLMessageHelperService, XMLMessageHelperService>();
+            builder.Services.AddTransient<IJobManagerDbContext, JobManagerDbContext>();
             builder.Services.AddTransient<ICVClientDbContext, CVClientDbContext>();
             builder.Services.AddTransient<IWorkflowDbContext, WorkflowDbContext>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
@@ -45,7 +54,10 @@ namespace GALLANIX.WebServer.Host
             string dataFile = app.Configuration["CommServe:DataFile"] ?? Path.Combine(app.Environment.ContentRootPath, "commserve.json");
             CommServe.Store.Load(dataFile);
             RequestContext.Root = app.Services;
+            CVBrowse.ConvertedBrowse = (request, user) => CVWebService.BrowseConverterFactory.Create(request)?.PerformOperation(user);
+            CVBrowse.ConvertedCompare = (request, user, outputType) => CVWebService.BrowseConverterFactory.Create(request)?.PITCompareBrowse(user, request, outputType);
             app.MapMethods("/{handler}/{method}", new[] { "GET", "POST" }, Dispatch);
+            CommServe.SolrEndpoint.Map(app);
             return app;
         }
 
@@ -136,11 +148,17 @@ namespace GALLANIX.WebServer.Host
             IQueryCollection query = context.Request.Query;
             ParameterInfo[] parameters = method.GetParameters();
             bool bodyTaken = parameters.Any(p => !IsSimple(p.ParameterType) && !IsContext(p.ParameterType));
+            JObject wrapped = WrappedBody(parameters, body, context.Request.ContentType);
             object[] arguments = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)
             {
                 ParameterInfo parameter = parameters[i];
                 Type type = parameter.ParameterType;
+                if (wrapped != null && !IsSimple(type) && !IsContext(type))
+                {
+                    arguments[i] = wrapped[parameter.Name]?.ToObject(type);
+                    continue;
+                }
                 if (IsSimple(type) && query.ContainsKey(parameter.Name))
                 {
                     arguments[i] = ConvertSimple(query[parameter.Name].ToString(), type);

@@ -40,7 +40,7 @@ namespace GALLANIX.WebServer.Handlers
             Newtonsoft.Json.Linq.JObject backupset = CommServe.Store.Rows("backupsets").FirstOrDefault(b => (int)b["backupsetId"] == (entity?.backupsetId ?? 0));
             if (backupset == null || string.IsNullOrEmpty(entity.subclientName))
             {
-                return new AppMsg.CreateSubClientResponse { response = new AppMsg.GenericEntityResponse { errorCode = 1, errorString = "No backup set [" + entity?.backupsetId + "] or subclient name" } };
+                return new AppMsg.CreateSubClientResponse { response = new AppMsg.ResponseInfo { errorCode = 1, errorString = "No backup set [" + entity?.backupsetId + "] or subclient name" } };
             }
             Newtonsoft.Json.Linq.JObject row = Newtonsoft.Json.Linq.JObject.FromObject(new
             {
@@ -49,7 +49,7 @@ namespace GALLANIX.WebServer.Handlers
             });
             int subclientId = CommServe.Store.Insert("subclients", row, "subclientId");
             SetRules(subclientId, request.subClientProperties.fsSubClientProp?.diskCleanupRules);
-            return new AppMsg.CreateSubClientResponse { response = new AppMsg.GenericEntityResponse { errorCode = 0, entity = new CvEntitiesMsg.GenericEntity { subclientId = subclientId, backupsetId = entity.backupsetId } } };
+            return new AppMsg.CreateSubClientResponse { response = new AppMsg.ResponseInfo { errorCode = 0, entity = new CvEntitiesMsg.GenericEntity { subclientId = subclientId, backupsetId = entity.backupsetId } } };
         }
 
         public AppMsg.GetSubClientPropertiesResponse GetSubclientProperties(AppMsg.Associations association, int userId, int localeId)
@@ -72,7 +72,7 @@ namespace GALLANIX.WebServer.Handlers
             Newtonsoft.Json.Linq.JObject row = DM2WebDB.dmClient.Find(subclientId);
             if (row == null)
             {
-                return new AppMsg.UpdateSubClientPropertiesResponse { response = new List<AppMsg.GenericEntityResponse> { new AppMsg.GenericEntityResponse { errorCode = 1, errorString = "Subclient [" + subclientId + "] not found" } } };
+                return new AppMsg.UpdateSubClientPropertiesResponse { response = new List<AppMsg.ResponseInfo> { new AppMsg.ResponseInfo { errorCode = 1, errorString = "Subclient [" + subclientId + "] not found" } } };
             }
             lock (CommServe.Store.Sync)
             {
@@ -86,7 +86,7 @@ namespace GALLANIX.WebServer.Handlers
                 }
             }
             SetRules(subclientId, request.subClientProperties.fsSubClientProp?.diskCleanupRules);
-            return new AppMsg.UpdateSubClientPropertiesResponse { response = new List<AppMsg.GenericEntityResponse> { new AppMsg.GenericEntityResponse { errorCode = 0 } } };
+            return new AppMsg.UpdateSubClientPropertiesResponse { response = new List<AppMsg.ResponseInfo> { new AppMsg.ResponseInfo { errorCode = 0 } } };
         }
 
         private static void SetRules(int subclientId, AppMsg.RulesInformation rules)

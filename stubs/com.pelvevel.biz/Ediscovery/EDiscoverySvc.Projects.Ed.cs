@@ -130,35 +130,28 @@ namespace com.pelvevel.biz.Ediscovery
             };
         }
 
-        /// <summary>Adds (1) or removes (2) the users' and groups' permissions on the associated clients.</summary>
+        /// <summary>Adds or (remove) takes away the users' and groups' permissions on the project.</summary>
         public GenericResponse EditSecurity(UpdateSecurityAssociationRequest request, int appType)
         {
-            GenericResponse resp = new GenericResponse { response = new List<GenericEntityResponse>() };
-            foreach (CvEntitiesMsg.GenericEntity entity in request.entityAssociated?.entity ?? new List<CvEntitiesMsg.GenericEntity>())
+            Project(request.entityId);
+            lock (Store.Sync)
             {
-                if (request.associationsOperationType != 1 && request.associationsOperationType != 2)
+                foreach (SecurityAssociation association in request.associations ?? new List<SecurityAssociation>())
                 {
-                    resp.response.Add(new GenericEntityResponse { errorCode = (int)RespStatusCode.CM_RESP_ERR_BAD_REQUEST, errorString = "Unknown operation " + request.associationsOperationType, entity = entity });
-                    continue;
-                }
-                lock (Store.Sync)
-                {
-                    foreach (SecurityAssociation association in request.associations ?? new List<SecurityAssociation>())
+                    Store.Table("permissions").RemoveAll(p => (string)p["entityType"] == "CLIENT" && (int?)p["entityId"] == request.entityId && (string)p["permissionName"] == association.permissionName
+                        && ((int?)p["userId"] ?? 0) == association.userId && ((int?)p["userGroupId"] ?? 0) == association.userGroupId);
+                    if (!association.remove)
                     {
-                        Func<JObject, bool> same = p => (string)p["entityType"] == "CLIENT" && (int?)p["entityId"] == entity.clientId && (string)p["permissionName"] == association.permissionName
-                            && ((int?)p["userId"] ?? 0) == association.userId && ((int?)p["userGroupId"] ?? 0) == association.userGroupId;
-                        Store.Table("permissions").RemoveAll(p => same(p));
-                        if (request.associationsOperationType == 1)
-                        {
-                            JObject row = new JObject { ["entityType"] = "CLIENT", ["entityId"] = entity.clientId, ["permissionName"] = association.permissionName };
-                            row[association.userGroupId > 0 ? "userGroupId" : "userId"] = association.userGroupId > 0 ? association.userGroupId : association.userId;
-                            Store.Table("permissions").Add(row);
-                        }
+                        JObject row = new JObject { ["entityType"] = "CLIENT", ["entityId"] = request.entityId, ["permissionName"] = association.permissionName };
+                        row[association.userGroupId > 0 ? "userGroupId" : "userId"] = association.userGroupId > 0 ? association.userGroupId : association.userId;
+                        Store.Table("permissions").Add(row);
                     }
                 }
-                resp.response.Add(new GenericEntityResponse { errorCode = 0, entity = entity });
             }
-            return resp;
+            return new GenericResponse
+            {
+                response = new List<GenericEntityResponse> { new GenericEntityResponse { errorCode = 0, entity = new CvEntitiesMsg.GenericEntity { clientId = request.entityId } } }
+            };
         }
 
         /// <summary>Counts of projects, data sources, their documents, requests and inventories.</summary>

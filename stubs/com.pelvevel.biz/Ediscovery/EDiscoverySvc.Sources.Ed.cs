@@ -32,7 +32,7 @@ namespace com.pelvevel.biz.Ediscovery
                 }
                 row = new JObject
                 {
-                    ["datasourceName"] = source.datasourceName, ["datasourceType"] = source.datasourceType.ToString(), ["clientId"] = request.clientId,
+                    ["datasourceName"] = source.datasourceName, ["datasourceType"] = source.datasourceType.ToString(), ["clientId"] = request.clientId, ["ownerId"] = user.userId,
                     ["properties"] = JArray.FromObject(source.properties ?? new List<SEProperty>())
                 };
                 Store.Insert("datasources", row, "datasourceId");
@@ -110,20 +110,21 @@ namespace com.pelvevel.biz.Ediscovery
             }
             lock (Store.Sync)
             {
-                ((JArray)(source["jobIds"] ?? (source["jobIds"] = new JArray()))).Add(args.EventResult);
+                Store.Table("jobs").First(j => (int)j["jobId"] == args.EventResult)["datasourceId"] = datasourceId;
             }
             return new GenericResp { errorCode = 0, errorMessage = args.EventResult.ToString() };
         }
 
         public DataSourceHistoryResp EDiscoveryCrawlHistory(int datasourceId)
         {
-            return new DataSourceHistoryResp { jobs = Jobs(Source(datasourceId)) };
+            return new DataSourceHistoryResp { error = new Error(), jobs = Jobs(Source(datasourceId)) };
         }
 
         /// <summary>The data source's latest crawl job.</summary>
         public SEJobResp EDiscoveryStatus(int datasourceId)
         {
-            return new SEJobResp { job = Jobs(Source(datasourceId)).LastOrDefault() };
+            SEJob job = Jobs(Source(datasourceId)).LastOrDefault();
+            return new SEJobResp { error = new Error(), job = job, status = job?.status };
         }
 
         public InventoryResponse ListInventories()
@@ -228,7 +229,7 @@ namespace com.pelvevel.biz.Ediscovery
             return new DataSourceBasicInfo
             {
                 error = new Error(),
-                datasources = Store.Rows("datasources").Where(d => sources.Contains((int?)d["subclientId"])).Select(ToSource).ToList()
+                dataSources = Store.Rows("datasources").Where(d => sources.Contains((int?)d["subclientId"])).Select(ToSource).ToList()
             };
         }
 
@@ -289,11 +290,10 @@ namespace com.pelvevel.biz.Ediscovery
             return new InventoryResponse { errorResp = new ApiMsg.GenericResp { errorCode = 0 }, inventoryList = rows.Select(r => r.ToObject<InventoryInfo>()).ToList() };
         }
 
-        private static List<SEJobInfo> Jobs(JObject source)
+        private static List<SEJob> Jobs(JObject source)
         {
-            List<long> ids = source["jobIds"]?.Values<long>().ToList() ?? new List<long>();
-            return Store.Rows("jobs").Where(j => ids.Contains((long)j["jobId"]))
-                .Select(j => new SEJobInfo { jobId = (long)j["jobId"], jobType = (string)j["jobType"], status = (string)j["status"] }).ToList();
+            return Store.Rows("jobs").Where(j => (int?)j["datasourceId"] == (int)source["datasourceId"])
+                .Select(j => new SEJob { jobId = (int)j["jobId"], datasourceId = (int)j["datasourceId"], operation = (string)j["jobType"], status = (string)j["status"] }).ToList();
         }
 
         private static List<JObject> Documents(int datasourceId)
