@@ -225,7 +225,7 @@ namespace AppMsg
         public int userId;
         public string operation;
         public string details;
-        public System.DateTime time;
+        public long time;
     }
 }
 

@@ -65,7 +65,7 @@ namespace GALLANIX.WebServer.Handlers
             };
         }
 
-        /// <summary>Sets the subclient's plan, content and archiving rules.</summary>
+        /// <summary>Sets the subclient's plan, content and the archiving rules given (values left unset keep theirs).</summary>
         public AppMsg.UpdateSubClientPropertiesResponse SetSubclientProperties(AppMsg.UpdateSubClientPropertiesRequest request, int userId, int localeId)
         {
             int subclientId = request?.subClientProperties?.subClientEntity?.subclientId ?? 0;
@@ -97,7 +97,12 @@ namespace GALLANIX.WebServer.Handlers
             }
             lock (CommServe.Store.Sync)
             {
-                DM2WebDB.dmClient.Find(subclientId)["diskCleanupRules"] = Newtonsoft.Json.Linq.JObject.FromObject(rules);
+                Newtonsoft.Json.Linq.JObject row = DM2WebDB.dmClient.Find(subclientId);
+                Newtonsoft.Json.Linq.JObject stored = (Newtonsoft.Json.Linq.JObject)(row["diskCleanupRules"] ?? (row["diskCleanupRules"] = new Newtonsoft.Json.Linq.JObject()));
+                foreach (Newtonsoft.Json.Linq.JProperty rule in Newtonsoft.Json.Linq.JObject.FromObject(rules).Properties().Where(p => p.Value.Type != Newtonsoft.Json.Linq.JTokenType.Null && p.Value.ToString() != "0" && p.Value.ToString() != "False"))
+                {
+                    stored[rule.Name] = rule.Value;
+                }
             }
             if (rules.enableArchivingWithRules)
             {

@@ -32,22 +32,26 @@ namespace com.pelvevel.biz.DM2Audit
                 ["operation"] = mode.ToString(),
                 ["details"] = "<CaseDefinitionAudit>" + (previous == null ? string.Empty : XmlManagedMsg.XMLEncoder.encode(previous))
                     + (received == null ? string.Empty : XmlManagedMsg.XMLEncoder.encode(received)) + "</CaseDefinitionAudit>",
-                ["time"] = DateTime.UtcNow
+                ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds()
             }, "auditId");
         }
     }
 
     public partial class EDiscoveryAudit
     {
-        /// <summary>The audit records of an entity of the given audit type, oldest first.</summary>
+        /// <summary>The audit records of an entity of the given audit type (entity updates when a row names none), oldest first.</summary>
         public AppMsg.GetEntityAuditDetailResp GetAuditInfo(short auditType, int entityType, int entityId)
         {
             return new AppMsg.GetEntityAuditDetailResp
             {
                 status = new AppMsg.GenericResp { errorCode = 0 },
                 auditDetails = Store.Rows("audits")
-                    .Where(a => (int)a["auditType"] == auditType && (int)a["entityType"] == entityType && (int)a["entityId"] == entityId)
-                    .Select(a => new AppMsg.EntityAuditDetail { auditId = (int)a["auditId"], userId = (int)a["userId"], operation = (string)a["operation"], details = (string)a["details"], time = (DateTime)a["time"] })
+                    .Where(a => ((int?)a["auditType"] ?? (int)AuditType.ENTITY_UPDATE) == auditType && (int?)a["entityType"] == entityType && (int?)a["entityId"] == entityId)
+                    .Select(a => new AppMsg.EntityAuditDetail
+                    {
+                        auditId = (int?)a["auditId"] ?? (int?)a["id"] ?? 0, userId = (int?)a["userId"] ?? 0, operation = (string)a["operation"] ?? (string)a["operationType"],
+                        details = (string)a["details"], time = (long?)a["time"] ?? 0
+                    })
                     .ToList()
             };
         }

@@ -176,13 +176,13 @@ namespace com.pelvevel.biz.Ediscovery
                 ("definitions", Store.Rows("definitions").Count(d => cases.Contains((int)d["caseId"]))));
         }
 
-        /// <summary>Index and search engines with the package installed.</summary>
+        /// <summary>Index and search engines whose client has the package installed (its packages rows).</summary>
         public GetCIServerResp GetAllAnalyticsEngineWithSimPackageInstalledType(int simPackageId, ContentIndexing_Target_App targetApp)
         {
             return new GetCIServerResp
             {
                 ErrList = new List<Error>(),
-                listOfCIServer = Store.Rows("ciservers").Where(c => c["packages"]?.Values<int>().Contains(simPackageId) ?? false).Select(c => IndexServer.ToMessage<CIServer>(c)).ToList()
+                listOfCIServer = Store.Rows("ciservers").Where(c => Store.Rows("packages").Any(p => (int?)p["clientId"] == (int?)c["clientId"] && (int?)p["simPackageId"] == simPackageId)).Select(c => IndexServer.ToMessage<CIServer>(c)).ToList()
             };
         }
 
