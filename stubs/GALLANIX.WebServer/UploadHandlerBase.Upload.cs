@@ -158,12 +158,37 @@ namespace GALLANIX.WebServer.Handlers
         }
     }
 
+    /// <summary>Flags of a sync-upload cache row while its file is copied to the destination client.</summary>
+    public static partial class XM_DM_Fs_Write_Flag
+    {
+        public const int XM_DM_FS_COPYING = 1;
+        public const int XM_DM_FS_COPIED = 2;
+        public const int XM_DM_FS_COPY_FAILED = 4;
+        public const int XM_DM_FS_SCHEDULED = 8;
+        public const int XM_DM_FS_ABORT_COPY = 16;
+    }
+
+    public static partial class XM_DM_FS_Copy
+    {
+        public const int XM_DM_COPY_RETRY_COUNT = 5;
+    }
+
     /// <summary>
     /// The upload message: a header line "requestType isEOF requestLength\n" in ASCII, the request (UploadFileReq XML, or the
     /// request id when resuming) of requestLength bytes, then the payload.
     /// </summary>
     public static partial class UploadMessage
     {
+        public static byte[] Build(uint requestType, byte isEOF, byte[] request, byte[] payload)
+        {
+            byte[] header = Encoding.ASCII.GetBytes($"{requestType} {isEOF} {request.Length}\n");
+            byte[] message = new byte[header.Length + request.Length + (payload?.Length ?? 0)];
+            header.CopyTo(message, 0);
+            request.CopyTo(message, header.Length);
+            payload?.CopyTo(message, header.Length + request.Length);
+            return message;
+        }
+
         public static bool TryRead(byte[] message, out uint requestType, out bool isEOF, out string request, out int payloadStart)
         {
             requestType = 0;

@@ -6,7 +6,8 @@ namespace CvEntitiesMsg
         CLIENT = 3,
         SUBCLIENT = 7,
         MAILBOX = 37,
-        CLIENT_ENTITY = 1003
+        CLIENT_ENTITY = 1003,
+        SE_DATASOURCE = 1132
     }
 
     public partial class UserEntity

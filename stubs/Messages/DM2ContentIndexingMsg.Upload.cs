@@ -1,4 +1,4 @@
-// Stand-in for the product's DM2ContentIndexingMsg upload messages.
+// Stand-in for the product's upload messages (DM2ContentIndexingMsg, AppMsg).
 namespace DM2ContentIndexingMsg
 {
     public partial class UploadFileReq
@@ -6,6 +6,7 @@ namespace DM2ContentIndexingMsg
         public CvEntitiesMsg.GenericEntity destEntity;
         public string destFilePath;
         public FileData fileContent;
+        public AppMsg.FileMetaData fileMetaData;
     }
 
     public partial class FileData
@@ -20,5 +21,20 @@ namespace DM2ContentIndexingMsg
         public string errorString;
         public string fileGUID;
         public long requestId;
+    }
+
+    public partial class SEGetUploadInfoResp
+    {
+        public Error error;
+        public string uploadPath;
+    }
+}
+
+namespace AppMsg
+{
+    public partial class FileMetaData
+    {
+        public int modifiedTime;
+        public int dataType;
     }
 }

@@ -33,6 +33,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
         SeaCommonImpl commonImpl = new SeaCommonImpl();
         public SeaUploadMessages()
         {
+            webSessionInfo = GetService<IWebSessionInfoService>();
             LoggedInUserId = WebSessionUser.userId;
             LoggedUserGuid = WebSessionUser.userGUID;
         }
