@@ -14,7 +14,11 @@ namespace DM2ContentIndexingMsg
         CARBON = 6,
         PUBLIC = 7,
         MODE_NO_CUSTOMIZATION = 8,
-        DM = 9
+        DM = 9,
+        NO_ACCESS = 12,
+        SITE_MODE_EXPLORE = NO_ACCESS,
+        SITE_MODE_RESTORE = 10,
+        SITE_MODE_BROWSE = 11
     }
 
     public enum ComplianceSearchMode
@@ -42,7 +46,8 @@ namespace DM2ContentIndexingMsg
         Q_CONTAINER_REVIEWSET = 1,
         Q_CONTAINER_DOWNLOADSET = 2,
         Q_CONTAINER_EXPORTSET = 3,
-        EE = 4001
+        EE = 4001,
+        CUSTOM_ENTITY = 40
     }
 
     public enum CIResultType
@@ -80,7 +85,10 @@ namespace DM2ContentIndexingMsg
     public enum SortDir
     {
         ASCENDING = 0,
-        DESCENDING = 1
+        DESCENDING = 1,
+        ASC = ASCENDING,
+        DESC = DESCENDING,
+        SORT_DESCENDING = DESCENDING
     }
 
     public enum CVIndexOpType
@@ -100,7 +108,14 @@ namespace DM2ContentIndexingMsg
         OR = 1,
         NOT_EQUAL = 2,
         eCVBinaryBooleanOperator_And = AND,
-        eCVBinaryBooleanOperator_Or = OR
+        eCVBinaryBooleanOperator_Or = OR,
+        OP_AND = AND,
+        OP_OR = OR,
+        OP_NOT = NOT_EQUAL,
+        op_AND = AND,
+        ENUM_IRBO_AND = AND,
+        ENUM_IRBO_OR = OR,
+        ENUM_IRBO_NOT = NOT_EQUAL
     }
 
     public enum CVSearchType

@@ -18,6 +18,10 @@ namespace GALLANIX.WebServer.Host
         {
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
+            typeof(CVBrowse),
+            typeof(DM2CloudOperations),
+            typeof(IndexingGatewayHandler),
+            typeof(SeaMessagesHandler),
             typeof(DM2DownloadHandler),
             typeof(WebSearch),
             typeof(MetricsUploadHandler),
@@ -36,6 +40,8 @@ namespace GALLANIX.WebServer.Host
             builder.Configuration.AddCommandLine(args, new Dictionary<string, string> { { "--data", "CommServe:DataFile" } });
             builder.Services.AddHttpContextAccessor();
             builder.Services.AddTransient<IXMLMessageHelperService, XMLMessageHelperService>();
+            builder.Services.AddTransient<IJobManagerDbContext, JobManagerDbContext>();
+            builder.Services.AddTransient<ICVClientDbContext, CVClientDbContext>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
             return builder;
         }
@@ -46,7 +52,10 @@ namespace GALLANIX.WebServer.Host
             string dataFile = app.Configuration["CommServe:DataFile"] ?? Path.Combine(app.Environment.ContentRootPath, "commserve.json");
             CommServe.Store.Load(dataFile);
             RequestContext.Root = app.Services;
+            CVBrowse.ConvertedBrowse = (request, user) => CVWebService.BrowseConverterFactory.Create(request)?.PerformOperation(user);
+            CVBrowse.ConvertedCompare = (request, user, outputType) => CVWebService.BrowseConverterFactory.Create(request)?.PITCompareBrowse(user, request, outputType);
             app.MapMethods("/{handler}/{method}", new[] { "GET", "POST" }, Dispatch);
+            CommServe.SolrEndpoint.Map(app);
             return app;
         }
 

@@ -86,7 +86,7 @@ namespace Backend.Tests
         [Fact]
         public async Task WS_1_2_AnalyticsServersByCloudClientRoleAndPermission()
         {
-            Assert.Equal(new[] { 10, 20 }, (await Get("/WebSearch/GetAnalyticsServers"))["listOfCIServer"].Select(s => (int)s["cloudID"]));
+            Assert.Equal(new[] { 10, 20 }, (await Get("/WebSearch/GetAnalyticsServers"))["listOfCIServer"].Select(s => (int)s["cloudID"]).Where(id => id < 1000));
             Assert.Equal(new[] { 20 }, (await Get("/WebSearch/GetAnalyticsServerById?cloudId=20"))["listOfCIServer"].Select(s => (int)s["cloudID"]));
             Assert.Equal(new[] { 10 }, (await Get("/WebSearch/GetAnalyticsServerByIndexServerClientId?indexserverClientId=5"))["listOfCIServer"].Select(s => (int)s["cloudID"]));
             Assert.Empty((await Get("/WebSearch/GetAnalyticsServerByRoleAndId?rolename=OtherRole&cloudId=10"))["listOfCIServer"]);

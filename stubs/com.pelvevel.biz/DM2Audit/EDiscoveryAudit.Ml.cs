@@ -11,7 +11,10 @@ namespace com.pelvevel.biz.DM2Audit
     {
         public enum EDiscoveryOperationType
         {
-            MODIFY
+            MODIFY,
+            CUSTOM_ENTITY_ADD,
+            CUSTOM_ENTITY_MODIFY,
+            CUSTOM_ENTITY_DELETE
         }
 
         public void Audit(int userId, List<AuditParamDetails> auditParams, int entityType, int entityId, EDiscoveryOperationType operationType)

@@ -44,8 +44,10 @@ namespace com.pelvevel.biz.search
             {
                 throw new DM2WebLib.CustomException(1001, "Two time ranges are needed");
             }
-            List<JObject> hits = IndexServer.Search(req.searchReq).Hits;
-            Dictionary<string, JObject> first = Latest(hits, req.timeRange1), second = Latest(hits, req.timeRange2);
+            JObject search = IndexServer.ToJson(req.searchReq);
+            List<JObject> hits = Store.Rows(IndexServer.Table).Where(r => IndexServer.Matches(search, r)).ToList();
+            string key = IndexServer.Parameter(search, "COLLAPSE_FIELD"), time = IndexServer.Parameter(search, "COLLAPSE_SORT")?.Split(' ')[0] ?? "MODIFIEDTIME";
+            Dictionary<string, JObject> first = Latest(hits, req.timeRange1, key, time), second = Latest(hits, req.timeRange2, key, time);
             List<JObject> rows = first.Keys.Union(second.Keys).OrderBy(p => p, StringComparer.Ordinal).Select(path =>
             {
                 first.TryGetValue(path, out JObject a);
@@ -62,11 +64,12 @@ namespace com.pelvevel.biz.search
             return Write(rows, outputType);
         }
 
-        private static Dictionary<string, JObject> Latest(List<JObject> hits, CvEntitiesMsg.CVTimeRange range)
+        /// <summary>Per item (the request's COLLAPSE_FIELD, else the path), its latest version by the time field within the range.</summary>
+        private static Dictionary<string, JObject> Latest(List<JObject> hits, CvEntitiesMsg.CVTimeRange range, string key, string time)
         {
-            return hits.Where(h => (long?)IndexServer.Field(h, "MODIFIEDTIME") >= range.fromTime && (long?)IndexServer.Field(h, "MODIFIEDTIME") <= range.toTime)
-                .GroupBy(h => IndexServer.Text(IndexServer.Field(h, "FOLDER")) + "/" + IndexServer.Text(IndexServer.Field(h, "FILE_NAME")))
-                .ToDictionary(g => g.Key, g => g.OrderByDescending(h => (long)IndexServer.Field(h, "MODIFIEDTIME")).First());
+            return hits.Where(h => (long?)IndexServer.Field(h, time) >= range.fromTime && (long?)IndexServer.Field(h, time) <= range.toTime)
+                .GroupBy(h => key != null ? IndexServer.Text(IndexServer.Field(h, key)) : IndexServer.Text(IndexServer.Field(h, "FOLDER")) + "/" + IndexServer.Text(IndexServer.Field(h, "FILE_NAME")))
+                .ToDictionary(g => g.Key, g => g.OrderByDescending(h => (long)IndexServer.Field(h, time)).First());
         }
     }
 

@@ -4,27 +4,17 @@ using System.Linq;
 using System.Collections.Specialized;
 using System.Web;
 using System.IO;
-using com.pelvevel.web;
-using com.pelvevel.biz.cmn;
-using com.pelvevel.biz.server;
 using com.pelvevel.biz.common;
-using com.pelvevel.biz.collection;
-using com.pelvevel.biz.auth;
 using com.pelvevel.biz.sea;
-using com.pelvevel.biz.csplan;
 using ManagementAgent;
 using DM2ContentIndexingMsg;
-using com.pelvevel.commcell;
 
-using DM2CISolr;
-using DM2Bin;
 using pelvevel.utils;
-using DM2MsgC;
 using DM2WebDB;
 using DM2WebLib;
-using pelvevel.biz.pedmbackup;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace GALLANIX.WebServer.Handlers
 {
@@ -249,6 +239,7 @@ namespace GALLANIX.WebServer.Handlers
                     double diff = 0;
                     int gap = 1;
                     long minDiff = lUnique;
+                    string fallBackGroup = null;
 
                     DateTime From = Convert.ToDateTime(maxObj);
                     DateTime To = Convert.ToDateTime(minObj);
@@ -294,6 +285,7 @@ namespace GALLANIX.WebServer.Handlers
                         {
                             gap = count;
                             timeGap = $"+{gap}{timeGroup.ToUpper()}";
+                            fallBackGroup = timeGroup;
                             break;
                         }
 
@@ -301,12 +293,14 @@ namespace GALLANIX.WebServer.Handlers
 
                         if (fallBackCounts != null && fallBackCounts.Count() > 0)
                         {
-                            minDiff = fallBackCounts.Min();
-                            gap = fallBackCounts[fallBackCounts.IndexOf((int)minDiff)];
+                            gap = fallBackCounts.OrderBy(time => Math.Abs(lUnique - Math.Ceiling(diff / time))).First();
+                            minDiff = (long)Math.Abs(lUnique - Math.Ceiling(diff / gap));
 
                             timeGap = $"+{gap}{timeGroup.ToUpper()}";
+                            fallBackGroup = timeGroup;
                         }
                     }
+                    timeGroup = fallBackGroup ?? timeGroup;
                 }
             }
             catch (Exception)
