@@ -26,6 +26,7 @@ namespace GALLANIX.WebServer.Host
             typeof(WebSearch),
             typeof(MetricsUploadHandler),
             typeof(MLHandler),
+            typeof(SeaUploadMessages),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
