@@ -1,4 +1,3 @@
-using GALLANIX.WebServer.Authentication;
 using GALLANIX.WebServer.Handlers;
 using GALLANIX.WebServer.Services;
 using DM2WebDB.DownloadCenter;
@@ -8,21 +7,15 @@ using System.IO;
 using System.Linq;
 using com.pelvevel.biz.common;
 using CvEntitiesMsg;
-using CVIMWSLib;
-using CvConstants;
 using XmlManagedMsg;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using DM2WebBusinessCore.Download.RegisterAgent;
 using com.pelvevel.biz.restore;
 using Newtonsoft.Json;
 using AppMsg;
 using static AppMsg.dcPackages;
 using System.IO.Compression;
 using Path = System.IO.Path;
-using CVWebHandlerBase;
-using CVAppMgrCppSharp;
-using GALLANIX.WebServer.Attributes;
 using DM2WebLib;
 
 namespace GALLANIX.WebServer.Handlers.DM2
@@ -100,7 +93,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 var adGroups = utils.GetADUserGroups(userNameOnly, domain);
                 if (adGroups != null)
-                    ADGroups = adGroups.Where(adGroup => adGroups != null).ToList();
+                    ADGroups = adGroups.Where(adGroup => adGroup != null).ToList();
             }
             
             if (!string.IsNullOrEmpty(userName))

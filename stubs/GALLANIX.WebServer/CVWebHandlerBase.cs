@@ -4,7 +4,7 @@ using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.Handlers
 {
-    public class CVWebHandlerBase
+    public partial class CVWebHandlerBase
     {
         private readonly IServiceProvider services;
         private WebLogger logger;

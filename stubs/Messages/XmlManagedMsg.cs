@@ -20,7 +20,7 @@ namespace XmlManagedMsg
         }
     }
 
-    public class XMLEncoder
+    public partial class XMLEncoder
     {
         private bool indent = true;
 

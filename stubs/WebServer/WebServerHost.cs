@@ -19,6 +19,8 @@ namespace GALLANIX.WebServer.Host
             typeof(CacheUtilHandler),
             typeof(DM2MessagesHandler),
             typeof(MetricsUploadHandler),
+            typeof(DownloadCenterMessagesHandler),
+            typeof(DownloadCenterOperations),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -34,6 +36,8 @@ namespace GALLANIX.WebServer.Host
             builder.Services.AddHttpContextAccessor();
             builder.Services.AddTransient<IXMLMessageHelperService, XMLMessageHelperService>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
+            builder.Services.AddTransient<CommServDBORMContext>();
+            builder.Services.AddTransient<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
             return builder;
         }
 

@@ -1,4 +1,3 @@
-using AppMsg = AppDataContract;
 using System;
 using System.Net;
 using DM2WebLib.Security;
@@ -17,7 +16,6 @@ using DM2WebDB.DownloadCenter;
 using com.pelvevel.biz.search;
 using System.Linq;
 using GALLANIX.WebServer.Services;
-using CVWebLibStandard;
 namespace GALLANIX.WebServer.Handlers
 {
     public class DownloadCenterHelper : CVWebHandlerBase
@@ -43,7 +41,7 @@ namespace GALLANIX.WebServer.Handlers
         }
         internal static string GetV10PackageXMLResp(AppMsg.DCPackage v11Pkg)
         {
-            return XMLHelper.encode(GetV10Package(v11Pkg)).Replace(typeof(AppDataContract.DCPackageV10).Name, typeof(AppDataContract.DCPackage).Name);
+            return XMLHelper.encode(GetV10Package(v11Pkg)).Replace(typeof(AppMsg.DCPackageV10).Name, typeof(AppMsg.DCPackage).Name);
         }
 
         public static CVDownloadCenterResp GetV10EncodedXMLResp(CVDownloadCenterResp v11Resp)

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace DM2WebLib.DM2Cache
 {
-    public static class CacheImpl
+    public static partial class CacheImpl
     {
         private class Entry
         {

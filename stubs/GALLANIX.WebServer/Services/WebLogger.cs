@@ -4,7 +4,7 @@ using System.IO;
 
 namespace GALLANIX.WebServer.Services
 {
-    public class WebLogger
+    public partial class WebLogger
     {
         private static readonly object fileLock = new object();
         public static string LogFile = Path.Combine(Directory.GetCurrentDirectory(), "Log Files", "WebServer.log");

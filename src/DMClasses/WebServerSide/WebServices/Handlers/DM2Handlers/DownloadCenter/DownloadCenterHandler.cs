@@ -10,7 +10,6 @@ using System.IO;
 using System.Web;
 using Newtonsoft.Json;
 
-using DM2WebLibStandard.Common;
 using DM2WebLib;
 using DM2WebDB;
 
@@ -18,20 +17,14 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.cloud;
 using com.pelvevel.biz.downloadCenter;
 using com.pelvevel.biz.search;
-using com.pelvevel.biz.JobMgmt;
 
 using pelvevel.utils;
-using dm2.services.pkgtransfer;
 using com.pelvevel.biz.reportingservice;
-using dBTreeConstants;
 
-using GALLANIX.WebServer.Handlers.DM2.Utils;
-using CVWebHandlerBase;
 using GALLANIX.WebServer.Services;
 using com.pelvevel.biz.DM2Audit;
 using DM2WebLib.DM2Cache;
 using Microsoft.AspNetCore.Http;
-using cvProcessingInfo;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebDB.DownloadCenter;
@@ -39,7 +32,7 @@ using static CvEntitiesMsg.Privileges;
 
 namespace GALLANIX.WebServer.Handlers.DM2
 {
-    public class DownloadCenterMessagesHandler : CVWebHandlerBase.CVWebHandlerBase
+    public class DownloadCenterMessagesHandler : CVWebHandlerBase
     {
         private GALLANIX.WebServer.Services.IWebSessionInfoService webSessionInfo;
         private DownloadCenterHelper downloadCenterHelper;
@@ -197,6 +190,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 response = new AppMsg.DCPackageRepositoryResp();
+                response.error = new AppMsg.GenericResp();
                 DownloadCenterHelper.AddErrorToGenericResp(response.error, 10403, "Unable to fetch package repositories");
                 Logger.Write(Severity.Error, "Unable to fetch package repositories " + ex.Message.ToString());
             }
@@ -825,8 +819,12 @@ namespace GALLANIX.WebServer.Handlers.DM2
             
             try
             {
+                if (!capabilityExists)
+                {
+                    AddSimpleRespError(simpleResp, 3012, "Method not allowed for user");
+                }
                 // iterate through each pkg and platform obj and do a sync save
-                if (readmeReq != null && readmeReq.packageId > 0 && readmeReq.platforms != null && readmeReq.platforms.Count > 0)
+                else if (readmeReq != null && readmeReq.packageId > 0 && readmeReq.platforms != null && readmeReq.platforms.Count > 0)
                 {
                     pkgOid = readmeReq.packageId;
                     foreach (AppMsg.DCPlatform platform in readmeReq.platforms)
