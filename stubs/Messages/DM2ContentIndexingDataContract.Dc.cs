@@ -6,6 +6,11 @@ namespace DM2ContentIndexingDataContract
         public int aFileId;
         public int aFileOffset;
         public int commcellNo;
+        public string fileName;
+        public string filePath;
+        public long size;
+        public int clientId;
+        public int appId;
     }
 
     public partial class GetResultItemsMetaDataReq

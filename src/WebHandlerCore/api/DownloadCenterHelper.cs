@@ -159,13 +159,13 @@ namespace GALLANIX.WebServer.Handlers
             {
                 configStatus += (int)AppMsg.DCConfigStatus.STATUS_CONFIGURED_CI_ENGINE;
                 config.analyticsEngineClientId = engine.clientId;
-                if (HttpStatusCode.OK != PingDownloadCenterEngine(string.Format(@"{0}/{1}/admin/ping", engine.cIServerURL, engine.context)))
+                if (HttpStatusCode.OK == PingDownloadCenterEngine(string.Format(@"{0}/{1}/admin/ping", engine.cIServerURL, engine.context)))
                 {
                     configStatus += (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE;
                 }
             }
 
-            if (((configStatus & (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE) == 0)
+            if (((configStatus & (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE) != 0)
                 && ((configStatus & (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED) == (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED))
             {
                 CVSearchReq searchAllReq = this.GetDCSearchAllReq();

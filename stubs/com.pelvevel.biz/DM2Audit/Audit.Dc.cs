@@ -1,5 +1,5 @@
-// Stand-in for com.pelvevel.biz.DM2Audit.Audit: audit rows of user operations.
-using System;
+// Stand-in for com.pelvevel.biz.DM2Audit.Audit: audit rows of user operations in the store's audits table.
+using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.DM2Audit
 {
@@ -7,7 +7,15 @@ namespace com.pelvevel.biz.DM2Audit
     {
         public AppMsg.GenericResp auditDownloadReq(int userId, string sourceServer, string destinationClient, string filePath)
         {
-            throw new NotImplementedException();
+            CommServe.Store.Insert("audits", new JObject
+            {
+                ["userId"] = userId,
+                ["operation"] = "Download",
+                ["sourceServer"] = sourceServer,
+                ["destinationClient"] = destinationClient,
+                ["filePath"] = filePath
+            });
+            return new AppMsg.GenericResp();
         }
     }
 }

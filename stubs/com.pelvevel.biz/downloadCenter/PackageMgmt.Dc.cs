@@ -1,5 +1,6 @@
 // Stand-in for com.pelvevel.biz.downloadCenter.PackageMgmt: Download Center packages in the store's packages rows.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CommServe;
 using DM2WebDB.DownloadCenter;
@@ -52,19 +53,48 @@ namespace com.pelvevel.biz.downloadCenter
             return new AppMsg.GenericResp();
         }
 
+        /// <summary>Signs in to a network repository's share with its stored credentials; a local repository needs none.</summary>
         public DM2ContentIndexingMsg.CheckCredentialResp DCLoginContentStore(int repositoryId)
         {
-            throw new NotImplementedException();
+            DM2ContentIndexingMsg.CheckCredentialResp resp = new DM2ContentIndexingMsg.CheckCredentialResp { errList = new List<DM2ContentIndexingMsg.Error>() };
+            AppMsg.DCPackageRepository repository = new dbDCLookupEntity().getPackageRepository(repositoryId);
+            if (repository.errorDetail != null)
+            {
+                resp.errList.Add(new DM2ContentIndexingMsg.Error { errorCode = repository.errorDetail.errorCode, errLogMessage = repository.errorDetail.errorMessage });
+            }
+            else if (repository.serverType == (int)AppMsg.DCServerType.Network)
+            {
+                string[] domainUser = (repository.domainAndUserName ?? string.Empty).Split('\\');
+                string password = string.IsNullOrEmpty(repository.encodedPassword) ? null : DM2WebLib.dmConf.GetDecryptedPassword(repository.encodedPassword);
+                if (domainUser.Length != 2 || password == null || !new DM2WebLib.Security.Authenticator().AuthenticateAgainstAD(domainUser[1], password, domainUser[0]))
+                {
+                    resp.errList.Add(new DM2ContentIndexingMsg.Error { errorCode = 1117, errLogMessage = "Authentication failed for [" + repository.domainAndUserName + "]" });
+                }
+            }
+            return resp;
         }
 
+        /// <summary>Indexes every package of the store anew; when onlyIfNeeded, only if the index is not up to date.</summary>
         public static AppMsg.GenericResp importPackages(bool onlyIfNeeded)
         {
-            throw new NotImplementedException();
+            if (onlyIfNeeded && !IsFullImportNeededPostUpgrade())
+            {
+                return new AppMsg.GenericResp();
+            }
+            lock (Store.Sync)
+            {
+                List<JObject> index = Store.Table(SearchImplDownloadCenter.Index);
+                index.Clear();
+                index.AddRange(Store.Table("packages").Select(SearchImplDownloadCenter.Document));
+            }
+            return new AppMsg.GenericResp();
         }
 
+        /// <summary>True when a package of the store is missing from the index or changed since it was indexed.</summary>
         public static bool IsFullImportNeededPostUpgrade()
         {
-            throw new NotImplementedException();
+            HashSet<string> indexed = new HashSet<string>(Store.Rows(SearchImplDownloadCenter.Index).Select(d => d["PKG_ID"] + "/" + d["MODIFIEDTIME"]));
+            return Store.Rows("packages").Any(p => !indexed.Contains(p["packageId"] + "/" + (p["modifiedTime"] ?? 0)));
         }
 
         internal static JObject Package(int packageId)

@@ -1,18 +1,83 @@
-// Stand-in for com.pelvevel.biz.downloadCenter.SearchImplDownloadCenter: package searches on the Download Center's search engine.
+// Stand-in for com.pelvevel.biz.downloadCenter.SearchImplDownloadCenter: package searches on the Download Center's engine,
+// whose index is the store's packagedocuments table (one row per package, fields named as the index fields).
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommServe;
+using DM2ContentIndexingMsg;
+using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.downloadCenter
 {
     public partial class SearchImplDownloadCenter
     {
-        public static DM2ContentIndexingMsg.DM2ContentIndexingEngine DownloadCenterEngine
+        internal const string Index = "packagedocuments";
+
+        /// <summary>Index fields and the package members they fill.</summary>
+        private static readonly Dictionary<string, string> PackageFields = new Dictionary<string, string>
         {
-            get { throw new NotImplementedException(); }
+            { "PKG_ID", "packageId" }, { "PKG_NAME", "name" }, { "CATEGORY", "category" }, { "SUBCATEGORY", "subCategory" }, { "PKG_VERSION", "productVersion" }
+        };
+
+        /// <summary>
+        /// The Download Center role server on the Download Center's index-server client (global parameter), else on this web server's client;
+        /// null when there is none.
+        /// </summary>
+        public static DM2ContentIndexingEngine DownloadCenterEngine
+        {
+            get
+            {
+                object indexClient = new DM2WebDB.dmGlobalParam().GetGlobalParam(DM2WebLib.dmConstants.DGParams.DOWNLOAD_CENTER_INDEX_SERVER_CLIENTID.ToString());
+                int clientId = int.TryParse(indexClient?.ToString(), out int id) && id > 0 ? id : global::pelvevel.utils.WebUtilities.getDestinationClientID(false);
+                JObject row = Store.Rows("ciservers").FirstOrDefault(r => (int?)r["clientId"] == clientId && (r["roles"]?.Values<string>().Contains("Download Center") ?? false));
+                return row == null ? null : new DM2ContentIndexingEngine { clientId = clientId, cIServerURL = (string)row["cIServerURL"], context = (string)row["context"] };
+            }
         }
 
-        public DM2ContentIndexingMsg.CVDownloadCenterResp Search(DM2ContentIndexingMsg.CVSearchReq request)
+        /// <summary>The packages matching the request, paged; only the fields of RESPONSE_FIELD_LIST when it is given.</summary>
+        public CVDownloadCenterResp Search(CVSearchReq request)
         {
-            throw new NotImplementedException();
+            JObject req = IndexServer.ToJson(request);
+            List<JObject> hits = Store.Rows(Index).Where(row => IndexServer.Matches(req, row)).ToList();
+            int offset = Math.Max(0, request.searchProcessingInfo?.resultOffset ?? 0);
+            int pageSize = request.searchProcessingInfo?.pageSize ?? 0;
+            IEnumerable<JObject> page = hits.Skip(offset);
+            string fieldList = request.searchProcessingInfo?.queryParams?.FirstOrDefault(p => p.param == "RESPONSE_FIELD_LIST")?.value;
+            List<string> fields = string.IsNullOrEmpty(fieldList) ? PackageFields.Keys.ToList() : fieldList.Split(',').Select(f => f.Trim()).ToList();
+            return new CVDownloadCenterResp
+            {
+                proccessingInfo = new GProcessingInfo { totalHits = hits.Count },
+                searchResult = new GDownloadCenterResultItems
+                {
+                    packages = (pageSize > 0 ? page.Take(pageSize) : page).Select(row => Package(row, fields)).ToList()
+                }
+            };
+        }
+
+        private static AppMsg.DCPackage Package(JObject row, List<string> fields)
+        {
+            JObject package = new JObject();
+            foreach (KeyValuePair<string, string> field in PackageFields.Where(f => fields.Contains(f.Key, StringComparer.OrdinalIgnoreCase)))
+            {
+                package[field.Value] = IndexServer.Field(row, field.Key);
+            }
+            return IndexServer.ToMessage<AppMsg.DCPackage>(package);
+        }
+
+        /// <summary>The index row of a package: searched as packageid, returned as PKG_ID.</summary>
+        internal static JObject Document(JObject package)
+        {
+            return new JObject
+            {
+                ["CONTENTID"] = "dcpkg-" + package["packageId"],
+                ["PACKAGEID"] = package["packageId"],
+                ["PKG_ID"] = package["packageId"],
+                ["PKG_NAME"] = package["name"],
+                ["CATEGORY"] = package["category"],
+                ["SUBCATEGORY"] = package["subCategory"],
+                ["PKG_VERSION"] = package["productVersion"],
+                ["MODIFIEDTIME"] = package["modifiedTime"] ?? 0
+            };
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for com.pelvevel.biz.reportingservice.DownloadCenterDCAuditReportInfo: the Download Center's download report rows.
-using System;
+// Stand-in for com.pelvevel.biz.reportingservice.DownloadCenterDCAuditReportInfo: the Download Center's download report, rows of packagedownloads.
+using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.reportingservice
 {
@@ -7,7 +7,15 @@ namespace com.pelvevel.biz.reportingservice
     {
         public static void Add(string sourceServer, string destinationClient, string filePath, int packageId, int platformId, string downloadType)
         {
-            throw new NotImplementedException();
+            CommServe.Store.Insert("packagedownloads", new JObject
+            {
+                ["sourceServer"] = sourceServer,
+                ["destinationClient"] = destinationClient,
+                ["filePath"] = filePath,
+                ["packageId"] = packageId,
+                ["platformId"] = platformId,
+                ["downloadType"] = downloadType
+            });
         }
     }
 }

@@ -981,11 +981,14 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                         AppMsg.GenericResp solrStartFailedResp = new AppMsg.GenericResp();
                         solrStartFailedResp.errorCode = 10408;
+                        response = response ?? new AppMsg.DCConfigStatus() { errors = new List<AppMsg.GenericResp>() };
                         response.errors.Add(solrStartFailedResp);
                     }
                 }
 
+                List<AppMsg.GenericResp> initErrors = response?.errors;
                 response = new DownloadCenterHelper().GetDownloadCenterConfigStatus();
+                response.errors.InsertRange(0, initErrors ?? new List<AppMsg.GenericResp>());
 
                 Logger.Write(Severity.Verbose, string.Format("Download Center current configuration status is:[{0}] for user:[{1}]", response.status, loggedInUser.userName));
             }
