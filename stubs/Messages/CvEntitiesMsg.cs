@@ -7,7 +7,8 @@ namespace CvEntitiesMsg
         SUBCLIENT = 7,
         MAILBOX = 37,
         CLIENT_ENTITY = 1003,
-        SE_DATASOURCE = 1132
+        SE_DATASOURCE = 1132,
+        SEARe = 4001
     }
 
     public partial class UserEntity

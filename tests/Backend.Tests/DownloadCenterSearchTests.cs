@@ -98,15 +98,19 @@ namespace Backend.Tests
 
             Assert.Equal(7, (int)(await Get(Dc + "GetDownloadCenterStatusAndInit"))["status"]);
             Assert.Single(CommServe.Store.Rows("ciservers"), r => (int)r["clientId"] == 3000);
+            lock (CommServe.Store.Sync)
+            {
+                CommServe.Store.Table("ciservers").RemoveAll(r => (int)r["clientId"] == 3000);
+            }
         }
 
         [Fact]
         public async Task DC_10_ReachableEngineIsSearchedAndAChangedPackageAsksForImport()
         {
             TcpListener engine = StartEngine();
-            JObject server = CommServe.Store.Table("ciservers").First(r => (int)r["cloudID"] == 8001);
-            string url = (string)server["cIServerURL"];
+            JObject server = JObject.FromObject(new { cloudID = 8001, clientId = 8001, isIndexServer = false, roles = new[] { "Download Center" }, siteModes = new string[0], context = "downloadcenter" });
             server["cIServerURL"] = "http://127.0.0.1:" + ((IPEndPoint)engine.LocalEndpoint).Port;
+            CommServe.Store.Table("ciservers").Add(server);
             JObject package = CommServe.Store.Table("packages").First(p => (int)p["packageId"] == 8003);
             try
             {
@@ -121,17 +125,17 @@ namespace Backend.Tests
             finally
             {
                 package.Remove("modifiedTime");
-                server["cIServerURL"] = url;
+                CommServe.Store.Table("ciservers").Remove(server);
                 engine.Stop();
             }
         }
 
         [Fact]
-        public async Task DC_10_InitFailureIsReportedBesideTheStatus()
+        public async Task DC_10_InitErrorIsReportedBesideTheStatus()
         {
             JToken status = await WithSetting(IndexClientParam, "9", () => Get(Dc + "GetDownloadCenterStatusAndInit"));
-            Assert.Equal(new[] { 10408 }, status["errors"].Select(e => (int)e["errorCode"]));
-            Assert.Equal(1 + 2, (int)status["status"] & 3);
+            Assert.Equal(new[] { 10412 }, status["errors"].Select(e => (int)e["errorCode"]));
+            Assert.Equal(1 + 2, (int)status["status"]);
         }
 
         [Fact]
@@ -162,11 +166,11 @@ namespace Backend.Tests
         [Fact]
         public async Task DC_13_MetadataOfASearchResultItem()
         {
-            JToken item = (await Get(Dc + "GetResultItemsMetaData?aFileId=8001&aFileOffset=8002&resultItemID=doc-8001&commcellNo=2"))["resultItem"].Single();
+            JToken item = (await Get(Dc + "GetResultItemsMetaData?resultItemID=doc-8001&commcellNo=2"))["resultItem"].Single();
             Assert.Equal("dc8000-manual.pdf", (string)item["fileName"]);
-            Assert.Equal(8001, (int)item["clientId"]);
-            Assert.Equal(2, (int)item["commcellNo"]);
-            Assert.Empty((await Get(Dc + "GetResultItemsMetaData?aFileId=7&aFileOffset=8002&resultItemID=doc-8001&commcellNo=2"))["resultItem"]);
+            Assert.Equal(8000, (long)item["sizeKB"]);
+            Assert.Equal("doc-8001", (string)(await Get(Dc + "GetResultItemsMetaData?aFileId=8001&aFileOffset=8002&commcellNo=0"))["resultItem"].Single()["ResultItemID"]);
+            Assert.Empty((await Get(Dc + "GetResultItemsMetaData?aFileId=8001&aFileOffset=7&commcellNo=0"))["resultItem"]);
         }
     }
 }

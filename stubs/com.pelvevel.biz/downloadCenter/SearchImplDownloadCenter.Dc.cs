@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommServe;
+using com.pelvevel.biz.common;
 using DM2ContentIndexingMsg;
 using Newtonsoft.Json.Linq;
 
@@ -20,17 +21,19 @@ namespace com.pelvevel.biz.downloadCenter
         };
 
         /// <summary>
-        /// The Download Center role server on the Download Center's index-server client (global parameter), else on this web server's client;
-        /// null when there is none.
+        /// The Download Center role server in the cloud of the Download Center's index-server client (global parameter), else of this
+        /// web server's client (of any cloud when the client has none); null when there is none.
         /// </summary>
         public static DM2ContentIndexingEngine DownloadCenterEngine
         {
             get
             {
                 object indexClient = new DM2WebDB.dmGlobalParam().GetGlobalParam(DM2WebLib.dmConstants.DGParams.DOWNLOAD_CENTER_INDEX_SERVER_CLIENTID.ToString());
-                int clientId = int.TryParse(indexClient?.ToString(), out int id) && id > 0 ? id : global::pelvevel.utils.WebUtilities.getDestinationClientID(false);
-                JObject row = Store.Rows("ciservers").FirstOrDefault(r => (int?)r["clientId"] == clientId && (r["roles"]?.Values<string>().Contains("Download Center") ?? false));
-                return row == null ? null : new DM2ContentIndexingEngine { clientId = clientId, cIServerURL = (string)row["cIServerURL"], context = (string)row["context"] };
+                int cloudId = int.TryParse(indexClient?.ToString(), out int id) && id > 0 ? AnalyticsEngineImpl.GetCloudIdByIndexServerClientId(id)
+                    : AnalyticsEngineImpl.GetCloudIdByClientId(global::pelvevel.utils.WebUtilities.getDestinationClientID(false)).FirstOrDefault();
+                CIServer server = AnalyticsEngineImpl.GetServers("Download Center", cloudId)?.First();
+                JObject row = server == null ? null : Store.Rows("ciservers").First(r => (int?)r["cloudID"] == server.cloudID && (int?)r["clientId"] == server.clientId);
+                return row == null ? null : new DM2ContentIndexingEngine { clientId = server.clientId, cIServerURL = server.cIServerURL, context = (string)row["context"] };
             }
         }
 
@@ -40,7 +43,7 @@ namespace com.pelvevel.biz.downloadCenter
             JObject req = IndexServer.ToJson(request);
             List<JObject> hits = Store.Rows(Index).Where(row => IndexServer.Matches(req, row)).ToList();
             int offset = Math.Max(0, request.searchProcessingInfo?.resultOffset ?? 0);
-            int pageSize = request.searchProcessingInfo?.pageSize ?? 0;
+            long pageSize = request.searchProcessingInfo?.pageSize ?? 0;
             IEnumerable<JObject> page = hits.Skip(offset);
             string fieldList = request.searchProcessingInfo?.queryParams?.FirstOrDefault(p => p.param == "RESPONSE_FIELD_LIST")?.value;
             List<string> fields = string.IsNullOrEmpty(fieldList) ? PackageFields.Keys.ToList() : fieldList.Split(',').Select(f => f.Trim()).ToList();
@@ -49,7 +52,7 @@ namespace com.pelvevel.biz.downloadCenter
                 proccessingInfo = new GProcessingInfo { totalHits = hits.Count },
                 searchResult = new GDownloadCenterResultItems
                 {
-                    packages = (pageSize > 0 ? page.Take(pageSize) : page).Select(row => Package(row, fields)).ToList()
+                    packages = (pageSize > 0 ? page.Take((int)pageSize) : page).Select(row => Package(row, fields)).ToList()
                 }
             };
         }
