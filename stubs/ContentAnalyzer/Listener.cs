@@ -62,6 +62,7 @@ namespace ContentAnalyzer
                 Directory.CreateDirectory(folder);
                 return Results.Text(new JObject { ["response"] = folder }.ToString(), "application/json");
             });
+            MapAnalysis(app);
             return app;
         }
 

@@ -6,6 +6,9 @@ namespace CvEntitiesMsg
         CLIENT = 3,
         SUBCLIENT = 7,
         MAILBOX = 37,
+        BACKUPSET = 6,
+        PLAN = 38,
+        DM2_SUBCLIENT_TYPE = 39,
         CLIENT_ENTITY = 1003,
         SE_DATASOURCE = 1132,
         SEARe = 4001

@@ -22,12 +22,6 @@ namespace DM2ContentIndexingMsg
         public string fileGUID;
         public long requestId;
     }
-
-    public partial class SEGetUploadInfoResp
-    {
-        public Error error;
-        public string uploadPath;
-    }
 }
 
 namespace AppMsg
