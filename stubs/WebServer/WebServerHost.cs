@@ -25,6 +25,8 @@ namespace GALLANIX.WebServer.Host
             typeof(DM2DownloadHandler),
             typeof(WebSearch),
             typeof(MetricsUploadHandler),
+            typeof(DownloadCenterMessagesHandler),
+            typeof(DownloadCenterOperations),
             typeof(MLHandler),
             typeof(SeaUploadMessages),
         };
@@ -44,6 +46,8 @@ namespace GALLANIX.WebServer.Host
             builder.Services.AddTransient<IJobManagerDbContext, JobManagerDbContext>();
             builder.Services.AddTransient<ICVClientDbContext, CVClientDbContext>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
+            builder.Services.AddTransient<CommServDBORMContext>();
+            builder.Services.AddTransient<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
             return builder;
         }
 

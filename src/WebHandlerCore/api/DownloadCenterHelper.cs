@@ -1,4 +1,3 @@
-using AppMsg = AppDataContract;
 using System;
 using System.Net;
 using DM2WebLib.Security;
@@ -17,7 +16,6 @@ using DM2WebDB.DownloadCenter;
 using com.pelvevel.biz.search;
 using System.Linq;
 using GALLANIX.WebServer.Services;
-using CVWebLibStandard;
 namespace GALLANIX.WebServer.Handlers
 {
     public class DownloadCenterHelper : CVWebHandlerBase
@@ -43,7 +41,7 @@ namespace GALLANIX.WebServer.Handlers
         }
         internal static string GetV10PackageXMLResp(AppMsg.DCPackage v11Pkg)
         {
-            return XMLHelper.encode(GetV10Package(v11Pkg)).Replace(typeof(AppDataContract.DCPackageV10).Name, typeof(AppDataContract.DCPackage).Name);
+            return XMLHelper.encode(GetV10Package(v11Pkg)).Replace(typeof(AppMsg.DCPackageV10).Name, typeof(AppMsg.DCPackage).Name);
         }
 
         public static CVDownloadCenterResp GetV10EncodedXMLResp(CVDownloadCenterResp v11Resp)
@@ -161,13 +159,13 @@ namespace GALLANIX.WebServer.Handlers
             {
                 configStatus += (int)AppMsg.DCConfigStatus.STATUS_CONFIGURED_CI_ENGINE;
                 config.analyticsEngineClientId = engine.clientId;
-                if (HttpStatusCode.OK != PingDownloadCenterEngine(string.Format(@"{0}/{1}/admin/ping", engine.cIServerURL, engine.context)))
+                if (HttpStatusCode.OK == PingDownloadCenterEngine(string.Format(@"{0}/{1}/admin/ping", engine.cIServerURL, engine.context)))
                 {
                     configStatus += (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE;
                 }
             }
 
-            if (((configStatus & (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE) == 0)
+            if (((configStatus & (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE) != 0)
                 && ((configStatus & (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED) == (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED))
             {
                 CVSearchReq searchAllReq = this.GetDCSearchAllReq();

@@ -24,9 +24,11 @@ namespace com.pelvevel.biz.common
             return GetServers(roleName, 0);
         }
 
+        /// <summary>The servers of the cloud (of every cloud for 0) in the role; null when there is none.</summary>
         public static List<CIServer> GetServers(string roleName, int cloudId)
         {
-            return CIServerTable.Find(0, cloudId, roleName, "INDEX_CORE_TYPE_UNKNOWN", true);
+            List<CIServer> servers = CIServerTable.Find(0, cloudId, roleName, "INDEX_CORE_TYPE_UNKNOWN", true);
+            return servers.Count > 0 ? servers : null;
         }
 
         /// <summary>The cloud whose server runs on the client; 0 when none does.</summary>
