@@ -1,27 +1,17 @@
-// Stand-in for the web server's handler base class: messages to the CommServe (ProcessMessage, CommServRef).
+// Stand-in for the web server's handler base class: messages to the CommServe (ProcessMessage, CommServRef's requests with a user).
 using System;
-using GALLANIX.WebServer.Services;
 
 namespace GALLANIX.WebServer.Handlers
 {
     public partial class CVWebHandlerBase
     {
-        protected CommServRef CommServRef
-        {
-            get { return new CommServRef(); }
-        }
-
         protected object ProcessMessage(object message, bool async, int userId, int localeId)
         {
             return CommServe.Messages.Handle(message, userId, localeId).resp;
         }
     }
-}
 
-namespace GALLANIX.WebServer.Services
-{
-    /// <summary>The connection to the CommServe that handlers send requests on.</summary>
-    public partial class CommServRef
+    public partial class CommServClient
     {
         public (int errorCode, ProcessingInfoBase resp) HandleMessage(object message, int userId, int localeId)
         {

@@ -13,6 +13,7 @@ namespace CvEntitiesMsg
         BACKUPSET_ENTITY = 6,
         TASK_ENTITY = 69,
         CLIENT_ENTITY = 1003,
+        SE_DATASOURCE = 1132,
         SEARe = 4001
     }
 

@@ -26,7 +26,10 @@ namespace GALLANIX.WebServer.Host
             typeof(DM2DownloadHandler),
             typeof(WebSearch),
             typeof(MetricsUploadHandler),
+            typeof(DownloadCenterMessagesHandler),
+            typeof(DownloadCenterOperations),
             typeof(MLHandler),
+            typeof(SeaUploadMessages),
         };
 
         /// <summary>Public methods that are not web calls.</summary>
@@ -45,6 +48,8 @@ namespace GALLANIX.WebServer.Host
             builder.Services.AddTransient<ICVClientDbContext, CVClientDbContext>();
             builder.Services.AddTransient<IWorkflowDbContext, WorkflowDbContext>();
             builder.Services.AddTransient<IWebSessionInfoService>(sp => new WebSessionInfoService(sp.GetRequiredService<IHttpContextAccessor>().HttpContext));
+            builder.Services.AddTransient<CommServDBORMContext>();
+            builder.Services.AddTransient<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
             return builder;
         }
 

@@ -65,14 +65,6 @@ namespace GALLANIX.WebServer.Handlers
         }
     }
 
-    public partial class CVSecurity
-    {
-        public CvEntitiesMsg.GenericEntity GetEntityId(string clientName, string agent, object instance, string backupSetName)
-        {
-            throw new NotImplementedException();
-        }
-    }
-
     public partial class CVOffice365
     {
         public GetOffice365ClientInfoResp GetOffice365ClientInfo(int backupSetId, int userId)
