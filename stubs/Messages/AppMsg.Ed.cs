@@ -152,10 +152,19 @@ namespace AppMsg
 
     public partial class GetCloudAppAssociationsResp
     {
+        public List<CloudAppSite> sites;
+    }
+
+    public partial class CloudAppSite
+    {
+        public string displayName;
+        public string url;
+        public int siteType;
     }
 
     public partial class GetSPMemberServersResponse
     {
+        public List<CvEntitiesMsg.ClientEntity> memberServers;
     }
 
     public partial class EDiscoveryCreateTaskReq

@@ -191,12 +191,19 @@ namespace DM2ContentIndexingMsg
         public int clientId;
         public string path;
         public bool isNasShareBrowse;
+        public databrowseDataContract.BrowseRequest browseRequest;
+        public int backupSetId;
+        public int sharepointBrowseType;
+        public string searchKey;
     }
 
     public partial class EDiscoveryBrowseResp
     {
         public Error error;
         public List<string> folders;
+        public databrowseDataContract.BrowseResponseList browseResponse;
+        public AppMsg.GetCloudAppAssociationsResp sites;
+        public AppMsg.GetSPMemberServersResponse accessNodes;
     }
 
     public partial class ClientDatasource

@@ -5,6 +5,7 @@ namespace databrowseDataContract
 {
     public partial class BrowseRequest
     {
+        public CvEntitiesMsg.GenericEntity entity;
         public List<databrowseMsg.BrowsePath> paths;
     }
 

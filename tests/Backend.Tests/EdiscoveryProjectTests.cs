@@ -129,6 +129,18 @@ namespace Backend.Tests
 
             JToken browse = await Post("BrowseAsset?inventoryId=7851", new { clientId = 2, path = "/home/jdoe" });
             Assert.Equal(new[] { "/home/jdoe/finance", "/home/jdoe/projects" }, browse["folders"].Values<string>());
+            JToken mail = await Post("BrowseAsset?inventoryId=7851", new { browseRequest = new { entity = new { clientId = 2, subclientId = 101, applicationId = 33 }, paths = new[] { new { path = "/home/jdoe/finance" } } } });
+            Assert.NotEmpty(mail["browseResponse"]["browseResponses"]);
+        }
+
+        [Fact]
+        public async Task ED_14_SharepointAssetSitesSearchAndAccessNodes()
+        {
+            async Task<JToken> Sharepoint(int type, string key = null) => await Post("BrowseAsset?inventoryId=7851", new { backupSetId = 7902, sharepointBrowseType = type, searchKey = key });
+            Assert.Equal(new[] { "Finance site 7120", "HR site 7120" }, Values<string>((await Sharepoint(0))["sites"]["sites"], "displayName"));
+            Assert.Equal(new[] { "HR site 7120" }, Values<string>((await Sharepoint(1, "hr"))["sites"]["sites"], "displayName"));
+            Assert.Equal(new[] { "Team hub 7120" }, Values<string>((await Sharepoint(3))["sites"]["sites"], "displayName"));
+            Assert.Equal(new[] { "node7021" }, Values<string>((await Sharepoint(2))["accessNodes"]["memberServers"], "clientName"));
         }
 
         [Fact]

@@ -2650,6 +2650,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
              {
                  switch (a.Type)
                  {
+                     case SharepointBrowseEventType.Search:
+                     case SharepointBrowseEventType.All:
                      case SharepointBrowseEventType.DetailInfo:
                          {
                              var detail = new CVOffice365().GetOffice365ClientInfo(a.BackupSetId, WebSessionUser.userId);
@@ -2687,9 +2689,6 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                                                                                      WebSessionLocale.localeId) as GetCloudAppAssociationsResp;
                              }
                          }
-                         break;
-
-                     case SharepointBrowseEventType.Search:
                          break;
 
                      case SharepointBrowseEventType.AccessNodes:

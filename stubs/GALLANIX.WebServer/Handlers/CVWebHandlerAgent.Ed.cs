@@ -59,22 +59,42 @@ namespace GALLANIX.WebServer.Handlers
 
     public partial class CVWebHandlerCommServe
     {
+        /// <summary>The SharePoint member servers (clients marked spMemberServer).</summary>
         public object GetSPMemberServers()
         {
-            throw new NotImplementedException();
+            return new GetSPMemberServersResponse
+            {
+                memberServers = Store.Rows("clients").Where(c => (bool?)c["spMemberServer"] ?? false).Select(c => new CvEntitiesMsg.ClientEntity { clientId = (int)c["clientId"], clientName = (string)c["clientName"] }).ToList()
+            };
         }
     }
 
     public partial class CVOffice365
     {
+        /// <summary>The Office 365 client of the backup set: its first subclient.</summary>
         public GetOffice365ClientInfoResp GetOffice365ClientInfo(int backupSetId, int userId)
         {
-            throw new NotImplementedException();
+            JObject subclient = Store.Rows("subclients").FirstOrDefault(s => (int?)s["backupsetId"] == backupSetId);
+            return new GetOffice365ClientInfoResp
+            {
+                office365ClientInfo = new Office365ClientInfo
+                {
+                    subclientEntity = subclient == null ? null : new CvEntitiesMsg.SubClientEntity { subclientId = (int)subclient["subclientId"], subclientName = (string)subclient["subclientName"] }
+                }
+            };
         }
 
+        /// <summary>The subclient's SharePoint sites (cloudappassociations rows) of the filtered site type, matching the search key when searching, sorted by name.</summary>
         public object GetCloudAppsUserPolicyAssociation(GetCloudAppPolicyAssociationReq request, int userId, int localeId)
         {
-            throw new NotImplementedException();
+            int subclientId = request.cloudAppAssociation?.subclientEntity?.subclientId ?? 0;
+            string siteType = request.filterInfoList?.FirstOrDefault(f => f.filterColumn == FilterO365Field.FILTER_SHAREPOINT_COL_SITE_TYPE)?.filterString;
+            IEnumerable<CloudAppSite> sites = Store.Rows("cloudappassociations").Where(a => (int?)a["subclientId"] == subclientId)
+                .Select(a => a.ToObject<CloudAppSite>())
+                .Where(a => (siteType == null || a.siteType.ToString() == siteType)
+                    && (request.searchInfo?.isSearch != 1 || (a.displayName ?? string.Empty).Contains(request.searchInfo.searchKey ?? string.Empty, StringComparison.OrdinalIgnoreCase)));
+            sites = request.sortInfo?.sortOrder == 1 ? sites.OrderBy(a => a.displayName) : sites.OrderByDescending(a => a.displayName);
+            return new GetCloudAppAssociationsResp { sites = sites.ToList() };
         }
     }
 

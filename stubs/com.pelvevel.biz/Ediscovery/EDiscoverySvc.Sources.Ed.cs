@@ -189,9 +189,24 @@ namespace com.pelvevel.biz.Ediscovery
             return Inventories(new JObject[0]);
         }
 
-        /// <summary>The folders under a path of a file-server asset, browsed on the client (BrowseFSClient).</summary>
+        /// <summary>
+        /// Browses an asset: a cloud-app asset through the browse service (DoBrowse), a SharePoint backup set's sites or access nodes
+        /// (SharepointV2Browse), else the folders under a path of a file server (BrowseFSClient).
+        /// </summary>
         public EDiscoveryBrowseResp BrowseAsset(EDiscoveryBrowseReq request)
         {
+            if (request.browseRequest != null)
+            {
+                BrowseCloudAppsEventArgs browse = new BrowseCloudAppsEventArgs { BrowseRequest = request.browseRequest, PassAuthToken = true };
+                DoBrowse?.Invoke(this, browse);
+                return new EDiscoveryBrowseResp { error = new Error(), browseResponse = browse.BrowseResponse };
+            }
+            if (request.backupSetId > 0)
+            {
+                SharepointV2EventArgs sharepoint = new SharepointV2EventArgs { Type = (SharepointBrowseEventType)request.sharepointBrowseType, BackupSetId = request.backupSetId, SearchKey = request.searchKey };
+                SharepointV2Browse?.Invoke(this, sharepoint);
+                return new EDiscoveryBrowseResp { error = new Error(), sites = sharepoint.ContentResp, accessNodes = sharepoint.AccessNodesResp };
+            }
             BrowseFSClientEventArgs args = new BrowseFSClientEventArgs { ClientId = request.clientId, Path = request.path ?? "/", IsNasShareBrowse = request.isNasShareBrowse };
             BrowseFSClient?.Invoke(this, args);
             XElement machine = XElement.Parse(XElement.Parse(args.MachineResp).Value);
