@@ -23,6 +23,8 @@ namespace CommServe
                     return (0, CreateBackupSet(create));
                 case AppMsg.DeleteBackupsetsRequest delete:
                     return (0, DeleteBackupSets(delete));
+                case AppMsg.CreateSubClientRequest create:
+                    return (0, new GALLANIX.WebServer.Handlers.CVSubclient().CreateSubclient(create));
                 default:
                     Store.Insert("messages", new JObject
                     {

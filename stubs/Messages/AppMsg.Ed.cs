@@ -265,6 +265,10 @@ namespace AppMsg
         public CvEntitiesMsg.SubClientEntity subclientEntity;
     }
 
+    public partial class GenericResponse : ProcessingInfoBase
+    {
+    }
+
     public partial class GetSubClientPropertiesResponse
     {
         public List<GenericEntityResponse> errors;

@@ -20,4 +20,9 @@ namespace CvEntitiesMsg
     {
         public EntityType _type_;
     }
+
+    public partial class PlanEntity
+    {
+        public string planName;
+    }
 }

@@ -209,6 +209,7 @@ namespace DM2ContentIndexingMsg
     public partial class ClientDatasource
     {
         public int clientId;
+        public int planId;
         public SEDataSource datasource;
     }
 

@@ -77,8 +77,12 @@ namespace Backend.Tests
         [Fact]
         public async Task ED_12_DataSourcesAreCreatedEditedListedCountedAndDeleted()
         {
-            JToken created = await Post("CreateEDiscoveryDatasource", new { clientId = 7003, datasource = new { datasourceName = "new-7", datasourceType = "DM2_CLIENTTYPE_EDISCMANAGER" } });
+            JToken created = await Post("CreateEDiscoveryDatasource", new { clientId = 7003, planId = 7601, datasource = new { datasourceName = "new-7", datasourceType = "DM2_CLIENTTYPE_EDISCMANAGER" } });
             int id = (int)created["collections"][0]["datasources"][0]["datasourceId"];
+            JObject row = Store.Rows("datasources").Single(d => (int)d["datasourceId"] == id);
+            Assert.Equal("archive-plan-7601", (string)row["planName"]);
+            Assert.Contains(Store.Rows("subclients"), s => (int)s["subclientId"] == (int)row["subclientId"] && (int)s["backupsetId"] == (int)row["backupsetId"]);
+            Assert.Equal(new[] { id }, Values<int>((await Get("GetEdiscoveryClientDetails?clientId=7003&includeDocCount=0&planNameFilter=archive-plan"))["nodes"], "datasourceId"));
             var edit = new { datasource = new { datasourceId = id, datasourceName = "renamed-7", properties = new[] { new { propertyName = "crawltype", propertyValue = "DCUBED_CRAWLTYPE_INCREMENTAL" } } } };
             Assert.Equal("renamed-7", (string)(await Post("EditEDiscoveryDatasource", edit))["collections"][0]["datasources"][0]["datasourceName"]);
             Assert.Equal(2, (int)(await Post("CreateEDiscoveryDatasource", new { clientId = 7003, datasource = new { datasourceName = "renamed-7" } }))["error"]["errorCode"]);
@@ -93,6 +97,7 @@ namespace Backend.Tests
             Assert.Equal(0, (int)(await Get("DeleteEDiscoveryDatasource?clientId=7003&datasourceId=7702"))["errorCode"]);
             Assert.DoesNotContain(Store.Rows("backupsets"), b => (int)b["backupsetId"] == 7901);
             Assert.Equal(0, (int)(await Get("DeleteEDiscoveryDatasource?clientId=7003&datasourceId=" + id))["errorCode"]);
+            Assert.DoesNotContain(Store.Rows("subclients"), s => (int)s["subclientId"] == (int)row["subclientId"]);
             Assert.Equal(HttpStatusCode.InternalServerError, (await host.Get("/EdiscoveryHandler/DeleteEDiscoveryDatasource?clientId=7003&datasourceId=" + id)).StatusCode);
         }
 

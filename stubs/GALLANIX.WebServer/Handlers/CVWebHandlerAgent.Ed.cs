@@ -51,9 +51,16 @@ namespace GALLANIX.WebServer.Handlers
 {
     public partial class CVSubclient
     {
+        /// <summary>Deletes the associated subclients.</summary>
         public object DeleteSubclient(Associations associations, int userId, int localeId)
         {
-            throw new NotImplementedException();
+            List<int> ids = associations?.entity?.Select(e => e.subclientId).ToList() ?? new List<int>();
+            int removed;
+            lock (Store.Sync)
+            {
+                removed = Store.Table("subclients").RemoveAll(s => ids.Contains((int)s["subclientId"]));
+            }
+            return removed > 0 ? new GenericResp { errorCode = 0 } : new GenericResp { errorCode = 1, errorMessage = "Subclient not found" };
         }
     }
 
@@ -138,9 +145,16 @@ namespace GALLANIX.WebServer.Handlers.Plan
 {
     public partial class CVEdgePlanV2
     {
+        /// <summary>The plan (its plans row); null, with the error in resp, when there is none.</summary>
         public object GetPlanObject(int planId, int planClass, int planType, int planSubType, int level, ref ApiMsg.GenericResp resp, int userId, int localeId)
         {
-            throw new NotImplementedException();
+            JObject plan = Store.Rows("plans").FirstOrDefault(p => (int?)p["planId"] == planId);
+            if (plan == null)
+            {
+                resp = new ApiMsg.GenericResp { errorCode = 1, errorMessage = "Plan [" + planId + "] not found" };
+                return null;
+            }
+            return new CvEntitiesMsg.PlanEntity { planId = planId, planName = (string)plan["planName"] };
         }
     }
 }

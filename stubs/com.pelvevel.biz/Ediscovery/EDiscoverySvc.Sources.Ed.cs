@@ -37,7 +37,46 @@ namespace com.pelvevel.biz.Ediscovery
                 };
                 Store.Insert("datasources", row, "datasourceId");
             }
+            if (request.planId > 0)
+            {
+                PlanEventArgs plan = new PlanEventArgs { PlanId = request.planId, UserId = user.userId, LocaleId = localeId };
+                GetPlanDetail?.Invoke(this, plan);
+                SetSourceFields(row, ("planId", request.planId), ("planName", (plan.PlanResponse as CvEntitiesMsg.PlanEntity)?.planName));
+            }
+            if (source.datasourceType == SEDSType.DM2_CLIENTTYPE_EDISCMANAGER)
+            {
+                CreateBackupSetEventArgs backupset = new CreateBackupSetEventArgs
+                {
+                    CreateReqXml = XmlManagedMsg.XMLEncoder.encode(new CreateBackupSetRequest
+                    {
+                        backupSetInfo = new BackupSetInfo { backupSetEntity = new CvEntitiesMsg.BackupSetEntity { clientId = request.clientId, backupsetName = source.datasourceName, applicationId = 33 } }
+                    })
+                };
+                CreateBackupSet?.Invoke(this, backupset);
+                int backupsetId = ((GenericResponse)XmlManagedMsg.XMLDecoder.ReadXml(backupset.CreateResponse, new GenericResponse())).response?[0]?.entity?.backupsetId ?? 0;
+                CreateSubclientEventArgs subclient = new CreateSubclientEventArgs
+                {
+                    CreateReqXml = XmlManagedMsg.XMLEncoder.encode(new CreateSubClientRequest
+                    {
+                        subClientProperties = new SubClientInfo { subClientEntity = new CvEntitiesMsg.SubClientEntity { backupsetId = backupsetId, subclientName = source.datasourceName } }
+                    })
+                };
+                CreateSubclient?.Invoke(this, subclient);
+                int subclientId = ((CreateSubClientResponse)XmlManagedMsg.XMLDecoder.ReadXml(subclient.CreateResponse, new CreateSubClientResponse())).response?.entity?.subclientId ?? 0;
+                SetSourceFields(row, ("backupsetId", backupsetId), ("subclientId", subclientId));
+            }
             return Collections(new[] { row });
+        }
+
+        private static void SetSourceFields(JObject row, params (string name, JToken value)[] fields)
+        {
+            lock (Store.Sync)
+            {
+                foreach ((string name, JToken value) in fields)
+                {
+                    row[name] = value;
+                }
+            }
         }
 
         /// <summary>Renames the data source and sets the given properties.</summary>
@@ -64,8 +103,18 @@ namespace com.pelvevel.biz.Ediscovery
             return Store.Rows("jobs").Any(j => (int?)j["backupsetId"] == backupsetId) ? 0 : backupsetId;
         }
 
+        /// <summary>Deletes the data source, and through DeleteSubclient the subclient it keeps its content in.</summary>
         public GenericResp DeleteEDiscoveryDatasource(int clientId, int datasourceId)
         {
+            int subclientId = (int?)Store.Rows("datasources").FirstOrDefault(d => (int)d["datasourceId"] == datasourceId && (int?)d["clientId"] == clientId)?["subclientId"] ?? 0;
+            if (subclientId > 0)
+            {
+                DeleteSubclient?.Invoke(this, new DeleteSubclientEventArgs
+                {
+                    Associations = new Associations { entity = new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { _type_ = CvEntitiesMsg.EntityType.SUBCLIENT, subclientId = subclientId } } },
+                    UserId = user.userId, LocaleId = localeId
+                });
+            }
             int removed;
             lock (Store.Sync)
             {
