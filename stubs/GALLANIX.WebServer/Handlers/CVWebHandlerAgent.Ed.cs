@@ -107,9 +107,10 @@ namespace GALLANIX.WebServer.Handlers
 
     public static partial class CVWebUtil
     {
+        /// <summary>The association of one entity: the backup set given.</summary>
         public static Associations GetAssociationEntity(CvEntitiesMsg.EntityType entityType, int backupSetId, string backupSetName)
         {
-            throw new NotImplementedException();
+            return new Associations { entity = new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { _type_ = entityType, backupsetId = backupSetId } } };
         }
     }
 
@@ -129,9 +130,10 @@ namespace GALLANIX.WebServer.Handlers
             return new System.Xml.Linq.XElement("BrowseResult", folders.Select(f => new System.Xml.Linq.XElement("folder", new System.Xml.Linq.XAttribute("path", f)))).ToString();
         }
 
+        /// <summary>Browses the machine through the CommServe (its machine-browse request).</summary>
         public object MachineBrowse(object request, int userId, int localeId)
         {
-            throw new NotImplementedException();
+            return new CommServClient().HandleMessage(request).Item2;
         }
 
         public object CreateClient(CreatePseudoClientRequest request)
