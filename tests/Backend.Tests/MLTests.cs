@@ -73,7 +73,7 @@ namespace Backend.Tests
             Assert.Equal((int)DM2ContentIndexingMsg.ModelTrainingStatus.STARTED, (int)Status(started));
             Assert.Equal("STARTED", (string)(await ca.Model(ContentAnalyzerFixture.Primary, "ml_invoice", 4001))["status"]);
             JObject audit = CommServe.Store.Rows("audits").Last(r => (int)r["entityId"] == 4001);
-            Assert.Equal("MODIFY", (string)audit["operationType"]);
+            Assert.Equal("MODIFY", (string)audit["operation"]);
             Assert.Equal("Invoice classifier", (string)audit["auditParams"][1]["paramDatas"][0]);
 
             JToken cancelled = await HostFixture.Json(await host.Post("/MLHandler/CancelTraining?CACloudID=4001&entityID=4001", CAList));

@@ -217,7 +217,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { 5001, id }, (await Get("GetEntitiesBySensitivity"))["high"].Select(e => (int)e["entityId"]));
             Assert.Equal(0, (int)(await Get($"DeleteEntity?entityIdStr={id}"))["errorCode"]);
             Assert.Equal(1002, (int)(await Get($"GetEntityById?entityIdStr={id}"))["err"]["errorCode"]);
-            Assert.Equal(new[] { "CUSTOM_ENTITY_ADD", "CUSTOM_ENTITY_MODIFY", "CUSTOM_ENTITY_DELETE" }, Store.Rows("audits").Where(a => (int)a["entityId"] == id).Select(a => (string)a["operationType"]));
+            Assert.Equal(new[] { "CUSTOM_ENTITY_ADD", "CUSTOM_ENTITY_MODIFY", "CUSTOM_ENTITY_DELETE" }, Store.Rows("audits").Where(a => (int)a["entityId"] == id).Select(a => (string)a["operation"]));
             Assert.Equal(1002, (int)(await Get("DeleteEntity?entityIdStr=5999"))["errorCode"]);
         }
 

@@ -14,7 +14,7 @@ namespace com.pelvevel.biz.DM2Audit
                 ["sourceServer"] = sourceServer,
                 ["destinationClient"] = destinationClient,
                 ["filePath"] = filePath
-            });
+            }, "auditId");
             return new AppMsg.GenericResp();
         }
     }

@@ -49,7 +49,7 @@ namespace com.pelvevel.biz.DM2Audit
                     .Where(a => ((int?)a["auditType"] ?? (int)AuditType.ENTITY_UPDATE) == auditType && (int?)a["entityType"] == entityType && (int?)a["entityId"] == entityId)
                     .Select(a => new AppMsg.EntityAuditDetail
                     {
-                        auditId = (int?)a["auditId"] ?? (int?)a["id"] ?? 0, userId = (int?)a["userId"] ?? 0, operation = (string)a["operation"] ?? (string)a["operationType"],
+                        auditId = (int)a["auditId"], userId = (int?)a["userId"] ?? 0, operation = (string)a["operation"],
                         details = (string)a["details"], time = (long?)a["time"] ?? 0
                     })
                     .ToList()

@@ -24,10 +24,10 @@ namespace com.pelvevel.biz.DM2Audit
                 ["userId"] = userId,
                 ["entityType"] = entityType,
                 ["entityId"] = entityId,
-                ["operationType"] = operationType.ToString(),
+                ["operation"] = operationType.ToString(),
                 ["auditParams"] = JArray.FromObject(auditParams ?? new List<AuditParamDetails>()),
                 ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds()
-            });
+            }, "auditId");
         }
     }
 }
