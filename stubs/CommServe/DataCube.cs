@@ -77,6 +77,8 @@ namespace CommServe
             string jsonFacet = Get(prms, "json.facet");
             if (!string.IsNullOrWhiteSpace(jsonFacet))
             {
+                // Solr takes relaxed JSON: bare words as values are quoted before parsing.
+                jsonFacet = Regex.Replace(jsonFacet, @"(?<=[:{,]\s*)(?!(?:true|false|null)\s*[,}])([A-Za-z_][\w.]*)(?=\s*[,}])", "\"$1\"");
                 JObject facets = Facets(hits, JObject.Parse(jsonFacet), all, prms);
                 facets.AddFirst(new JProperty("count", hits.Count));
                 result["facets"] = facets;
@@ -191,7 +193,7 @@ namespace CommServe
             return buckets;
         }
 
-        private static DateTime Add(DateTime d, string unit, int n)
+        internal static DateTime Add(DateTime d, string unit, int n)
         {
             switch (unit)
             {
@@ -206,6 +208,10 @@ namespace CommServe
 
         private static JToken Statistic(List<JObject> rows, string function)
         {
+            if (function.Trim() == "count")
+            {
+                return rows.Count;
+            }
             Match m = Regex.Match(function, @"^\s*(\w+)\((\w+)\)\s*$");
             if (!m.Success)
             {

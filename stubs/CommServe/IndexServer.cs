@@ -258,6 +258,8 @@ namespace CommServe
             {
                 return false;
             }
+            low = SolrDate(low);
+            high = SolrDate(high);
             return (string.IsNullOrEmpty(low) || low == "*" || Compare(value, low) >= 0)
                 && (string.IsNullOrEmpty(high) || high == "*" || Compare(value, high) <= 0);
         }
