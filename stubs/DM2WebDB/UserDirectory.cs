@@ -44,6 +44,26 @@ namespace DM2WebDB
                 && (entityId == null || (int?)p["entityId"] == entityId)).ToList();
         }
 
+        /// <summary>Gives each association's user or group its permission on the entity, or with remove takes it away.</summary>
+        public static void SetPermissions(string entityType, int entityId, IEnumerable<DM2ContentIndexingMsg.SecurityAssociation> associations)
+        {
+            lock (Store.Sync)
+            {
+                List<JObject> permissions = Store.Table("permissions");
+                foreach (DM2ContentIndexingMsg.SecurityAssociation a in associations)
+                {
+                    string holder = a.userId > 0 ? "userId" : "userGroupId";
+                    int holderId = a.userId > 0 ? a.userId : a.userGroupId;
+                    permissions.RemoveAll(p => (string)p["entityType"] == entityType && (int?)p["entityId"] == entityId
+                        && (int?)p[holder] == holderId && (string)p["permissionName"] == a.permissionName);
+                    if (!a.remove)
+                    {
+                        permissions.Add(new JObject { ["entityType"] = entityType, ["entityId"] = entityId, ["permissionName"] = a.permissionName, [holder] = holderId });
+                    }
+                }
+            }
+        }
+
         /// <summary>An entity type written in the store by name or by number.</summary>
         public static bool IsEntityType(JToken value, string name, int number)
         {

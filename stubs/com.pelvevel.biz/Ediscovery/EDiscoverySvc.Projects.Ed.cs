@@ -134,20 +134,7 @@ namespace com.pelvevel.biz.Ediscovery
         public GenericResponse EditSecurity(UpdateSecurityAssociationRequest request, int appType)
         {
             Project(request.entityId);
-            lock (Store.Sync)
-            {
-                foreach (SecurityAssociation association in request.associations ?? new List<SecurityAssociation>())
-                {
-                    Store.Table("permissions").RemoveAll(p => (string)p["entityType"] == "CLIENT" && (int?)p["entityId"] == request.entityId && (string)p["permissionName"] == association.permissionName
-                        && ((int?)p["userId"] ?? 0) == association.userId && ((int?)p["userGroupId"] ?? 0) == association.userGroupId);
-                    if (!association.remove)
-                    {
-                        JObject row = new JObject { ["entityType"] = "CLIENT", ["entityId"] = request.entityId, ["permissionName"] = association.permissionName };
-                        row[association.userGroupId > 0 ? "userGroupId" : "userId"] = association.userGroupId > 0 ? association.userGroupId : association.userId;
-                        Store.Table("permissions").Add(row);
-                    }
-                }
-            }
+            DM2WebDB.UserDirectory.SetPermissions("CLIENT", request.entityId, request.associations ?? new List<SecurityAssociation>());
             return new GenericResponse
             {
                 response = new List<GenericEntityResponse> { new GenericEntityResponse { errorCode = 0, entity = new CvEntitiesMsg.GenericEntity { clientId = request.entityId } } }

@@ -487,21 +487,7 @@ namespace com.pelvevel.biz.sea
                 resp.errorString = $"User may not share data source [{request.entityId}]";
                 return new List<GenericEntityResponse> { resp };
             }
-            lock (Store.Sync)
-            {
-                List<JObject> permissions = Store.Table("permissions");
-                foreach (SecurityAssociation a in request.associations)
-                {
-                    permissions.RemoveAll(p => SeaStore.Str(p, "entityType") == entityType && SeaStore.Int(p, "entityId") == request.entityId
-                        && (a.userId > 0 ? SeaStore.Int(p, "userId") == a.userId : SeaStore.Int(p, "userGroupId") == a.userGroupId) && SeaStore.Str(p, "permissionName") == a.permissionName);
-                    if (!a.remove)
-                    {
-                        JObject row = new JObject { ["entityType"] = entityType, ["entityId"] = request.entityId, ["permissionName"] = a.permissionName };
-                        row[a.userId > 0 ? "userId" : "userGroupId"] = a.userId > 0 ? a.userId : a.userGroupId;
-                        permissions.Add(row);
-                    }
-                }
-            }
+            DM2WebDB.UserDirectory.SetPermissions(entityType, request.entityId, request.associations);
             return new List<GenericEntityResponse> { resp };
         }
 
