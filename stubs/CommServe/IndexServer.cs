@@ -109,7 +109,7 @@ namespace CommServe
         public static bool Matches(JObject req, JObject row)
         {
             JToken adv = req["advSearchGrp"];
-            if (!KeywordMatches(adv?["cvSearchKeyword"], row))
+            if (!KeywordMatches(adv?["cvSearchKeyword"], row) || !KeywordMatches(new JObject { ["keyword"] = adv?["rawQuery"] }, row))
             {
                 return false;
             }

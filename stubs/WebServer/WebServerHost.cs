@@ -114,6 +114,12 @@ namespace GALLANIX.WebServer.Host
                 await Write(context, ex.Body ?? ex.Message);
                 return;
             }
+            catch (DM2WebLib.CustomException ex)
+            {
+                context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                await Write(context, new JObject { ["errorCode"] = ex.ErrorCode, ["errorMessage"] = ex.Message });
+                return;
+            }
             catch (Exception ex) when (ex is FormatException || ex is JsonException || ex is System.Xml.XmlException)
             {
                 context.Response.StatusCode = StatusCodes.Status400BadRequest;

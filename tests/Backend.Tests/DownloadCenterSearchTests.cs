@@ -133,9 +133,20 @@ namespace Backend.Tests
         [Fact]
         public async Task DC_10_InitErrorIsReportedBesideTheStatus()
         {
-            JToken status = await WithSetting(IndexClientParam, "9", () => Get(Dc + "GetDownloadCenterStatusAndInit"));
+            JToken status = await WithSetting(IndexClientParam, "9999", () => Get(Dc + "GetDownloadCenterStatusAndInit"));
             Assert.Equal(new[] { 10412 }, status["errors"].Select(e => (int)e["errorCode"]));
             Assert.Equal(1 + 2, (int)status["status"]);
+        }
+
+        [Fact]
+        public async Task DC_10_StatusCreatesTheEngineOnTheConfiguredIndexServerClient()
+        {
+            JToken status = await WithSetting(IndexClientParam, "9", () => Get(Dc + "GetDownloadCenterStatusAndInit"));
+            Assert.Equal((9, 1 + 2 + 4), ((int)status["analyticsEngineClientId"], (int)status["status"]));
+            lock (CommServe.Store.Sync)
+            {
+                Assert.Equal(1, CommServe.Store.Table("ciservers").RemoveAll(r => (int)r["clientId"] == 9 && r["roles"].Values<string>().Contains("Download Center")));
+            }
         }
 
         [Fact]

@@ -127,6 +127,9 @@ namespace Backend.Tests
             Assert.True((int)store["response"]["entity"]["clientId"] > 0);
             JToken assets = (await Get("InventoryDetails?inventoryId=" + id))["inventoryList"][0]["assets"];
             Assert.Equal(new[] { "node7021", "objstore-7" }, assets.Select(a => (string)a["propertyValues"]["nameValues"][0]["value"]));
+            string bucket = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "objstore-7", "invoices")).Parent.FullName;
+            JToken folders = (await Post("BrowseAsset?inventoryId=" + id, new { clientId = (int)store["response"]["entity"]["clientId"], path = bucket }))["folders"];
+            Assert.Equal(new[] { Path.Combine(bucket, "invoices") }, folders.Values<string>());
 
             Assert.Single((await Post("RemoveAssets?inventoryId=" + id, Asset("node7021")))["inventoryList"][0]["assets"]);
             Assert.Equal(0, (int)(await Get("DeleteInventory?inventoryId=" + id))["errorResp"]["errorCode"]);

@@ -173,6 +173,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public async Task SEA_14_ViewsAndFederatedDefinitionsNeedTheirDataSources()
+        {
+            Assert.Empty((await Get("GetSearchViews?datasourceId=5001&searchViewId=0&start=0&offset=10", JdoeToken))["views"]);
+            Assert.Equal(10552, (int)(await Get("DeleteSearchView?searchViewIdStr=5001", JdoeToken))["errorCode"]);
+            Assert.Equal(10553, (int)(await Post("UpdateSearchView", "{\"viewName\":\"Mine\",\"datasourceId\":5001}", JdoeToken))["error"]["errorCode"]);
+            Assert.Empty((await Get("GetFederatedHandlers?datasourceId=0&handlerId=0", JdoeToken))["federatedSearchInfo"]);
+            Assert.Equal(10553, (int)(await Post("UpdateFederatedInfo", "{\"federatedName\":\"mine\",\"handlerIds\":[5001]}", JdoeToken))["error"]["errorCode"]);
+        }
+
+        [Fact]
         public async Task SEA_15_FederatedDefinitionsAndParametersAreReadAndUpdated()
         {
             JToken basic = await Get("GetFederatedBasicInfos?datasourceId=5001&handlerId=0");
@@ -199,7 +209,14 @@ namespace Backend.Tests
             await Post("ShareReport", "{\"entityId\":5002,\"associations\":[{\"userId\":2,\"permissionName\":\"View\"}]}");
             await Post("ShareCVApp", "{\"entityId\":5001,\"associations\":[{\"userId\":2,\"permissionName\":\"Use\"}]}");
             Assert.Equal(new[] { "CVAPP", "SE_HANDLER", "SE_REPORT" }, Store.Rows("permissions").Where(p => new[] { "SE_HANDLER", "SE_REPORT", "CVAPP" }.Contains((string)p["entityType"])).Select(p => (string)p["entityType"]).OrderBy(t => t));
+            Assert.Equal(new[] { "hr-default" }, (await Get("GetHandlers?datasourceId=0&searchViewId=0&start=0&offset=10", JdoeToken))["handlerInfos"].Select(h => (string)h["handlerName"]));
+            Assert.Equal(new[] { "HR report" }, (await Get("GetReportViews?datasourceId=0&reportsViewId=0&start=0&offset=10", JdoeToken))["views"].Select(v => (string)v["viewName"]));
+            Assert.Equal((int)HttpStatusCode.OK, (int)(await Get("PerformHandlerSearchById?handlerId=5001", JdoeToken))["Statuscode"]);
+            await Post("ShareHandler", "{\"entityId\":5001,\"associations\":[{\"userGroupId\":3,\"permissionName\":\"Execute\",\"remove\":true}]}");
+            await Post("ShareReport", "{\"entityId\":5002,\"associations\":[{\"userId\":2,\"permissionName\":\"View\",\"remove\":true}]}");
+            Assert.Empty((await Get("GetReportViews?datasourceId=0&reportsViewId=0&start=0&offset=10", JdoeToken))["views"]);
             Assert.Equal(10553, (int)(await Post("ShareDatasource", "{\"entityId\":5001,\"associations\":[{\"userId\":2,\"permissionName\":\"View\"}]}", JdoeToken))["response"][0]["errorCode"]);
+            Assert.Equal(10553, (int)(await Post("ShareHandler", "{\"entityId\":5001,\"associations\":[{\"userId\":2,\"permissionName\":\"Execute\"}]}", JdoeToken))["response"][0]["errorCode"]);
         }
 
         [Fact]

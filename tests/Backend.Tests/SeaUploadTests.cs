@@ -68,6 +68,9 @@ namespace Backend.Tests
             (status, resp) = await Send("/SeaUploadMessages/SimpleUploadToDatasource?datasourceIdStr=3001&type=fullFile", new byte[] { 1 }, "ds3004.csv", token: "QSDK jdoe-token");
             Assert.Equal(HttpStatusCode.InternalServerError, status);
             Assert.Contains("not available for the current user [2]", (string)resp["errorString"]);
+
+            (status, resp) = await Send("/SeaUploadMessages/UploadToDataSource?datasourceIdStr=3001&waitForCopy=true", new byte[0]);
+            Assert.Equal((HttpStatusCode.InternalServerError, 1001, "Upload data is empty"), (status, (int)resp["errorCode"], (string)resp["errorMessage"]));
             Assert.False(File.Exists(Path.Combine(Folder, "ds3004.csv")));
         }
 

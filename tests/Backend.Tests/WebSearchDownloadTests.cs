@@ -160,5 +160,12 @@ namespace Backend.Tests
             Assert.Equal(3029, (int)(await Get("/WebSearch/TemplateSearch?templatename=FilesOfClient&keyword=x&offset=0&pagesize=2&clientid=1", null))["errList"][0]["errorCode"]);
             Assert.Equal(HttpStatusCode.BadRequest, (await host.Get("/WebSearch/TemplateSearch?templatename=FilesOfClient&keyword=x&offset=0&pagesize=2&clientid=1&bogus=1")).StatusCode);
         }
+
+        [Fact]
+        public async Task WS_8_RawQueryOfATemplateNarrowsTheSearch()
+        {
+            JToken resp = await Get("/WebSearch/TemplateSearch?templatename=RawQuery&keyword=quokka&offset=0&pagesize=10&rawquery=FILE_NAME:quokka-b.txt");
+            Assert.Equal(new[] { "doc-1502", "doc-1503" }, resp["searchResult"]["resultItem"].Select(i => (string)i["documentId"]).OrderBy(d => d));
+        }
     }
 }

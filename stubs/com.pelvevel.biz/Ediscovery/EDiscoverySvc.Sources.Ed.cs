@@ -240,7 +240,8 @@ namespace com.pelvevel.biz.Ediscovery
 
         /// <summary>
         /// Browses an asset: a cloud-app asset through the browse service (DoBrowse), a SharePoint backup set's sites or access nodes
-        /// (SharepointV2Browse), else the folders under a path of a file server (BrowseFSClient).
+        /// (SharepointV2Browse), an object-store asset (a cloud-apps client asset of an inventory) through a machine browse of its path
+        /// (BrowseCloudStorage), else the folders under a path of a file server (BrowseFSClient).
         /// </summary>
         public EDiscoveryBrowseResp BrowseAsset(EDiscoveryBrowseReq request)
         {
@@ -255,6 +256,14 @@ namespace com.pelvevel.biz.Ediscovery
                 SharepointV2EventArgs sharepoint = new SharepointV2EventArgs { Type = (SharepointBrowseEventType)request.sharepointBrowseType, BackupSetId = request.backupSetId, SearchKey = request.searchKey };
                 SharepointV2Browse?.Invoke(this, sharepoint);
                 return new EDiscoveryBrowseResp { error = new Error(), sites = sharepoint.ContentResp, accessNodes = sharepoint.AccessNodesResp };
+            }
+            if (Store.Rows("inventories").SelectMany(i => i["assets"]?.ToObject<List<InventoryAsset>>() ?? new List<InventoryAsset>())
+                .Any(a => AssetValue(a, "ClientId") == request.clientId.ToString() && AssetValue(a, "ApplicationId") == DM2WebLib.APPTYPECONSTANTS.CV_APPTYPE_CLOUD_APPS.ToString()))
+            {
+                BrowseCloudStorageEventArgs cloud = new BrowseCloudStorageEventArgs { BrowseRequest = new MachineBrowseReq { clientEntity = new CvEntitiesMsg.ClientEntity { clientId = request.clientId }, path = request.path } };
+                BrowseCloudStorage?.Invoke(this, cloud);
+                GenericResp failed = cloud.BrowseResponse as GenericResp;
+                return new EDiscoveryBrowseResp { error = new Error { errorCode = failed?.errorCode ?? 0, errLogMessage = failed?.errorMessage }, folders = (cloud.BrowseResponse as MachineBrowseResp)?.browseItems?.Select(b => b.name).ToList() };
             }
             BrowseFSClientEventArgs args = new BrowseFSClientEventArgs { ClientId = request.clientId, Path = request.path ?? "/", IsNasShareBrowse = request.isNasShareBrowse };
             BrowseFSClient?.Invoke(this, args);
@@ -346,7 +355,12 @@ namespace com.pelvevel.biz.Ediscovery
 
         private static string AssetName(InventoryAsset asset)
         {
-            return asset?.propertyValues?.nameValues?.FirstOrDefault(n => n.name == "name")?.value;
+            return AssetValue(asset, "name");
+        }
+
+        private static string AssetValue(InventoryAsset asset, string name)
+        {
+            return asset?.propertyValues?.nameValues?.FirstOrDefault(n => n.name == name)?.value;
         }
 
         private static InventoryResponse Inventories(IEnumerable<JObject> rows)

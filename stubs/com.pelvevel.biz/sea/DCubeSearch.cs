@@ -72,10 +72,11 @@ namespace com.pelvevel.biz.sea
                 prms = DataCube.ParseQuery(queryString);
                 prms.AddRange((request?.searchParams ?? new List<NameValuePair>()).Where(p => p?.key != null).Select(p => new KeyValuePair<string, string>(p.key, p.value ?? string.Empty)));
                 List<JObject> sources;
+                JObject handlerRow = null;
                 switch (searchType)
                 {
                     case DCubeSearchType.Handler:
-                        JObject handlerRow = SeaStore.Handler(viewId, handler, userId);
+                        handlerRow = SeaStore.Handler(viewId, handler, userId);
                         if (handlerRow == null)
                         {
                             return Fail(HttpStatusCode.NotFound, SeaStore.NotFound, $"Search handler [{(viewId > 0 ? viewId.ToString() : handler)}] not found");
@@ -120,7 +121,7 @@ namespace com.pelvevel.biz.sea
                         }
                         return null;
                 }
-                sources = sources.Where(d => SeaStore.CanUse(userId, d)).ToList();
+                sources = sources.Where(d => SeaStore.CanUse(userId, d) || SeaStore.CanUseHandler(userId, handlerRow)).ToList();
                 if (sources.Count == 0)
                 {
                     return Fail(HttpStatusCode.Forbidden, SeaStore.Forbidden, "User has no access to the data sources of this search");

@@ -477,14 +477,16 @@ namespace com.pelvevel.biz.sea
             return Share(userId, "SE_REPORT", request);
         }
 
-        /// <summary>Adds or removes the permission rows of the associations on the entity; only the data source's user may share it.</summary>
+        /// <summary>Adds or removes the permission rows of the associations on the entity; only a user who may use the data source, handler or report view may share it.</summary>
         private static List<GenericEntityResponse> Share(int userId, string entityType, UpdateSecurityAssociationRequest request)
         {
             GenericEntityResponse resp = new GenericEntityResponse { entityId = request.entityId, entityType = entityType };
-            if (entityType == "SE_DATASOURCE" && !SeaStore.CanUse(userId, SeaStore.Rows("datasources", "datasourceId", request.entityId).FirstOrDefault()))
+            if ((entityType == "SE_DATASOURCE" && !SeaStore.CanUse(userId, SeaStore.Rows("datasources", "datasourceId", request.entityId).FirstOrDefault()))
+                || (entityType == "SE_HANDLER" && !SeaStore.CanUseHandler(userId, SeaStore.Rows("handlers", "handlerId", request.entityId).FirstOrDefault()))
+                || (entityType == "SE_REPORT" && !SeaStore.CanUseView(userId, SeaStore.Rows("searchviews", "viewId", request.entityId).FirstOrDefault(v => SeaStore.Str(v, "viewType") == "Report"))))
             {
                 resp.errorCode = SeaStore.Forbidden;
-                resp.errorString = $"User may not share data source [{request.entityId}]";
+                resp.errorString = $"User may not share {entityType} [{request.entityId}]";
                 return new List<GenericEntityResponse> { resp };
             }
             DM2WebDB.UserDirectory.SetPermissions(entityType, request.entityId, request.associations);

@@ -71,7 +71,7 @@ namespace com.pelvevel.biz.sea
                 return Rows("handlers", "handlerId", handlerId).FirstOrDefault();
             }
             return Store.Rows("handlers").Where(h => string.Equals((string)h["handlerName"], name, StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(h => Rows("datasources", "datasourceId", Int(h, "datasourceId")).Any(d => CanUse(userId, d))).FirstOrDefault();
+                .OrderByDescending(h => CanUseHandler(userId, h)).FirstOrDefault();
         }
 
         /// <summary>The owner of a data source, or a user holding a permission on it (SE_DATASOURCE, himself or through a group), may use it.</summary>
@@ -79,6 +79,28 @@ namespace com.pelvevel.biz.sea
         {
             return datasource != null && userId > 0 && (Int(datasource, "ownerId") == userId
                 || DM2WebDB.UserDirectory.PermissionsOf(userId, "SE_DATASOURCE", 1132, Int(datasource, "datasourceId")).Count > 0);
+        }
+
+        /// <summary>A handler may be used through its data source, or by a user holding an SE_HANDLER permission on it.</summary>
+        public static bool CanUseHandler(int userId, JObject handler)
+        {
+            return handler != null && (CanUse(userId, Rows("datasources", "datasourceId", Int(handler, "datasourceId")).FirstOrDefault())
+                || (userId > 0 && DM2WebDB.UserDirectory.PermissionsOf(userId, "SE_HANDLER", 0, Int(handler, "handlerId")).Count > 0));
+        }
+
+        /// <summary>The user may use every data source behind a view or federated definition: its own and those of its handlers.</summary>
+        public static bool CanUseSources(int userId, JObject row)
+        {
+            List<int> sources = ((row["handlerIds"] as JArray)?.Values<int>() ?? Enumerable.Empty<int>()).Append(Int(row, "handlerId")).SelectMany(h => Rows("handlers", "handlerId", h))
+                .Select(h => Int(h, "datasourceId")).Append(Int(row, "datasourceId")).Where(d => d > 0).ToList();
+            return sources.Count > 0 && sources.All(d => CanUse(userId, Rows("datasources", "datasourceId", d).FirstOrDefault()));
+        }
+
+        /// <summary>A view may be used through the data sources behind it; a report view also by a user holding an SE_REPORT permission on it.</summary>
+        public static bool CanUseView(int userId, JObject view)
+        {
+            return view != null && (CanUseSources(userId, view) || (Str(view, "viewType") == "Report" && userId > 0
+                && DM2WebDB.UserDirectory.PermissionsOf(userId, "SE_REPORT", 0, Int(view, "viewId")).Count > 0));
         }
 
         public static List<CIServer> Servers(IEnumerable<int> cloudIds)

@@ -34,7 +34,7 @@ namespace com.pelvevel.biz.sea
         public FederatedSearchInfos getFederatedSearchInfos(int userId, int datasourceId, int handlerId, out string logData, bool basicOnly)
         {
             List<int> wanted = handlerId > 0 ? new List<int> { handlerId } : datasourceId > 0 ? Handlers(datasourceId).Select(h => h.handlerId).ToList() : null;
-            List<FederatedSearchInfo> infos = Store.Rows("federatedsearches").Select(f => f.ToObject<FederatedSearchInfo>()).Where(f => wanted == null || f.handlerIds.Intersect(wanted).Any()).ToList();
+            List<FederatedSearchInfo> infos = Store.Rows("federatedsearches").Where(f => SeaStore.CanUseSources(userId, f)).Select(f => f.ToObject<FederatedSearchInfo>()).Where(f => wanted == null || f.handlerIds.Intersect(wanted).Any()).ToList();
             foreach (FederatedSearchInfo info in infos.Where(i => !basicOnly))
             {
                 info.handlers = info.handlerIds.SelectMany(h => SeaStore.Rows("handlers", "handlerId", h)).Select(h => h.ToObject<SearchHandlerInfo>()).ToList();
@@ -53,12 +53,12 @@ namespace com.pelvevel.biz.sea
             return new SearchParams { paramNames = DataCube.SearchParams.ToList() };
         }
 
-        /// <summary>Handlers of the data sources the user may use (of one data source, handler or type when given), paged; basic info leaves out their parameters.</summary>
+        /// <summary>Handlers the user may use, through their data source or a share (of one data source, handler or type when given), paged; basic info leaves out their parameters.</summary>
         public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId, int start, int offset, int permission, SEDSType type = SEDSType.None, bool basicInfo = false)
         {
-            IEnumerable<SearchHandlerInfo> handlers = Store.Rows("datasources").Where(d => SeaStore.CanUse(userId, d) && (datasourceId <= 0 || SeaStore.Int(d, "datasourceId") == datasourceId)
+            IEnumerable<SearchHandlerInfo> handlers = Store.Rows("datasources").Where(d => (datasourceId <= 0 || SeaStore.Int(d, "datasourceId") == datasourceId)
                     && (type == SEDSType.None || DatasourceHandler.ParseDataSourceType(SeaStore.Str(d, "datasourceType")) == type))
-                .SelectMany(d => Handlers(SeaStore.Int(d, "datasourceId"))).Where(h => handlerId <= 0 || h.handlerId == handlerId).Skip(Math.Max(0, start));
+                .SelectMany(d => SeaStore.Rows("handlers", "datasourceId", SeaStore.Int(d, "datasourceId"))).Where(h => SeaStore.CanUseHandler(userId, h)).Select(h => h.ToObject<SearchHandlerInfo>()).Where(h => handlerId <= 0 || h.handlerId == handlerId).Skip(Math.Max(0, start));
             List<SearchHandlerInfo> list = (offset > 0 ? handlers.Take(offset) : handlers).ToList();
             list.ForEach(h => h.parameters = basicInfo ? null : h.parameters);
             return new SearchHandlerInfoResp { handlerInfos = list };
@@ -92,7 +92,7 @@ namespace com.pelvevel.biz.sea
             {
                 removed = type == DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.SEAH_Handler
                     ? Store.Table("handlers").RemoveAll(h => SeaStore.Int(h, "handlerId") == id && SeaStore.CanUse(userId, SeaStore.Rows("datasources", "datasourceId", SeaStore.Int(h, "datasourceId")).FirstOrDefault()))
-                    : Store.Table("searchviews").RemoveAll(v => SeaStore.Int(v, "viewId") == id && SeaStore.Str(v, "viewType") == (type == DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.SEAH_Report ? "Report" : "Search"));
+                    : Store.Table("searchviews").RemoveAll(v => SeaStore.Int(v, "viewId") == id && SeaStore.CanUseSources(userId, v) && SeaStore.Str(v, "viewType") == (type == DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.SEAH_Report ? "Report" : "Search"));
             }
             return removed > 0 ? new Error() : SeaStore.Fail(SeaStore.NotFound, $"[{id}] not found");
         }
@@ -103,6 +103,10 @@ namespace com.pelvevel.biz.sea
             if (string.IsNullOrWhiteSpace(info?.federatedName) || info.handlerIds.Any(h => SeaStore.Rows("handlers", "handlerId", h).Count == 0))
             {
                 return new FederatedSearchInfo { error = SeaStore.Fail(SeaStore.BadInput, "Federated search needs a name and existing handlers") };
+            }
+            if (!SeaStore.Rows("federatedsearches", "federatedId", info.federatedId).Prepend(JObject.FromObject(info)).All(f => SeaStore.CanUseSources(userId, f)))
+            {
+                return new FederatedSearchInfo { error = SeaStore.Fail(SeaStore.Forbidden, "User may not use the data sources of this federated search") };
             }
             info.handlers = null;
             info.federatedId = Save("federatedsearches", "federatedId", info.federatedId, JObject.FromObject(info));
@@ -132,7 +136,7 @@ namespace com.pelvevel.biz.sea
 
         private static SESearchViewGenericResp Views(int userId, string viewType, int datasourceId, int viewId, int start, int offset)
         {
-            IEnumerable<SESearchView> views = Store.Rows("searchviews").Where(v => SeaStore.Str(v, "viewType") == viewType && (datasourceId <= 0 || SeaStore.Int(v, "datasourceId") == datasourceId)
+            IEnumerable<SESearchView> views = Store.Rows("searchviews").Where(v => SeaStore.Str(v, "viewType") == viewType && SeaStore.CanUseView(userId, v) && (datasourceId <= 0 || SeaStore.Int(v, "datasourceId") == datasourceId)
                 && (viewId <= 0 || SeaStore.Int(v, "viewId") == viewId)).Select(v => v.ToObject<SESearchView>()).Skip(Math.Max(0, start));
             return new SESearchViewGenericResp { views = (offset > 0 ? views.Take(offset) : views).ToList() };
         }
@@ -142,6 +146,10 @@ namespace com.pelvevel.biz.sea
             if (string.IsNullOrWhiteSpace(view?.viewName))
             {
                 return new SESearchViewGenericResp { error = SeaStore.Fail(SeaStore.BadInput, "View name is empty") };
+            }
+            if (!SeaStore.Rows("searchviews", "viewId", view.viewId).Prepend(JObject.FromObject(view)).All(v => SeaStore.CanUseSources(userId, v)))
+            {
+                return new SESearchViewGenericResp { error = SeaStore.Fail(SeaStore.Forbidden, "User may not use the data sources of this view") };
             }
             view.viewType = viewType;
             view.viewId = Save("searchviews", "viewId", view.viewId, JObject.FromObject(view));

@@ -928,6 +928,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                         if (indexServerClientId > 0)
                         {
+                            currentClientId = indexServerClientId;
                             cloudid = AnalyticsEngineImpl.GetCloudIdByIndexServerClientId(indexServerClientId);
                             Logger.Write(Severity.Verbose, string.Format("Download Center index server clientId:[{0}], cloudid:[{1}]", indexServerClientId, cloudid));
                         }
