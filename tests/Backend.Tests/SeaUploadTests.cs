@@ -19,7 +19,7 @@ namespace Backend.Tests
 
         private static string Folder => new com.pelvevel.biz.sea.DatasourceHandler().GetUploadInfoPath(1, 20, 3001, false).uploadPath;
 
-        private async Task<(HttpStatusCode, JToken)> Send(string path, byte[] body, string fileName = null, string eof = null, string token = HostFixture.AdminToken)
+        private async Task<(HttpStatusCode, JToken)> Send(string path, byte[] body, string fileName = null, string eof = null, string token = HostFixture.AdminToken, string size = null)
         {
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new ByteArrayContent(body) };
             request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
@@ -28,6 +28,11 @@ namespace Backend.Tests
             {
                 request.Headers.Add("FileName", fileName);
                 request.Headers.Add("FileEOF", eof ?? "1");
+            }
+            if (size != null)
+            {
+                request.Headers.Add("FileSize", size);
+                request.Headers.Add("FileModifiedtime", "1765400000");
             }
             HttpResponseMessage response = await host.Client.SendAsync(request);
             return (response.StatusCode, await HostFixture.Json(response));
@@ -39,9 +44,12 @@ namespace Backend.Tests
             File.Delete(Path.Combine(Folder, "ds3002.csv"));
 
             var (status, resp) = await Send("/SeaUploadMessages/SimpleUploadToDatasource?datasourceIdStr=3001&type=fullFile&waitForCopy=true",
-                Encoding.ASCII.GetBytes("id,name\n3002,simple\n"), "ds3002.csv");
+                Encoding.ASCII.GetBytes("id,name\n3002,simple\n"), "ds3002.csv", size: "20");
 
             Assert.Equal(HttpStatusCode.OK, status);
+            JObject row = CommServe.Store.Rows("uploads").Single(r => (long)r["requestId"] == (long)resp["requestId"]);
+            Assert.Equal(20, (long)row["fileSize"]);
+            Assert.Contains("1765400000", (string)row["request"]);
             Assert.Equal(Path.Combine(Folder, "ds3002.csv"), (string)resp["fileGUID"]);
             Assert.Equal("id,name\n3002,simple\n", File.ReadAllText(Path.Combine(Folder, "ds3002.csv")));
         }

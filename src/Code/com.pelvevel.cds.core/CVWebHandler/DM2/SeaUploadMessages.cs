@@ -84,6 +84,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 byte[] reqBytes = null;
 
                 byte.TryParse(isEOFStr, out isEOF);
+                long.TryParse(fileSizeHeader, out fileSize);
+                int.TryParse(fileModifiedTimeHeader, out modifiedTime);
 
                 int.TryParse(datasourceIdStr, out datasourceId);
                 bool IsFullFile = "fullFile".Equals(type, StringComparison.CurrentCultureIgnoreCase);
@@ -100,7 +102,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                         requestType = 3;
                     }
                 }
-                else if (type.Equals("chunkedFile", StringComparison.CurrentCultureIgnoreCase))
+                else if ("chunkedFile".Equals(type, StringComparison.CurrentCultureIgnoreCase))
                 {
                     //request contains folder information. 
                     if (!string.IsNullOrEmpty(requestId))
@@ -145,6 +147,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 var requestBytes = CreateUploadMessageChunk(IsFullFile, reqBytes, fileSize, requestType, isEOF, payload, false);
                 if (requestBytes == null)
                 {
+                    code = HttpStatusCode.InternalServerError;
+                    description = "Failed to create the upload message.";
+                    WebOperationContext.Current.OutgoingResponse.StatusCode = code;
+                    WebOperationContext.Current.OutgoingResponse.StatusDescription = description;
                     resp.errorCode = (int)code;
                     resp.errorString = description;
                     return resp;
