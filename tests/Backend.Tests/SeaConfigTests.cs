@@ -217,6 +217,10 @@ namespace Backend.Tests
             Assert.Empty((await Get("GetReportViews?datasourceId=0&reportsViewId=0&start=0&offset=10", JdoeToken))["views"]);
             Assert.Equal(10553, (int)(await Post("ShareDatasource", "{\"entityId\":5001,\"associations\":[{\"userId\":2,\"permissionName\":\"View\"}]}", JdoeToken))["response"][0]["errorCode"]);
             Assert.Equal(10553, (int)(await Post("ShareHandler", "{\"entityId\":5001,\"associations\":[{\"userId\":2,\"permissionName\":\"Execute\"}]}", JdoeToken))["response"][0]["errorCode"]);
+            foreach (string share in new[] { "ShareCVApp", "ShareDatasource", "ShareHandler", "ShareReport" })
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, (await host.Post(Handler + share, "")).StatusCode);
+            }
         }
 
         [Fact]
@@ -281,6 +285,7 @@ namespace Backend.Tests
             Assert.Equal(0, (int)(await Get("SyncIndexServerStats?indexServerClientId=5001"))["errorCode"]);
             Assert.Equal(3, (int)Store.Rows("ciservers").Single(s => (int)s["cloudID"] == 5001)["stats"].Single(c => (string)c["coreName"] == "hr-records_5001")["numDocs"]);
             Assert.Equal(new[] { "dcubenode01", "dcubeaccess02" }, (await Get("GetSEAccessNodes?indexServerClientId=5001&datasourceType=CSV&datasourceCrawlType="))["entities"].Select(e => (string)e["name"]));
+            Assert.Equal(1137, (int)(await Get("GetSEAccessNodes?indexServerClientId=5001&datasourceType=CSV&datasourceCrawlType=", null))["error"]["errorCode"]);
         }
 
         [Fact]

@@ -481,6 +481,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
             } catch (Exception e) {
                 Logger.Write (Severity.Error, e, "GetSEAccessNodes");
+                CustomException customEx = e as CustomException;
+                resp.error = AddMsgError ((customEx != null?customEx.ErrorCode:MSGCommonId.IDS_OPERATION_FAILED) , e.Message, "CVWebSvc:GetSEAccessNodes");
             }
             return resp;
         }
@@ -849,6 +851,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             }
             catch (Exception e)
             {
+                res = AddMsgError(MSGCommonId.IDS_OPERATION_FAILED, e.Message, "CVWebSvc:GetPushCounter");
                 Logger.Write(Severity.Debug, e, "GetPushCounter");
             }
             return res;
@@ -1710,8 +1713,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try {
                 resp = new DatasourceHandler().SharingCVApp(LoggedInUserId, secReq);
                 cvAppSecurityAssociation.response = resp;
-            } catch (Exception) {
-                Logger.Write (Severity.Error, "ex");
+            } catch (Exception e) {
+                Logger.Write (Severity.Error, e, "ShareCVApp");
+                throw new HandlerException (HttpStatusCode.InternalServerError, "Exception occurred while processing the request.", e);
             }
 
             return cvAppSecurityAssociation;
@@ -1723,8 +1727,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try {
                 resp = new DatasourceHandler().SharingDataSource(LoggedInUserId, secReq);
                 dsSecurityAssociation.response = resp;	
-            } catch (Exception) {
-                Logger.Write (Severity.Error, "ex");
+            } catch (Exception e) {
+                Logger.Write (Severity.Error, e, "ShareDatasource");
+                throw new HandlerException (HttpStatusCode.InternalServerError, "Exception occurred while processing the request.", e);
             }
 
             return dsSecurityAssociation;
@@ -1737,8 +1742,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try {
                 resp = new DatasourceHandler().SharingHandler(LoggedInUserId, secReq);
                 handlerSecurityAssociation.response = resp;	
-            } catch (Exception) {
-                Logger.Write (Severity.Error, "ex");
+            } catch (Exception e) {
+                Logger.Write (Severity.Error, e, "ShareHandler");
+                throw new HandlerException (HttpStatusCode.InternalServerError, "Exception occurred while processing the request.", e);
             }
 
             return handlerSecurityAssociation;
@@ -1751,8 +1757,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try {
                 resp = new DatasourceHandler().SharingReport(LoggedInUserId, secReq);
                 reportSecurityAssociation.response = resp;	
-            } catch (Exception) {
-                Logger.Write (Severity.Error, "ex");
+            } catch (Exception e) {
+                Logger.Write (Severity.Error, e, "ShareReport");
+                throw new HandlerException (HttpStatusCode.InternalServerError, "Exception occurred while processing the request.", e);
             }
 
             return reportSecurityAssociation;
