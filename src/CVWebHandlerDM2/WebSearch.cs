@@ -142,6 +142,8 @@ namespace GALLANIX.WebServer.Handlers
             catch (Exception ex)
             {
                 this.Logger.Write(Severity.L3_ERROR, string.Format("Exception occurred: [{0}]", ex.ToString()), "AnalyticsServersWithPermission", 97);
+                System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.StatusCode = System.Net.HttpStatusCode.InternalServerError;
+                System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.StatusDescription = ex.Message;
             }
             return response;
         }
@@ -283,6 +285,11 @@ namespace GALLANIX.WebServer.Handlers
             else
             {
                 this.Logger.Write(Severity.L3_ERROR, "Input request is invalid.", "submitLegalHoldJob");
+                _resp.errList.Add(new DM2ContentIndexingDataContract.Error
+                {
+                    errorCode = 1001,
+                    errLogMessage = "Invalid input provided"
+                });
             }
 
             this.Logger.Write(Severity.L4_FUNCTION, "Completed processing request.", "submitLegalHoldJob");
@@ -589,6 +596,7 @@ namespace GALLANIX.WebServer.Handlers
                             List<string> unknownParams = allQueryParameters.AllKeys.Except(knownParams).ToList();
                             if (unknownParams != null && unknownParams.Count > 0)
                             {
+                                errCode = 3027;
                                 errMsg = string.Format("Following illegal parameters in request: [{0}]", string.Join(",", unknownParams));
                                 this.Logger.Write(Severity.L3_ERROR, errMsg, "prepareSearchRequest");
                                 System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.StatusDescription = errMsg;
@@ -617,13 +625,13 @@ namespace GALLANIX.WebServer.Handlers
                                 errCode = 3026;
                             }
 
-                            if (userInfo == null || string.IsNullOrEmpty(userInfo.userGuid))
+                            if (errCode == 0 && (userInfo == null || string.IsNullOrEmpty(userInfo.userGuid)))
                             {
                                 errMsg = "Rest API not invoked using expected authentication mechanism";
                                 this.Logger.Write(Severity.L3_ERROR, errMsg, "prepareSearchRequest");
                                 errCode = 3029;
                             }
-                            else
+                            else if (errCode == 0)
                             {
                                 searchRequest.userInformation = userInfo;
                                 searchRequest.mode = SiteMode.DM;
@@ -726,6 +734,11 @@ namespace GALLANIX.WebServer.Handlers
                     else
                     {
                         this.Logger.Write(Severity.L3_ERROR, "Unable to determine logged-in user.", "GetContainerItems");
+                        _resp.errList.Add(new DM2ContentIndexingDataContract.Error
+                        {
+                            errorCode = 1137,
+                            errLogMessage = "Logged in user information not found"
+                        });
                     }
 
 
@@ -733,6 +746,11 @@ namespace GALLANIX.WebServer.Handlers
                 else
                 {
                     this.Logger.Write(Severity.L3_ERROR, "Input request is invalid.", "GetContainerItems");
+                    _resp.errList.Add(new DM2ContentIndexingDataContract.Error
+                    {
+                        errorCode = 1001,
+                        errLogMessage = "Invalid input provided"
+                    });
                 }
             }
             catch (Exception ex)

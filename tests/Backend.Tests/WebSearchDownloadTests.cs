@@ -128,6 +128,7 @@ namespace Backend.Tests
         {
             JToken resp = await Get("/WebSearch/addItemsToReviewSet?templatename=FilesOfClient&keyword=quokka&containerName=Quokka%201570&clientid=1501");
             Assert.Equal("JobId", (string)resp["errList"][0]["customMap"]["name"]);
+            Assert.Equal(3027, (int)(await Get("/WebSearch/addItemsToReviewSet?templatename=FilesOfClient&keyword=quokka&containerName=Quokka%201572&clientid=1501&bogus=1"))["errList"][0]["errorCode"]);
             int id = (int)(await Post("/DM2MessagesHandler/GetContainers", "{}"))["containers"].Single(c => (string)c["containerName"] == "Quokka 1570")["containerId"];
             string items = "{\"containerOpReq\":{\"container\":{\"containerId\":" + id + "}}}";
             Assert.Equal(new[] { "doc-1501", "doc-1502", "doc-1503", "doc-1504" }, Ids((await Post("/WebSearch/GetContainerItems", items))["resultItems"]["resultItem"]));
@@ -158,7 +159,9 @@ namespace Backend.Tests
             Assert.Equal((4L, 2), ((long)resp["proccessingInfo"]["totalHits"], resp["searchResult"]["resultItem"].Count()));
             Assert.Equal(3025, (int)(await Get("/WebSearch/TemplateSearch?templatename=None&keyword=x&offset=0&pagesize=2"))["errList"][0]["errorCode"]);
             Assert.Equal(3029, (int)(await Get("/WebSearch/TemplateSearch?templatename=FilesOfClient&keyword=x&offset=0&pagesize=2&clientid=1", null))["errList"][0]["errorCode"]);
-            Assert.Equal(HttpStatusCode.BadRequest, (await host.Get("/WebSearch/TemplateSearch?templatename=FilesOfClient&keyword=x&offset=0&pagesize=2&clientid=1&bogus=1")).StatusCode);
+            HttpResponseMessage bogus = await host.Get("/WebSearch/TemplateSearch?templatename=FilesOfClient&keyword=quokka&offset=0&pagesize=2&clientid=1501&bogus=1");
+            Assert.Equal(HttpStatusCode.BadRequest, bogus.StatusCode);
+            Assert.Equal(3027, (int)(await HostFixture.Json(bogus))["errList"].Single()["errorCode"]);
         }
 
         [Fact]
