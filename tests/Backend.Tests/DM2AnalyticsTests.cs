@@ -43,9 +43,10 @@ namespace Backend.Tests
         private static string Remote(string queryId, long hits, long size, params (string name, long count, double sum)[] clients)
         {
             string Stats(long count, double sum) => $"<statistics count=\"{count}\" sum=\"{sum}\"/>";
-            return $"<CVSearchResp queryId=\"{queryId}\"><proccessingInfo totalHits=\"{hits}\" totalSize=\"{size}\"/><facetResults><statsResult statsField=\"SIZE_KB_ROUND\">{Stats(hits, size)}"
-                + "<statsGroup groupName=\"CLIENTID\">" + string.Concat(clients.Select(c => $"<groupItem groupItemName=\"{c.name}\">{Stats(c.count, c.sum)}</groupItem>"))
-                + $"</statsGroup><dateParameter displayName=\"2026\" startUnixDate=\"1767225600\">{Stats(hits, size)}</dateParameter></statsResult></facetResults></CVSearchResp>";
+            string group = "<statsGroup groupName=\"CLIENTID\">" + string.Concat(clients.Select(c => $"<groupItem groupItemName=\"{c.name}\">{Stats(c.count, c.sum)}</groupItem>")) + "</statsGroup>";
+            return $"<CVSearchResp queryId=\"{queryId}\"><proccessingInfo totalHits=\"{hits}\" totalSize=\"{size}\"/><facetResults><statsResult statsField=\"SIZE_KB_ROUND\">{Stats(hits, size)}{group}"
+                + $"<dateParameter displayName=\"2026\" startUnixDate=\"1767225600\">{Stats(hits, size)}{group}</dateParameter><rangeParameter displayName=\"small\" start=\"0\">{Stats(hits, size)}{group}</rangeParameter>"
+                + $"<stringParameter displayName=\"docx\" name=\"docx\">{Stats(hits, size)}{group}</stringParameter></statsResult></facetResults></CVSearchResp>";
         }
 
         public void Dispose()
@@ -104,7 +105,12 @@ namespace Backend.Tests
             Assert.Equal(6892.0, (double)stats["statistics"]["sum"]);
             Dictionary<string, double> clients = stats["statsGroup"].Single()["groupItem"].ToDictionary(i => (string)i["groupItemName"], i => (double)i["statistics"]["sum"]);
             Assert.Equal(new Dictionary<string, double> { ["2001"] = 4536, ["2002"] = 256, ["2101"] = 2000, ["2201"] = 100 }, clients);
-            Assert.Equal(5100.0, (double)stats["dateParameter"].Single()["statistics"]["sum"]);
+            foreach (JToken param in new[] { "dateParameter", "rangeParameter", "stringParameter" }.Select(p => stats[p].Single()))
+            {
+                Assert.Equal(5100.0, (double)param["statistics"]["sum"]);
+                Assert.Equal(new Dictionary<string, double> { ["2001"] = 3000, ["2101"] = 2000, ["2201"] = 100 },
+                    param["statsGroup"].Single()["groupItem"].ToDictionary(i => (string)i["groupItemName"], i => (double)i["statistics"]["sum"]));
+            }
         }
 
         [Fact]

@@ -95,6 +95,9 @@ namespace GALLANIX.WebServer.Handlers
             catch (Exception ex)
             {
                 Logger.Write(Severity.Error, ex, "getAnalyticsDetails");
+                respMsg.err = new DM2ContentIndexingDataContract.Error();
+                respMsg.err.errorCode = 10211;
+                respMsg.err.errLogMessage = "Client groups could not be retrieved";
             }
             return respMsg;
         }
@@ -395,6 +398,7 @@ namespace GALLANIX.WebServer.Handlers
 
                     Parallel.ForEach(registeredCommcells, delegate (com.pelvevel.biz.sea.DCubeDataContract.SECommcell commcell)
                     {
+                        string logMsg = string.Empty;
                         try
                         {
                             int id = commcell.id;
@@ -458,6 +462,7 @@ namespace GALLANIX.WebServer.Handlers
             });
 
             Task processResults = new TaskFactory().StartNew(delegate () {
+                string logMsg = string.Empty;
                 try
                 {
                     while (!outputMsg.IsCompleted)
@@ -576,6 +581,7 @@ namespace GALLANIX.WebServer.Handlers
                     Logger.Write(Severity.Notice, logMsg, "GetFLAAggregatedData");
 
                     Parallel.ForEach(registeredCommcells, delegate (com.pelvevel.biz.sea.DCubeDataContract.SECommcell commcell) {
+                        string logMsg = string.Empty;
                         try
                         {
                             int id = commcell.id;
@@ -639,6 +645,7 @@ namespace GALLANIX.WebServer.Handlers
             });
 
             Task processResults = new TaskFactory().StartNew(delegate () {
+                string logMsg = string.Empty;
                 try
                 {
                     Dictionary<Tuple<string, string>, object> searchStatsDict = new Dictionary<Tuple<string, string>, object>();
@@ -673,7 +680,7 @@ namespace GALLANIX.WebServer.Handlers
                             Logger.Write(Severity.Error, ioe.Message, "GetFLAAggregatedData");
                         }
 
-                        if (aggregatedSearchResp.Count > 0 && !aggregatedSearchResp[0].queryId.Equals(consumedItem.queryId))
+                        if (aggregatedSearchResp.Count > 0 && consumedItem != null && !aggregatedSearchResp[0].queryId.Equals(consumedItem.queryId))
                         {
                             logMsg = string.Format("Merging search reponse with queryid {0} with queryid {1}", aggregatedSearchResp[0].queryId, consumedItem.queryId);
                             Logger.Write(Severity.Notice, logMsg, "GetFLAAggregatedData");
@@ -713,7 +720,7 @@ namespace GALLANIX.WebServer.Handlers
         {
             string logMsg = string.Empty;
 
-            Dictionary<Tuple<string,string>, GroupItem> missingGroupItemDict = new Dictionary<Tuple<string, string>,  GroupItem>();
+            Dictionary<Tuple<string,string>, List<GroupItem>> missingGroupItemDict = new Dictionary<Tuple<string, string>, List<GroupItem>>();
 
             //rebuild summary stats on search response
             foreach (StatsInfo statsInfo in searchRespToAggregate.facetResults.statsResult)
@@ -751,7 +758,7 @@ namespace GALLANIX.WebServer.Handlers
                                     }
                                     else if (!existingStatsGroup.groupItem.Any(e => e.groupItemName.Equals(groupItem.groupItemName)))
                                     {
-                                        missingGroupItemDict[Tuple.Create(statsGroup.groupName, groupItem.groupItemName)] = groupItem;
+                                        missingGroupItemDict[Tuple.Create(statsGroup.groupName, groupItem.groupItemName)] = new List<GroupItem> { groupItem };
                                     }
                                 }
                             }
@@ -818,9 +825,9 @@ namespace GALLANIX.WebServer.Handlers
                                                                 exisitingGroupItem.statistics.count += groupItem.statistics.count;
                                                                 break;
                                                             }
-                                                            missingGroupItemDict.Add(Tuple.Create(statsUnixTime, statsGrp.groupName), groupItem);
                                                         }
                                                     }
+                                                    missingGroupItemDict[Tuple.Create(statsUnixTime, statsGrp.groupName)] = statsGrp.groupItem.Where(g => !exisitingGroupItemList.Any(e => e.groupItemName.Equals(g.groupItemName))).ToList();
                                                 }
                                             }
 
@@ -900,9 +907,9 @@ namespace GALLANIX.WebServer.Handlers
                                                                 exisitingGroupItem.statistics.count += groupItem.statistics.count;
                                                                 break;
                                                             }
-                                                            missingGroupItemDict.Add(Tuple.Create(start, statsGrp.groupName), groupItem);
                                                         }
                                                     }
+                                                    missingGroupItemDict[Tuple.Create(start, statsGrp.groupName)] = statsGrp.groupItem.Where(g => !exisitingGroupItemList.Any(e => e.groupItemName.Equals(g.groupItemName))).ToList();
                                                 }
                                             }
 
@@ -980,9 +987,9 @@ namespace GALLANIX.WebServer.Handlers
                                                                 exisitingGroupItem.statistics.count += groupItem.statistics.count;
                                                                 break;
                                                             }
-                                                            missingGroupItemDict.Add(Tuple.Create(name, statsGrp.groupName),groupItem);
                                                         }
                                                     }
+                                                    missingGroupItemDict[Tuple.Create(name, statsGrp.groupName)] = statsGrp.groupItem.Where(g => !exisitingGroupItemList.Any(e => e.groupItemName.Equals(g.groupItemName))).ToList();
                                                 }
                                             }
 
@@ -1019,7 +1026,7 @@ namespace GALLANIX.WebServer.Handlers
         internal void RebuildSearchRequest(Dictionary<Tuple<string, string>, object> searchStatsDict,
                                             Dictionary<string, Stats> statsGroupStats, 
                                             Dictionary<string, StatsGroup> groupItemStatsDict,
-                                            Dictionary<Tuple<string, string>, GroupItem> missingGroupItemDict,
+                                            Dictionary<Tuple<string, string>, List<GroupItem>> missingGroupItemDict,
                                             CVSearchResp searchRespToAggregate)
         {
             string logMsg = string.Empty;
@@ -1082,16 +1089,16 @@ namespace GALLANIX.WebServer.Handlers
                 //Update StatsGroups with missing group items
                 for (int j = statsinfo.statsGroup.Count - 1; j >= 0; j--) //To avoid iteration issues in foreach loop
                     {
-                        List<GroupItem> groupItemsList = missingGroupItemDict.Values.ToList();
+                        List<GroupItem> groupItemsList = missingGroupItemDict.Values.SelectMany(v => v).ToList();
                         for(int k = groupItemsList.Count -1; k >= 0; k--) 
                         {
                             GroupItem groupItem = groupItemsList[k];
                             Tuple<string, string> findMe = Tuple.Create(statsinfo.statsGroup[j].groupName, groupItem.groupItemName);
 
                             // find your item
-                            if (missingGroupItemDict.ContainsKey(findMe))
+                            if (missingGroupItemDict.ContainsKey(findMe) && missingGroupItemDict[findMe].Contains(groupItem))
                             {
-                                statsinfo.statsGroup[j].groupItem.Add(missingGroupItemDict[findMe]); 
+                                statsinfo.statsGroup[j].groupItem.Add(groupItem);
                             }
                         }
                     }
@@ -1110,9 +1117,9 @@ namespace GALLANIX.WebServer.Handlers
                                 Tuple<string, string> findMe = Tuple.Create(dateTime, groupName);
 
                                 // find your item
-                                if (!missingGroupItemDict.ContainsKey(findMe))
+                                if (missingGroupItemDict.ContainsKey(findMe))
                                 {
-                                    dateParams.statsGroup[k].groupItem.Add(missingGroupItemDict[findMe]);
+                                    dateParams.statsGroup[k].groupItem.AddRange(missingGroupItemDict[findMe]);
                                 }
                             }
                         }
@@ -1132,9 +1139,9 @@ namespace GALLANIX.WebServer.Handlers
                                 Tuple<string, string> findMe = Tuple.Create(rangeStart, groupName);
                                 
                                 // find your item
-                                if (!missingGroupItemDict.ContainsKey(findMe))
+                                if (missingGroupItemDict.ContainsKey(findMe))
                                 {
-                                    rangeParams.statsGroup[k].groupItem.Add(missingGroupItemDict[findMe]);
+                                    rangeParams.statsGroup[k].groupItem.AddRange(missingGroupItemDict[findMe]);
                                 }
                             }
                         }
@@ -1155,9 +1162,9 @@ namespace GALLANIX.WebServer.Handlers
                                 Tuple<string, string> findMe = Tuple.Create(name, groupName);
 
                                 // find your item
-                                if (!missingGroupItemDict.ContainsKey(findMe))
+                                if (missingGroupItemDict.ContainsKey(findMe))
                                 {
-                                    stringParam.statsGroup[k].groupItem.Add(missingGroupItemDict[findMe]);
+                                    stringParam.statsGroup[k].groupItem.AddRange(missingGroupItemDict[findMe]);
                                 }
                             }
                         }
