@@ -202,7 +202,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                         subClientInfo.impersonateUser = new UserPassword()
                         {
                             userName = username,
-                            password = System.Text.Encoding.UTF8.GetBytes(password)
+                            password = System.Text.Encoding.UTF8.GetBytes(dmConf.GetDecryptedPassword(password))
                         };
                     }
                    }

@@ -54,7 +54,7 @@ namespace CommServe
             }
         }
 
-        /// <summary>Creates the backup set (a backupsets row) with its default subclient.</summary>
+        /// <summary>Creates the backup set (a backupsets row) with its default subclient, which keeps the impersonated user and, encrypted, his password.</summary>
         private static AppMsg.GenericResponse CreateBackupSet(AppMsg.CreateBackupSetRequest request)
         {
             CvEntitiesMsg.BackupSetEntity entity = request.backupSetInfo?.backupSetEntity;
@@ -67,10 +67,17 @@ namespace CommServe
                 ["backupsetName"] = entity.backupsetName, ["clientId"] = entity.clientId, ["applicationId"] = entity.applicationId,
                 ["planId"] = request.backupSetInfo.planEntity?.planId ?? 0, ["isArchivingEnabled"] = request.backupSetInfo.commonBackupSet?.isArchivingEnabled ?? false
             }, "backupsetId");
-            Store.Insert("subclients", new JObject
+            JObject subclient = new JObject
             {
                 ["clientId"] = entity.clientId, ["applicationId"] = entity.applicationId, ["backupsetId"] = backupsetId, ["subclientName"] = "default", ["isDefault"] = true
-            }, "subclientId");
+            };
+            AppMsg.UserPassword impersonate = request.backupSetInfo.subClientList?.FirstOrDefault()?.impersonateUser;
+            if (impersonate?.password != null)
+            {
+                subclient["impersonateUser"] = impersonate.userName;
+                subclient["impersonatePassword"] = DM2WebLib.dmConf.getEncryptedString(System.Text.Encoding.UTF8.GetString(impersonate.password));
+            }
+            Store.Insert("subclients", subclient, "subclientId");
             return Response(0, null, new CvEntitiesMsg.GenericEntity { clientId = entity.clientId, backupsetId = backupsetId });
         }
 

@@ -216,6 +216,12 @@ namespace Backend.Tests
             Assert.Contains(7030, Values<int>((await Get("GetArchivedClients"))["clients"], "clientId"));
             HttpResponseMessage query = await host.Post("/EdiscoveryHandler/buildSolrQueryFromSearchRequest", "{\"files\":\"doc-1,doc-2\"}");
             Assert.Equal("q=CONTENTID:(\"doc-1\" OR \"doc-2\")", await query.Content.ReadAsStringAsync());
+
+            var nas = new { clientId = 31901, planId = 7601, applicationId = 33, dataSourceId = 31901, osName = "NAS", clientName = "filer31901", accessNodes = new[] { new { clientId = 7020 } },
+                archiveName = "nas-rule", continuousArchive = true, executeJobImmediately = true, archiveRequest = new { searchRequest = "FILE_NAME:*.pst" } };
+            Assert.Equal(0, (int)(await Post("ArchiveData", nas))["errorCode"]);
+            JObject nasDefault = Store.Rows("subclients").Single(s => (int)s["clientId"] == 31901 && (string)s["subclientName"] == "default");
+            Assert.Equal("filer-secret", DM2WebLib.dmConf.GetDecryptedPassword((string)nasDefault["impersonatePassword"]));
         }
     }
 }

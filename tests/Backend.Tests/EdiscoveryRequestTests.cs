@@ -73,6 +73,10 @@ namespace Backend.Tests
             Assert.Empty((await Post("CaseDefinitions", new { mode = 4, cmDef = new { id = defId, caseId = 7002 } }))["cmDef"]);
             Assert.Equal(new[] { "CM_DEFINITION_OP_CREATE", "CM_DEFINITION_OP_EDIT", "CM_DEFINITION_OP_DELETE_CASE_HARD" },
                 Store.Rows("audits").Where(a => (int)a["entityType"] == 160 && (int)a["entityId"] == defId).Select(a => (string)a["operation"]));
+
+            var mixed = new { mode = 1, cmDef = new { caseId = 7002, name = "mixed", defXml = new { holdInfo = new object[] { new { holdType = 2 }, new { holdType = 1, appName = "Windows File System" } } } } };
+            Assert.Equal(0, (int)(await Post("CaseDefinitions", mixed))["result"]);
+            Assert.Equal(new[] { "mixed" }, Store.Rows("definitions").Where(d => ((string)d["name"]).StartsWith("mixed")).Select(d => (string)d["name"]));
         }
 
         [Fact]

@@ -107,18 +107,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
                     if (holdInfo.isholdTypeSet)
                     {
-                        switch(holdInfo.holdType)
+                        if (definitionReq.cmDef.defXml.holdInfo.Count == 2
+                            && definitionReq.cmDef.defXml.holdInfo.Exists(h => h.isholdTypeSet && (h.holdType == CMHoldType.cmHoldTypeFS || h.holdType == CMHoldType.cmHoldTypeNAS)))
                         {
-                            case CMHoldType.cmHoldTypeFS:
-                            case CMHoldType.cmHoldTypeNAS:
-                                {
-                                    if (definitionReq.cmDef.defXml.holdInfo.Count == 2)
-                                    {
-                                        return CaseManagerDefinitionHandler(mode, definitionReq);
-                                    }
-                                }
-                                break;
-
+                            return CaseManagerDefinitionHandler(mode, definitionReq);
                         }
 
                         if (!uniqueHolds.Contains(holdInfo.holdType.ToString()))
