@@ -71,7 +71,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 this.Logger.Write(Severity.Info, String.Format("Archive backupset created successfully for client : [{0}].", request.clientId));
             }
 
-            catch (Exception)
+            catch (Exception ex) when (!(ex is HandlerException))
             {
                 throw new HandlerException(HttpStatusCode.InternalServerError, (int)Severity.Info,
                                            String.Format("Archive backupset creation failed for client [{0}] ", request.clientId) +
@@ -305,7 +305,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     String password = DatasourceHandler.GetPropertyUtil(nasProperties, "password");
                     if (!String.IsNullOrEmpty(username) && !String.IsNullOrEmpty(password))
                     {
-                        String passwordBase64 = System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(dmConf.GetDecryptedPassword(password)));
+                        String passwordBase64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(dmConf.GetDecryptedPassword(password)));
                         subClientInfo.impersonateUser = new UserPassword()
                         {
                             userName = username,

@@ -455,7 +455,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 if ((resp.isresponseSet == false || resp.response[0].errorCode != 0))
                 {
-                    if (resp.response[0].iserrorStringSet && resp.response[0].errorString.Length > 0)
+                    if (resp.isresponseSet && resp.response[0].iserrorStringSet && resp.response[0].errorString.Length > 0)
                     {
                         sErrorString = resp.response[0].errorString;
                     }
@@ -1647,6 +1647,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 Logger.Write(Severity.Error, ex);
+                throw new HandlerException(HttpStatusCode.InternalServerError, (int)RespStatusCode.CM_RESP_ERR_UNEXPECTED, ex.Message);
             }
             return outResp;
         }
@@ -1870,7 +1871,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     {
                         Logger.Write(Severity.Trace, string.Format("Archiving backupset does not exists for client - {0}, creating new Archiving backup set...", request.clientId));
                         GenericResponse createBackupSetResponse = outArchiveHelper.createArchiveBackupSet(request);
-                        if ((createBackupSetResponse?.response?[0]?.errorCode ?? 0) == 0)
+                        if (createBackupSetResponse?.response?.Count > 0 && createBackupSetResponse.response[0].errorCode == 0)
                         {
                             archiveBackupSetId = createBackupSetResponse.response[0].entity.backupsetId;
                             Logger.Write(Severity.Trace, string.Format("Created Archiving backupset [{0}]  for client - {1} ", archiveBackupSetId, request.clientId));
@@ -2006,6 +2007,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 this.Logger.Write(Severity.Error, ex);
+                actionResp = new EDiscoveryActionResp();
+                actionResp.errorCode = (ex as CreateTaskException)?.errorCode ?? (int)RespStatusCode.CM_RESP_ERR_UNEXPECTED;
+                actionResp.errorMsg = (ex as CreateTaskException)?.errorMessage ?? ex.Message;
             }
 
             return actionResp;
