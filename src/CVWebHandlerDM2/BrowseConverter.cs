@@ -524,9 +524,10 @@ namespace CVWebService
                     case databrowseMsg.FilteredBrowseField.receivedTime:
                     case databrowseMsg.FilteredBrowseField.cachingStartTime:
                         {
-                                // Convert the value in KB to bytes before passing it to PdumpSrv.
+                                // Convert a size in KB to bytes before passing it to PdumpSrv; a time value is passed as it is.
                                 List<string> fieldValue = new List<string>();
-                                string fileSizeInBytes = (Convert.ToInt64(criteria.criteria.values[0]) * 1024).ToString();
+                                bool isTime = criteria.criteria.field == databrowseMsg.FilteredBrowseField.receivedTime || criteria.criteria.field == databrowseMsg.FilteredBrowseField.cachingStartTime;
+                                string fileSizeInBytes = (Convert.ToInt64(criteria.criteria.values[0]) * (isTime ? 1 : 1024)).ToString();
                                 if (criteria.criteria.dataOperator == databrowseMsg.DataOperator.greatertThan ||
                                     criteria.criteria.dataOperator == databrowseMsg.DataOperator.greateThanEqualTo)
                                 {

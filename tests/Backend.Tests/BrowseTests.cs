@@ -39,6 +39,9 @@ namespace Backend.Tests
             JToken page = await Browse("\"opType\":\"BROWSE\"," + Directory + ",\"queries\":[{\"type\":\"DATA_TYPE\",\"fileOrFolder\":\"FILE\",\"dataParam\":{\"paging\":{\"pageSize\":1,\"skipNode\":1},\"issortParamSet\":true,\"sortParam\":{\"ascending\":true,\"sortBy\":[\"FIELD_BROWSE_DISPLAY_NAME\"]}}}]");
             Assert.Equal(3, (int)page["browseResult"]["totalItemsFound"]);
             Assert.Equal(new[] { "Bruno Bell" }, Names(page));
+            Func<string, string, Task<JToken>> archive = (field, op) => Browse("\"opType\":\"EXPORT\"," + Mailbox + ",\"paths\":[{\"path\":\"\\\\alice@test.local\\\\Archive\"}],\"queries\":[{\"type\":\"DATA_TYPE\",\"whereClause\":[{\"criteria\":{\"field\":\"" + field + "\",\"values\":[\"1766900000\"],\"dataOperator\":\"" + op + "\"}}]}]");
+            Assert.Equal(new[] { "Archived minutes" }, Names(await archive("receivedTime", "greatertThan")));
+            Assert.Empty(Names(await archive("cachingStartTime", "equal")));
         }
 
         [Fact]
