@@ -414,7 +414,7 @@ namespace GALLANIX.WebServer.Handlers
         /// </summary>
         public bool IsSubclientValid(int subclientId)
         {
-            bool res = true;
+            bool res = false;
             try
             {
                 if (subclientId > 0)

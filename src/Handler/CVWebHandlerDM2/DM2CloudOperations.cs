@@ -367,7 +367,7 @@ namespace GALLANIX.WebServer.Handlers
                                 foreach (JToken item in oBackupFacet.Value<JArray>(FacetResponseConstants.BUCKETS))
                                 {
                                     string value = item.Value<string>(FacetResponseConstants.VAL);
-                                    TimeSpan startTimeSpan = (DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture) - unixStart);
+                                    TimeSpan startTimeSpan = (DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal) - unixStart);
                                     double bytesWritten = item.Value<double?>(FacetResponseConstants.BYTESWRITTEN) ?? 0;
                                     double appSize = item.Value<double?>(FacetResponseConstants.APPLICATIONSIZE) ?? 0;
                                     long numFiles = item.Value<long?>(FacetResponseConstants.TOTALFILES) ?? 0;

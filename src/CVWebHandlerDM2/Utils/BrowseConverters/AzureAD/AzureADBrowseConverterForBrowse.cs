@@ -95,9 +95,9 @@ namespace CVWebService
                 {
                     fetchedAzureADTypes?.ToList()?.ForEach(type =>
                     {
-                        if (!string.IsNullOrEmpty(type))
+                        if (!string.IsNullOrEmpty(type) && Enum.TryParse<AzureADObjectType>(type, out AzureADObjectType objectType))
                         {
-                            objectTypes.Add((AzureADObjectType)Enum.Parse(typeof(AzureADObjectType), type));
+                            objectTypes.Add(objectType);
                         }
                     });
                 }

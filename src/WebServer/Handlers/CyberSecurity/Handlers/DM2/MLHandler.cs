@@ -291,7 +291,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     new com.pelvevel.biz.sea.DatasourceHandler().UpdateEntityById(LoggedInUserId, entityDetails.entityId, entityDetails, 0, ref statusCode, ref errorMessage);
 
 
-                    JObject jsonResp = string.IsNullOrWhiteSpace(httpResp.responseString) ? null : JObject.Parse(httpResp.responseString);
+                    JObject jsonResp = string.IsNullOrWhiteSpace(httpResp.responseString) || !httpResp.responseString.TrimStart().StartsWith("{") ? null : JObject.Parse(httpResp.responseString);
                     string _errorMessage = "Error occured in starting training process.";
                     int _statusCode = (int)httpResp.statusCode;
 
