@@ -57,7 +57,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 userId = req.user.userId;
                 if (dbContext.Umusers != null)
                 {
-                    userName = dbContext.Umusers.Single(pp => pp.Id == userId && pp.Login != null).Login;
+                    userName = dbContext.Umusers.SingleOrDefault(pp => pp.Id == userId && pp.Login != null)?.Login;
                     isUserNameValid = !string.IsNullOrWhiteSpace(userName);
                 }
             }

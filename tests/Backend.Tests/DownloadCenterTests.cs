@@ -175,6 +175,8 @@ namespace Backend.Tests
             Assert.Equal("DC_ERROR_1002", await Text(Dc + "GetReadmePreview?packageId=8003&platformId=8003"));
 
             Assert.Null((await Post(Dc + "SaveReadmeContent", save))["errList"].Value<JArray>());
+            var unsaved = new { packageId = 8003, platforms = new object[] { null } };
+            Assert.NotEmpty((await Post(Dc + "SaveReadmeContent", unsaved))["errList"]);
             Assert.Equal("Report tool readme", await Text(Dc + "GetReadmePreview?packageId=8003&platformId=8003"));
         }
 
@@ -226,6 +228,7 @@ namespace Backend.Tests
             JToken items = (await Post("/DownloadCenterOperations/GetDownloadPackages", new { user = new { userId = 8003 } }, null))["browseItems"];
             Assert.Contains("readMeFile=\"all.tar_readme.txt\"", (string)items.First(i => (string)i["name"] == "all.tar.gz")["description"]);
             Assert.Null((await Post("/DownloadCenterOperations/GetDownloadPackages", new { }, null))["browseItems"].Value<JArray>());
+            Assert.Null((await Post("/DownloadCenterOperations/GetDownloadPackages", new { user = new { userId = 28900 } }, null))["browseItems"].Value<JArray>());
         }
     }
 }

@@ -269,13 +269,16 @@ namespace GALLANIX.WebServer.Handlers
                         {
                             if ((fundamentalRule.FileSystemRights & FileSystemRights.Read) == FileSystemRights.Read)
                             {
-                                if (fundamentalRule.AccessControlType == AccessControlType.Deny)
+                                if (!hasRead.HasValue || hasRead.Value)
                                 {
-                                    hasRead = false;
-                                }
-                                else
-                                {
-                                    hasRead = true;
+                                    if (fundamentalRule.AccessControlType == AccessControlType.Deny)
+                                    {
+                                        hasRead = false;
+                                    }
+                                    else
+                                    {
+                                        hasRead = true;
+                                    }
                                 }
                             }
                             if ((fundamentalRule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)

@@ -801,6 +801,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 Logger.Write(Severity.Error, ex);
+                saveDCResp = new AppMsg.GenericResp();
+                DownloadCenterHelper.AddErrorToGenericResp(saveDCResp, (int)IRConstants.DM2ErrorCodes.UNEXPECTED_ERROR, ex.Message);
             }
 
             return saveDCResp;
@@ -842,6 +844,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 Logger.Write(Severity.Error, ex);
+                AddSimpleRespError(simpleResp, (int)IRConstants.DM2ErrorCodes.UNEXPECTED_ERROR, ex.Message, false);
             }
 
             return simpleResp;
