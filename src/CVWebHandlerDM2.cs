@@ -945,7 +945,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 String contentType = "application/json";
 
-                String url = encryptedHtmlUrl + siteGUID + handlerPath + methodName;
+                String url = encryptedHtmlUrl + siteGUID + handlerPath + Uri.EscapeDataString(methodName ?? string.Empty);
                 
                 error = WebAnalytics.DoPost(url, data, contentType, ref endUrl); 
                 Logger.Write(Severity.Verbose, string.Format("Message returned: errCode {0}, errMessage: {1}",
@@ -1305,6 +1305,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
+                EraseHelper.AddEraseError(resp, 1003, "Unknown server exception occurred");
             }
             return resp;
         }
@@ -2050,9 +2051,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 string encryptedHtmlUrl = new WebAnalytics().getMAUrlAndClientName(siteId, ref endUrl, ref port);
                 
                 if (dataTable == null)
-                    getUrl = encryptedHtmlUrl + port + handlerPath + methodName + "?_json=" + data;
+                    getUrl = encryptedHtmlUrl + port + handlerPath + Uri.EscapeDataString(methodName ?? string.Empty) + "?_json=" + System.Web.HttpUtility.UrlEncode(data);
                 else
-                    getUrl = encryptedHtmlUrl + port + handlerPath + methodName + "?_json=" + data + "&datatable=" + dataTable;
+                    getUrl = encryptedHtmlUrl + port + handlerPath + Uri.EscapeDataString(methodName ?? string.Empty) + "?_json=" + System.Web.HttpUtility.UrlEncode(data) + "&datatable=" + System.Web.HttpUtility.UrlEncode(dataTable);
 
                 error = WebAnalytics.DoGet(encryptedHtmlUrl, getUrl, ref endUrl);
             }
@@ -2342,6 +2343,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 Logger.Write(Severity.Warning, ex.Message);
+                EraseHelper.AddEraseError(resp, 1003, "Unknown server exception occurred");
             }
             return resp;
         }
@@ -2557,10 +2559,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     if (!string.IsNullOrWhiteSpace(emailInfo.toEmail?[0]?.emailAddress))
                     {
                         retvalue = emailHelper.sendMail(emailInfo, out output);
-                    }
-                    if (0 != retvalue)
-                    {
-                        evDebugObj.DebugLvl("CaseManager::sendMail", 1, "sendMail failed for user [{0}] with error [{1}]", new object[] { csrObj.caseCreatedBy.userName, output });
+                        if (0 != retvalue)
+                        {
+                            evDebugObj.DebugLvl("CaseManager::sendMail", 1, "sendMail failed for user [{0}] with error [{1}]", new object[] { csrObj.caseCreatedBy.userName, output });
+                        }
                     }
                 }
                 return (retvalue == 0);
@@ -2820,7 +2822,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             ContainerDO.Error error = new ContainerDO.Error();
             if (siteData != null && siteData.userID != 0 && !String.IsNullOrWhiteSpace(siteData.siteGUID))
             {
-                System.Data.DataTable dt = webAnalyticsObj.deleteSite(siteData.userID, siteData.siteGUID);
+                System.Data.DataTable dt = webAnalyticsObj.deleteSite(WebSessionUser?.userId ?? 0, siteData.siteGUID);
                 if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
                 {
                     error.errorCode = Convert.ToInt32(dt.Rows[0][0]);
@@ -2981,7 +2983,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                     ExportSearchResultsHelper.InsertDownloadEntry(guid, userEntity.userGUID, fileType, containerGUID, exportName);                    
 
-                    Process proc = ExportSearchResultsHelper.StartExportSearchResultsProcess(guid, exportName);
+                    using Process proc = ExportSearchResultsHelper.StartExportSearchResultsProcess(guid, exportName);
                     Logger.Write(Severity.Notify, string.Format("DownloadGUID:[{0}] ContainerType:[{1}] ContainerName:[{2}] ContainerGUID:[{3}] FileType:[{4}] Command: [{5}] [{6}] Started ProcessID:[{7}]",
                         guid, containerType.ToString(), containerName, containerGUID, fileType.ToString(), proc.StartInfo.FileName, proc.StartInfo.Arguments, proc.Id));
 

@@ -111,6 +111,9 @@ namespace Backend.Tests
             setting["value"] = "1";
             try
             {
+                setting["value"] = "true";
+                Assert.Equal(1003, (int)(await HostFixture.Json(await host.Post("/DM2MessagesHandler/EraseDocs", group)))["errList"][0]["errorCode"]);
+                setting["value"] = "1";
                 JToken resp = await HostFixture.Json(await host.Post("/DM2MessagesHandler/EraseDocs", group));
                 Assert.False(resp["errList"].HasValues);
                 Assert.Empty(Names(await Browse("\"opType\":\"EXPORT\"," + Mailbox + ",\"paths\":[{\"path\":\"\\\\bob@test.local\\\\Inbox\"}]")));

@@ -137,6 +137,7 @@ namespace Backend.Tests
             Assert.Equal(12008, await Code("DeleteWAView", Site("")));
             Assert.Equal(0, await Code("DeleteWAView", Site(",\"email\":\"viewer2001@test.local\"")));
             Assert.Equal("http://shop.test.local", (string)(await Call("GetWASiteData?guid=" + guid))["siteUrl"]);
+            Assert.Equal(12005, await Code("DeleteWASite", Site(",\"userID\":2001"), "QSDK jdoe-token"));
             Assert.Equal(0, await Code("DeleteWASite", Site(",\"userID\":2001")));
             Assert.Null(await Call("GetWASiteData?guid=" + guid));
         }
@@ -146,6 +147,7 @@ namespace Backend.Tests
         {
             Assert.Equal("stored {\"page\":\"/home\"}", (string)(await Call("addWAData", "id=" + Site + "&methodName=track&data=%7B%22page%22%3A%22%2Fhome%22%7D"))["errLogMessage"]);
             Assert.Equal("report {\"days\":7} daily", (string)(await Call("GetWAReports", "id=" + Site + "&methodName=visits&dataTable=daily&data=%7B%22days%22%3A7%7D"))["errLogMessage"]);
+            Assert.Equal("report {\"team\":\"R&D\"} daily", (string)(await Call("GetWAReports", "id=" + Site + "&methodName=visits&dataTable=daily&data=%7B%22team%22%3A%22R%26D%22%7D"))["errLogMessage"]);
         }
 
         [Fact]

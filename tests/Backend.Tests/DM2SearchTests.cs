@@ -141,6 +141,16 @@ namespace Backend.Tests
             Assert.Equal(10354, (int)(await Post("EraseCIDocuments", Filters(("APPTYPE", "99"), ("FILE_NAME", "scratch-c.tmp"))))["errList"][0]["errorCode"]);
             Assert.Equal("1", (string)(await Post("EraseCIDocuments", Filters(("APPTYPE", "33"), ("FILE_NAME", "scratch-c.tmp"))))["searchResult"]);
             Assert.Equal(0, await Hits(Filters(("FILE_NAME", "scratch-c.tmp"))));
+            JObject setting = CommServe.Store.Rows("settings").Single(s => (string)s["name"] == "EnableEmailEndUserErase");
+            setting["value"] = "true";
+            try
+            {
+                Assert.Equal(1003, (int)(await Post("EraseCIDocuments", Filters(("APPTYPE", "33"), ("FILE_NAME", "agenda.pdf"))))["errList"][0]["errorCode"]);
+            }
+            finally
+            {
+                setting["value"] = "0";
+            }
         }
 
         [Fact]
