@@ -47,6 +47,7 @@ namespace Backend.Tests
             var removed = await HostFixture.Json(await host.Get("/CacheUtilHandler/RemoveCacheKeys?removeKeys=cache2-a,cache2-b"));
             Assert.Equal(0, (int)removed["errorCode"]);
             Assert.Null(CacheImpl.Get("cache2-a"));
+            Assert.Equal(HttpStatusCode.Forbidden, (await host.Get("/CacheUtilHandler/RemoveCacheKeys?removeKeys=cache2-c", null)).StatusCode);
             Assert.NotNull(CacheImpl.Get("cache2-c"));
 
             var cleared = await HostFixture.Json(await host.Post("/CacheUtilHandler/ClearCache", "{\"keys\":[\"cache2-c\"]}"));

@@ -161,7 +161,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
             try
             {
-                if (!allowAccess && !ValidateCacheToken(string.Empty, true))
+                if (!allowAccess && !ValidateCacheToken(string.Empty, false))
                 {
                     error.errorCode = 1010;
                     error.errLogMessage = "Unauthorized access.";
