@@ -138,7 +138,8 @@ namespace GALLANIX.WebServer.Handlers
             DateTime endUtcTime;
             if (eventScheduledEndTime <= 0)
             {
-                endUtcTime = scheduledTimeConvertToDateTime.AddHours(-1);
+                endUtcTime = scheduledTimeConvertToDateTime;
+                scheduledTimeConvertToDateTime = scheduledTimeConvertToDateTime.AddHours(1);
             }
             else
             {

@@ -18,6 +18,10 @@ namespace Backend.Tests
             Assert.Contains("DTSTART:20260301T093000Z", text);
             Assert.Contains("DTEND:20260301T100000Z", text);
             Assert.Contains("END:VCALENDAR", text);
+
+            string noEnd = new CalendarAttachment(CalendarAttachment.CARequestStatus.Request, "Room 1", "job7", "Review", "Legal hold review", "owner@test.local", "user@test.local", start).ToString();
+            Assert.Contains("DTSTART:20260301T093000Z", noEnd);
+            Assert.Contains("DTEND:20260301T103000Z", noEnd);
         }
     }
 }
