@@ -80,14 +80,15 @@ namespace GALLANIX.WebServer.Handlers
                             for (int i = 0; i < 10; i++)
                             {
                                 if (HttpUtil.PingCheck(httpRequest))
+                                {
+                                    DM2Cache.CacheImpl.AddWithNoExpiration(cacheKey, true);
                                     break;
+                                }
 
 
                                 System.Threading.Thread.Sleep(5000);
                             }
                         }
-
-                        DM2Cache.CacheImpl.AddWithNoExpiration(cacheKey, true);
                     }
                 }
             }
