@@ -95,6 +95,7 @@ namespace GALLANIX.WebServer.Handlers
                     errorResponse = new CVGuiMsg.GenericResp();
                     errorResponse.errorCode = -1;
                     errorResponse.errorMessage = "Invalid Request";
+                    return reqXml;
                 }
                 resultXML = reqXml;
 
@@ -113,7 +114,7 @@ namespace GALLANIX.WebServer.Handlers
             {
                 if (retVal != 0)
                 {
-                    CVGuiMsg.GenericResp resp = new CVGuiMsg.GenericResp();
+                    errorResponse = errorResponse ?? new CVGuiMsg.GenericResp();
                     errorResponse.errorCode = retVal;
                     errorResponse.errorMessage = errMsg;
                 }
