@@ -18,7 +18,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
         public const int INTERNAL_SERVER_PROBLEM = 1013;
         public const int INVALID_AD_USER         = 1014;
         public const int COMPLETED_WITH_ERROR    = 1015;
-        public const int  FILE_HANDLE_ERROR      = 1015;
+        public const int  FILE_HANDLE_ERROR      = 1016;
     } // COMMON_ERROR_CODES
 #endregion COMMON_ERROR_CODES
 
