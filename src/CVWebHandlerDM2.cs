@@ -2898,6 +2898,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
             ContainerDO.Error error = null;
             try
             {
+                if (siteData != null)
+                    siteData.userID = WebSessionUser?.userId ?? 0;
                 error = new WebAnalytics().updateSite(siteData);
 
             }

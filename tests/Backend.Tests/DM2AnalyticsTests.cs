@@ -128,6 +128,7 @@ namespace Backend.Tests
             async Task<int> Code(string method, string body, string token = Analyst) => (int)(await Call(method, body, token))["errorCode"];
             string guid = (string)(await Call("RegisterWASite", "{\"userID\":2001,\"siteUrl\":\"http://shop.test.local\",\"engineClientId\":2001}"))["errLogMessage"];
             string Site(string more) => "{\"siteGUID\":\"" + guid + "\"" + more + "}";
+            Assert.Equal(12002, await Code("UpdateRegisteredWASite", Site(",\"userID\":2001,\"siteTitle\":\"Other\""), "QSDK jdoe-token"));
             Assert.Equal(0, await Code("UpdateRegisteredWASite", Site(",\"userID\":2001,\"siteTitle\":\"Web shop\",\"domains\":[\"shop.test.local\"]")));
             Assert.Equal(0, await Code("addWAViewOnlyUser", Site(",\"email\":\"viewer2001@test.local\"")));
             Assert.Equal(new[] { "viewer2001@test.local" }, (await Call("GetWAViewOnlyUser?GUID=" + guid))["viewOnlyUsers"].Values<string>());
