@@ -150,11 +150,11 @@ namespace CVWebService
         public static bool IsUserMailbox(BrowseRequest browseRequest)
         {
             bool userMailbox = false;
-            int clientId = browseRequest.entity?.backupsetId??0;
+            int backupsetId = browseRequest.entity?.backupsetId??0;
             int subclientId = (browseRequest.entity?.subclientId ?? 0);
             if (subclientId <= 0)
             {
-                subclientId = new DM2WebDB.dmClient().GetDefaultSubclient(clientId);
+                subclientId = new DM2WebDB.dmClient().GetDefaultSubclient(backupsetId);
             }
             MailboxType? mbt = new DM2WebDB.dmClient().GetVirtualExchangeMailBoxType(subclientId);
 
