@@ -362,7 +362,7 @@ namespace GALLANIX.WebServer.Handlers
                             //pull the data and add to the backup summary job set
                             if (oBackupFacet[FacetResponseConstants.BUCKETS] != null)
                             {
-                                DateTime unixStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                                DateTime unixStart = DateTime.UnixEpoch;
 
                                 foreach (JToken item in oBackupFacet.Value<JArray>(FacetResponseConstants.BUCKETS))
                                 {
