@@ -323,8 +323,7 @@ namespace GALLANIX.WebServer.Handlers
                 };
 
                 DM2MessagesHandler dM2MessagesHandler = new DM2MessagesHandler();
-                DM2ContentIndexingMsg.CIServers cIServers = new DM2ContentIndexingMsg.CIServers();
-                cIServers = dM2MessagesHandler.GetCIServer(cIServerReq);
+                DM2ContentIndexingMsg.CIServers cIServers = dM2MessagesHandler.GetCIServer(cIServerReq);
 
                 if (cIServers?.listOfCIServer?.Count != 1)
                 {
@@ -468,8 +467,7 @@ namespace GALLANIX.WebServer.Handlers
         public ErrorInfo SyncSchemaByDSId(int datasourceId, int authorId, bool forceSync = false)
         {
             CloudSchemaManager cloudSchemaManager = new CloudSchemaManager();
-            ErrorInfo errorInfo = cloudSchemaManager.SyncSchemaInfo(authorId, datasourceId, forceSync);
-            return errorInfo;
+            return cloudSchemaManager.SyncSchemaInfo(authorId, datasourceId, forceSync);
         }
 
         /// <summary>
@@ -485,8 +483,7 @@ namespace GALLANIX.WebServer.Handlers
         public ErrorInfo SyncSchema(int cloudId, string collection, int authorId, bool forceSync = false)
         {
             CloudSchemaManager cloudSchemaManager = new CloudSchemaManager();
-            ErrorInfo errorInfo = cloudSchemaManager.SyncSchemaInfo(authorId, cloudId, collection, forceSync);
-            return errorInfo;
+            return cloudSchemaManager.SyncSchemaInfo(authorId, cloudId, collection, forceSync);
         }
 
         public ErrorInfo DevSyncSchema(int datasourceId, string solrUrl, int authorId)
