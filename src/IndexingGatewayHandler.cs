@@ -334,12 +334,12 @@ namespace GALLANIX.WebServer.Handlers
         /// </summary>
         public NameValueMaps GetValidArchInfoForJob(Int64 jobId, uint commcellId)
         {
-            NameValueMaps perfStatus = null;
+            NameValueMaps archInfo = null;
             try
             {
                 if (jobId > 0 && commcellId > 0)
                 {
-                    perfStatus = dmArchiveFile.GetValidArchInfoForJob(jobId, commcellId);
+                    archInfo = dmArchiveFile.GetValidArchInfoForJob(jobId, commcellId);
                 }
                 else
                 {
@@ -354,7 +354,7 @@ namespace GALLANIX.WebServer.Handlers
                 WebOperationContext.Current.OutgoingResponse.StatusCode = System.Net.HttpStatusCode.InternalServerError;
                 WebOperationContext.Current.OutgoingResponse.StatusDescription = e.Message;
             }            
-            return perfStatus;
+            return archInfo;
         }
 
         /// <summary>
