@@ -155,7 +155,7 @@ namespace CVWebService
 
         protected BrowseData ConvertResultItem(GResultItem resultItem)
         {
-            BrowseData result = new BrowseData()
+            return new BrowseData()
             {
                 path = resultItem.filePath,
                 name = resultItem.fileName,
@@ -187,7 +187,6 @@ namespace CVWebService
                     }
                 }
             };
-            return result;
         }
 
         protected virtual IdxMetadataMsg.IdxMetaData GetIdxMetaData(GResultItem resultItem)
@@ -226,11 +225,10 @@ namespace CVWebService
         public override BrowseResponseList PerformOperation(CVSearchReq req)
         {
             CVSearchResp searchResp = BrowseConverterHelper.DoSearch(req);
-            var browseResponseList = new BrowseResponseList()
+            return new BrowseResponseList()
             {
                 browseResponses = new List<BrowseResponse>() { ConvertSearchResponse(searchResp) }
             };
-            return browseResponseList;
         }
     }
 
