@@ -40,7 +40,7 @@ namespace CVWebService
         {
             try
             {
-                var isExchangeOnlineSubClient = new DM2WebDB.dmClient().GetVirtualExchangeMailBoxType(currentSubclientId);
+                var mailboxType = new DM2WebDB.dmClient().GetVirtualExchangeMailBoxType(currentSubclientId);
                 var distinctGuids = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
                 browseRequest.paths?.ForEach(path =>
                 {
@@ -60,7 +60,7 @@ namespace CVWebService
                     };
                     searchReq.listOfCIServer = searchReq.listOfCIServer ?? new List<DM2ContentIndexingMsg.CIServer>();
                     searchReq.listOfCIServer.Add(ciServer);
-                    if (isExchangeOnlineSubClient == MailboxType.O365SHAREPOINT)
+                    if (mailboxType == MailboxType.O365SHAREPOINT)
                     {
                         BrowseConverterUtils.AddSearchParameter(searchReq, "INDEX_ROUTING_KEY", parentGuid);
                     }
@@ -266,9 +266,9 @@ namespace CVWebService
         protected void DecorateGUIDs(List<string> guids)
         {
             //Virtual SharePoint Subclient
-            var isExchangeOnlineSubClient = new DM2WebDB.dmClient().GetVirtualExchangeMailBoxType(currentSubclientId);
+            var mailboxType = new DM2WebDB.dmClient().GetVirtualExchangeMailBoxType(currentSubclientId);
 
-            if (isExchangeOnlineSubClient == MailboxType.O365SHAREPOINT)
+            if (mailboxType == MailboxType.O365SHAREPOINT)
             {
                 if (browseRequest?.paths?.Count > 0)
                 {
