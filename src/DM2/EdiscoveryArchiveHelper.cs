@@ -54,7 +54,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     if (createBackupSetWS.response?.Count > 0)
                     {
                         errorStr = createBackupSetWS.response[0].errorString;
-                        errorCode = (int)createBackupSetWS.response[0].errorCode;
+                        errorCode = createBackupSetWS.response[0].errorCode;
                         if (createBackupSetWS.response[0].entity != null)
                         {
                             entity = createBackupSetWS.response[0].entity;

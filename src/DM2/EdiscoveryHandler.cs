@@ -2700,7 +2700,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                                         a.PlanClass,
                                                         a.PlanType,
                                                         a.PlanSubType,
-                                                        (int)a.Level,
+                                                        a.Level,
                                                         ref ediscRespMsg,
                                                         a.UserId,
                                                         a.LocaleId);
