@@ -88,9 +88,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try
             {
                 Int32 userId;
-                String sUserName;
-                String smartClientName;
-                webSessionInfo.GetLoggedInUserInfo(out sUserName, out userId, out smartClientName);
+                String userGuid;
+                String userName;
+                webSessionInfo.GetLoggedInUserInfo(out userGuid, out userId, out userName);
 
                 CreateSubClientRequest createSubclientRequest = getArchiveSubClientRequestObject(userId, this.WebSessionLocale.localeId, request,
                    backupsetId, archiveName, solrQuery);
@@ -447,10 +447,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
             UpdateSubClientPropertiesResponse updateSubClientPropertiesResponse = null;
 
             IWebSessionInfoService webSessionInfo = this.GetService<IWebSessionInfoService>();
-            string sUserName;
+            string userGuid;
             int userId;
-            string smartClientName;
-            webSessionInfo.GetLoggedInUserInfo(out sUserName, out userId, out smartClientName);
+            string userName;
+            webSessionInfo.GetLoggedInUserInfo(out userGuid, out userId, out userName);
 
             try
             {
@@ -655,9 +655,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
             UpdateSubClientPropertiesResponse updateSubClientPropertiesResponse = null;
             bool isSuccess = false;
-            string sUserName;
+            string userGuid;
             int userId;
-            string smartClientName;
+            string userName;
             
 
             try
@@ -699,7 +699,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 var webSessionInfo = this.GetService<IWebSessionInfoService>();
 
-                webSessionInfo.GetLoggedInUserInfo(out sUserName, out userId, out smartClientName);
+                webSessionInfo.GetLoggedInUserInfo(out userGuid, out userId, out userName);
 
                 updateSubClientPropertiesResponse =
                     new CVSubclient().SetSubclientProperties(updateSubClientPropertiesRequest, userId, (Int32)webSessionInfo.LocaleId);

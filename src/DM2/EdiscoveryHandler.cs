@@ -2078,7 +2078,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
         public string buildSolrQueryFromSearchRequest(EDiscoveryActionReq actionRequest)
         {
-            GetService<IWebSessionInfoService>().GetLoggedInUserInfo(out string user, out int userId, out string mode);
+            GetService<IWebSessionInfoService>().GetLoggedInUserInfo(out string userGuid, out int userId, out string userName);
 
             return InitializeEdiscoverySvcObj().buildSolrQueryFromSearchRequest(userId, actionRequest);
         }
