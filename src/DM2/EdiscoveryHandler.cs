@@ -293,16 +293,16 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 foreach (CMHold hold in definitionReq.cmDef.defXml.holdInfo)
                 {
-                    int clientGroupId = 0;
+                    int holdTypeId = 0;
 
                     if (hold.isholdTypeSet)
                     {
-                        clientGroupId = (int)hold.holdType;
+                        holdTypeId = (int)hold.holdType;
                     }
 
                     if (hold.issubclientIdSet == false || hold.subclientId <= 0)
                     {
-                        if (clientGroupId > 0)
+                        if (holdTypeId > 0)
                         {
                             int appTypeId = 0;
                             string holdAppName = hold.isappNameSet ? hold.appName : "";
@@ -336,9 +336,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                                     break;
                             }
-                            if (clientGroupId > 0 && appTypeId > 0)
+                            if (holdTypeId > 0 && appTypeId > 0)
                             {
-                                CMHoldInfo holdInfo = new CMHoldInfo() { appTypeId = appTypeId, holdType = clientGroupId };
+                                CMHoldInfo holdInfo = new CMHoldInfo() { appTypeId = appTypeId, holdType = holdTypeId };
 
                                 holdInfoList.Add(holdInfo);
                             }
