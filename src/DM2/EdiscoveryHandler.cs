@@ -2417,9 +2417,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             switch (workToken)
             {
                 case com.pelvevel.biz.Ediscovery.WorkToken.CVMGR:
-                    return 14;
+                    return (int)EvExternalCppSharp.WorkToken.WQ_TOKEN_CVMGR;
                 case com.pelvevel.biz.Ediscovery.WorkToken.CVWEBSERVER:
-                    return 57;
+                    return (int)EvExternalCppSharp.WorkToken.WQ_TOKEN_WEBSERVER;
             }
             return -1;
         }
