@@ -489,9 +489,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             clientDbContext.AppEntityExtractionRulesGet(WebSessionUser.userId, WebSessionLocale.localeId, (int)propertyLevel, 
                 Convert.ToInt32(getDisabled), out string containerInfo, out int Masterversion, out string errInfo);
             
-            ContainerTypes containerInfoObj = XMLHelper.ConvertToObject<ContainerTypes>(containerInfo, true, "GetEntityExtractionRulesSet");
-
-            return containerInfoObj;
+            return XMLHelper.ConvertToObject<ContainerTypes>(containerInfo, true, "GetEntityExtractionRulesSet");
         }
 
         /// <summary>
@@ -818,10 +816,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
         /// <returns>JobManagerDataContract.EDiscoveryArchClientInfoResponse.</returns>
         public EDiscoveryArchClientInfoResponse GetArchivedClients()
         {
-            EDiscoveryArchClientInfoResponse outCiResp = null;
-            outCiResp = InitializeEdiscoverySvcObj().GetArchivedClients();
-
-            return outCiResp;
+            return InitializeEdiscoverySvcObj().GetArchivedClients();
         }
 
         public EDiscoveryNodeInfoList GetEdiscoveryClients(string datasourceType, int clientGroup, int offset = 0, int limit = 0, string clientNameFilter = "", int clientGroupFilter = 0, int sortBy = 0, int sortDir = 0)
@@ -2437,7 +2432,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 throw new HandlerException(HttpStatusCode.InternalServerError, (int)RespStatusCode.CM_RESP_ERR_DB_ACCESS_EXCEPTION, "Unable to retrieving client to execute workflow");
             }
 
-            var startWorkflowReq = new WorkflowMsg.StartWorkflow()
+            return new WorkflowMsg.StartWorkflow()
             {
                 workflow = new CvEntitiesMsg.WorkflowEntity() { workflowName = workflowName },
                 client = new CvEntitiesMsg.ClientEntity() { clientId = clientResp.client.clientId, clientName = clientResp.client.clientName },
@@ -2449,8 +2444,6 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 },
                 waitForResponse = waitForResponse
             };
-
-            return startWorkflowReq;
         }
 
         private int GetWorkflowResponseDetail(string workFlowName, string resp, out long jobId, out string errorMessage)
