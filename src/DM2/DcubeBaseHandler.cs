@@ -55,22 +55,22 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     {
                         case EventType.ConfigureAnalyticsScheduleEventArgs:
 
-                            ConfigureAnalyticsScheduleEventArgs tbCreateExportJobArgs = args as ConfigureAnalyticsScheduleEventArgs;
+                            ConfigureAnalyticsScheduleEventArgs scheduleArgs = args as ConfigureAnalyticsScheduleEventArgs;
 
-                            if (tbCreateExportJobArgs != null)
+                            if (scheduleArgs != null)
                             {
-                                CvEntitiesMsg.ClientEntity client = tbCreateExportJobArgs.DsClient;
-                                AppMsg.GenericResp genResp1 = default;
+                                CvEntitiesMsg.ClientEntity client = scheduleArgs.DsClient;
+                                AppMsg.GenericResp genResp = default;
 
-                                tbCreateExportJobArgs.IsSuccessful = GetArchiverClient.ConfigureAnalyticsSchedule(
+                                scheduleArgs.IsSuccessful = GetArchiverClient.ConfigureAnalyticsSchedule(
                                     ref client,
-                                    tbCreateExportJobArgs.NMAClientId,
-                                    tbCreateExportJobArgs.JobSchedule,
-                                    tbCreateExportJobArgs.Disable,
-                                    tbCreateExportJobArgs.RunJobNow,
-                                    tbCreateExportJobArgs.DeleteSchedule,
-                                    ref genResp1);
-                                tbCreateExportJobArgs.Status = genResp1;
+                                    scheduleArgs.NMAClientId,
+                                    scheduleArgs.JobSchedule,
+                                    scheduleArgs.Disable,
+                                    scheduleArgs.RunJobNow,
+                                    scheduleArgs.DeleteSchedule,
+                                    ref genResp);
+                                scheduleArgs.Status = genResp;
                             }
                             else
                             {
