@@ -172,7 +172,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                             break;
                         // Concurrently modified
                         // 412-PreconditionFailed
-                        case 412:
+                        case (int)HttpStatusCode.PreconditionFailed:
                             code = HttpStatusCode.PreconditionFailed;
                             break;
                         default:
@@ -219,7 +219,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 if (payload == null || payload.Length == 0)
                 {
-                    throw new DM2WebLib.CustomException(0x3E9, "Upload data is empty");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Upload data is empty");
                 }
 
                 int id = 0;
