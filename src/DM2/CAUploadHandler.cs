@@ -115,7 +115,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                             {
                                 if (initialCheck == false)
                                 {
-                                    retryCount = 5; //  retry atm length
+                                    retryCount = XM_DM_FS_Copy.XM_DM_COPY_RETRY_COUNT; //  retry atm length
                                     initialCheck = true;
                                 }
 
@@ -169,7 +169,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                             // NOTE : caller of this api needs CV_COMPLIANCE_VIEWER_ACCESS permission to invoke this api
                             DM2ContentIndexingMsg.EntityDetails entityDetails = AuthenticatedAppHelper.SAppHelper.DataSourceHandler.GetEntity(userID, numericEntityID).entityDetails[0];
-                            entityDetails.entityXML.classifierDetails.lastUploadTime = Convert.ToInt64(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+                            entityDetails.entityXML.classifierDetails.lastUploadTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
                             int ret = 0;
                             string errMsg = null;
