@@ -408,7 +408,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
         public DcubeSearchResp PerformFederatedSearch(string handlerIdStr, string handler)
         {
-            string logonUserInfo = logonUserInfo = "CVWebSvc:PerformFederatedSearch";
+            string logonUserInfo = "CVWebSvc:PerformFederatedSearch";
 
             return commonImpl.CommonSearchImpl(logonUserInfo, handlerIdStr, handler, true, null, DCubeSearchType.Federated, null);
         }
@@ -1230,14 +1230,14 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try {
                 int datasourceId = 0;
                 var queryParameters = GetQueryParameters();
-                string slot = queryParameters.Get("deleteByDataSource");
-                if (slot == null) {
-                    slot = string.Empty;
+                string deleteByDataSourceStr = queryParameters.Get("deleteByDataSource");
+                if (deleteByDataSourceStr == null) {
+                    deleteByDataSourceStr = string.Empty;
                 }
 
                 bool deleteByDataSourceId = false;
                 Int32.TryParse (datasourceIdStr, out datasourceId);
-                Boolean.TryParse (slot, out deleteByDataSourceId);
+                Boolean.TryParse (deleteByDataSourceStr, out deleteByDataSourceId);
 
                 resp = new DatasourceHandler().DeleteDatasourceData(LoggedInUserId, datasourceId, deleteQuery, deleteByDataSourceId);
             } catch (Exception e) {
