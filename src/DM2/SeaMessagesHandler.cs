@@ -1851,7 +1851,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                  }
 			} catch (Exception e) {
                 Logger.Write(Severity.Error, e, "SyncDataSource");
-                Error err = AddMsgError(1013, HttpStatusCode.InternalServerError.ToString(), logonUserInfo);
+                Error err = AddMsgError(COMMON_ERROR_CODES.INTERNAL_SERVER_PROBLEM, HttpStatusCode.InternalServerError.ToString(), logonUserInfo);
                 errList.Add(err);
                 response.errList = errList;
             }
