@@ -1255,11 +1255,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
             try
             {
-                int userid = LoggedInUserId;
                 int datasourceId = 0;
                 Int32.TryParse(datasourceIdStr, out datasourceId);
 
-                res = new DatasourceHandler().GetStatus(userid, datasourceId, jobId);
+                res = new DatasourceHandler().GetStatus(LoggedInUserId, datasourceId, jobId);
             }
             catch (Exception e)
             {
@@ -1289,8 +1288,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             Error stat = null;
             try
             {
-                int userid = LoggedInUserId;
-                stat = new DatasourceHandler().isDataSourceNameExists(userid, datasourceName);
+                stat = new DatasourceHandler().isDataSourceNameExists(LoggedInUserId, datasourceName);
             }
             catch (Exception e)
             {
@@ -1307,9 +1305,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if((jobRequest != null && jobRequest is AnalyticsJobRequest))
                 {
-                    int userid = 0;
-                    userid = LoggedInUserId;
-                    resp = new DatasourceHandler().CreateMathAnalyticsJob(userid, jobRequest);
+                    resp = new DatasourceHandler().CreateMathAnalyticsJob(LoggedInUserId, jobRequest);
                 }
                 else
                 {
@@ -1494,10 +1490,9 @@ namespace GALLANIX.WebServer.Handlers.DM2
             try {
                 int datasourceId = 0;
                 Int32.TryParse (datasourceIdStr, out datasourceId);
-                string jsonData = reqMsgStr;
 
                 PostDataHandler postDataHandler = new PostDataHandler ();
-                resp = postDataHandler.PostJSONData (LoggedInUserId, datasourceId, jsonData, GetQueryParameters()).error;
+                resp = postDataHandler.PostJSONData (LoggedInUserId, datasourceId, reqMsgStr, GetQueryParameters()).error;
 
 
             } catch (Exception e) {
@@ -2123,9 +2118,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
             }
             catch (Exception ex)
             {
-                HttpStatusCode returnStatusCode = HttpStatusCode.InternalServerError;
                 Logger.Write(Severity.Error, ex, logonUserInfo);
-                throw new HandlerException(returnStatusCode, "Exception occurred while processing the request.", ex); ;
+                throw new HandlerException(HttpStatusCode.InternalServerError, "Exception occurred while processing the request.", ex);
             }
         }
 
