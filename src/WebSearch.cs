@@ -721,10 +721,10 @@ namespace GALLANIX.WebServer.Handlers
             {
                 if (req != null && req.containerOpReq != null)
                 {
-                    IWebSessionInfoService self = this.GetService<IWebSessionInfoService>();
+                    IWebSessionInfoService infoService = this.GetService<IWebSessionInfoService>();
                     UserEntity user = null;
 
-                    self.GetLoggedInUserInfo(out user);
+                    infoService.GetLoggedInUserInfo(out user);
                     if (user != null && !string.IsNullOrEmpty(user.userGUID))
                     {
                         req.containerOpReq.userGuid = user.userGUID;
