@@ -15,6 +15,7 @@ using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.search;
 using com.pelvevel.biz.security;
 using GALLANIX.WebServer.Services;
+using GALLANIX.WebServer.Handlers.DM2;
 using CvEntitiesMsg;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
@@ -110,7 +111,7 @@ namespace GALLANIX.WebServer.Handlers
                 {
                     new DM2ContentIndexingMsg.Error
                     {
-                        errorCode = 1003,
+                        errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                         errLogMessage = ex.Message
                     }
                 };
@@ -287,7 +288,7 @@ namespace GALLANIX.WebServer.Handlers
                 this.Logger.Write(Severity.L3_ERROR, "Input request is invalid.", "submitLegalHoldJob");
                 _resp.errList.Add(new DM2ContentIndexingDataContract.Error
                 {
-                    errorCode = 1001,
+                    errorCode = COMMON_ERROR_CODES.INVALID_INPUT,
                     errLogMessage = "Invalid input provided"
                 });
             }
@@ -456,7 +457,7 @@ namespace GALLANIX.WebServer.Handlers
                 _resp.errList = new List<DM2ContentIndexingDataContract.Error>();
                 DM2ContentIndexingDataContract.Error err = new DM2ContentIndexingDataContract.Error
                 {
-                    errorCode = 1003,
+                    errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                     errLogMessage = ex.Message
                 };
                 _resp.errList.Add(err);
@@ -688,7 +689,7 @@ namespace GALLANIX.WebServer.Handlers
                     this.Logger.Write(Severity.L3_ERROR, string.Format("Unable to deserialize input request: [{0}]. Exception: [{1}]", request, ex.ToString()), "addSearchResultsToReviewSet");
                     _resp.errList.Add(new DM2ContentIndexingDataContract.Error
                     {
-                        errorCode = 1001,
+                        errorCode = COMMON_ERROR_CODES.INVALID_INPUT,
                         errLogMessage = "Deserializing input request failed."
                     });
                 }
@@ -748,7 +749,7 @@ namespace GALLANIX.WebServer.Handlers
                     this.Logger.Write(Severity.L3_ERROR, "Input request is invalid.", "GetContainerItems");
                     _resp.errList.Add(new DM2ContentIndexingDataContract.Error
                     {
-                        errorCode = 1001,
+                        errorCode = COMMON_ERROR_CODES.INVALID_INPUT,
                         errLogMessage = "Invalid input provided"
                     });
                 }
@@ -757,7 +758,7 @@ namespace GALLANIX.WebServer.Handlers
             {
                 _resp.errList.Add(new DM2ContentIndexingDataContract.Error
                 {
-                    errorCode = 1003,
+                    errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                     errLogMessage = "Error processing request"
                 });
                 this.Logger.Write(Severity.DEBUG, string.Format("Exception occurred: [{0}]", ex.ToString()), "GetContainerItems");
@@ -786,7 +787,7 @@ namespace GALLANIX.WebServer.Handlers
                 _resp.errList = new List<DM2ContentIndexingMsg.Error>();
                 DM2ContentIndexingMsg.Error err = new DM2ContentIndexingMsg.Error
                 {
-                    errorCode = 1003,
+                    errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                     errLogMessage = ex.Message
                 };
                 _resp.errList.Add(err);
