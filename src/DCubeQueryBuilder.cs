@@ -396,7 +396,7 @@ namespace GALLANIX.WebServer.Handlers
                     parmList.Add(new DCubeDataContract.NameValuePair()
                     {
                         key = (string)key,
-                        value = value.ToString()
+                        value = value
                     });
                 }
             }
@@ -466,7 +466,7 @@ namespace GALLANIX.WebServer.Handlers
                         {
                             string key = pair.Key;
                             string value = pair.Value;
-                            object oValue = facetResult.Value<object>(value) ?? null;
+                            object oValue = facetResult.Value<object>(value);
                             solrResponse.Add(key, oValue);
                         }
                     }
