@@ -243,7 +243,7 @@ namespace GALLANIX.WebServer.Handlers
 
                     DateTime From = Convert.ToDateTime(maxObj);
                     DateTime To = Convert.ToDateTime(minObj);
-                    DateTime Unimin = new DateTime(1, 1, 1);
+                    DateTime Unimin = DateTime.MinValue;
 
                     for (int i = 0; i < sKeys.Count(); i++)
                     {
