@@ -254,7 +254,7 @@ namespace GALLANIX.WebServer.Handlers
 
             Logger.Level99($"Datasource type: [{dsType}]");
 
-            DCubeDataContract.DynamicEntityInfo entityInfo = new DCubeDataContract.DynamicEntityInfo()
+            return new DCubeDataContract.DynamicEntityInfo()
             {
                 entityType = entityTypeId,
                 entityIds = entityId,
@@ -264,8 +264,6 @@ namespace GALLANIX.WebServer.Handlers
                 isVirtualServerData = isVirtualServerData,
                 reportsSearch = reportsSearch
             };
-
-            return entityInfo;
         }
     }
 }
