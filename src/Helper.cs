@@ -99,8 +99,8 @@ namespace GALLANIX.WebServer.Handlers
                 }
                 resultXML = reqXml;
 
-                int userId; string loginName, password;
-                this.webSessionInfo.GetLoggedInUserInfo(out loginName, out userId, out password);
+                int userId; string userGuid, userName;
+                this.webSessionInfo.GetLoggedInUserInfo(out userGuid, out userId, out userName);
 
                 retVal = new XMLHandlerCppSharp().handleXMLRequest((uint)userId, webSessionInfo.LocaleId, messageType, ref resultXML, ref errMsg, xmlFeatures);
             }
