@@ -134,20 +134,20 @@ namespace GALLANIX.WebServer.Handlers
             sb.AppendLine("ORGANIZER:MAILTO:" + organizer);
 
             //Convert time to the proper format
-            DateTime scheduledTimeConvertToDateTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledTime);
-            DateTime endUtcTime;
+            DateTime endUtcTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledTime);
+            DateTime startUtcTime;
             if (eventScheduledEndTime <= 0)
             {
-                endUtcTime = scheduledTimeConvertToDateTime;
-                scheduledTimeConvertToDateTime = scheduledTimeConvertToDateTime.AddHours(1);
+                startUtcTime = endUtcTime;
+                endUtcTime = endUtcTime.AddHours(1);
             }
             else
             {
-                endUtcTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledTime);
-                scheduledTimeConvertToDateTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledEndTime);
+                startUtcTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledTime);
+                endUtcTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledEndTime);
             }
-            sb.AppendLine("DTSTART:" + endUtcTime.ToString("yyyyMMdd\\THHmmss\\Z"));
-            sb.AppendLine("DTEND:" + scheduledTimeConvertToDateTime.ToString("yyyyMMdd\\THHmmss\\Z"));
+            sb.AppendLine("DTSTART:" + startUtcTime.ToString("yyyyMMdd\\THHmmss\\Z"));
+            sb.AppendLine("DTEND:" + endUtcTime.ToString("yyyyMMdd\\THHmmss\\Z"));
             
             //Write the rest of the fields (single-lined) if they aren't empty.
             if (location != "") sb.AppendLine("LOCATION;ENCODING=QUOTED-PRINTABLE:" + location);
