@@ -11,7 +11,7 @@ namespace GALLANIX.WebServer.Handlers
 {
     public class SetupCATppmHelper : CVWebHandlerBase
     {
-        static object obj = new object();
+        static object tppmSetupLock = new object();
 
         internal string GetCAUrl(string caUrl, int caClientId)
         {
@@ -49,8 +49,8 @@ namespace GALLANIX.WebServer.Handlers
             if (ownerClientID != caClientId)
             {
                 CVClientCppSharp contentAnalyzerClient = new CVClientCppSharp((uint)caClientId);
-                var request = contentAnalyzerClient.getNetworkHostnameMangled(ref clientName);
-                if (request != 0)
+                var retCode = contentAnalyzerClient.getNetworkHostnameMangled(ref clientName);
+                if (retCode != 0)
                 {
                     throw new Exception("Failed to get client mangled name.");
                 }
@@ -59,7 +59,7 @@ namespace GALLANIX.WebServer.Handlers
 
                 if (DM2Cache.CacheImpl.Get(cacheKey) == null)
                 {
-                    lock (obj)
+                    lock (tppmSetupLock)
                     {
                         dmPreviewEngine oPEObj = new dmPreviewEngine();
                         if (oPEObj.SetupCATppmPort(ownerClientID, caClientId, uri.Port) == 1)
