@@ -9,7 +9,7 @@ namespace GALLANIX.WebServer.Handlers
         internal UserSessionInfo GetUserSessionInfo(string sessionGuid)
         {
             UserSessionInfo oUserSessionInfo = new UserSessionInfo();
-            UserInfo oceniUserInfo = null;
+            UserInfo oUserInfo = null;
             dmUserSession oUserSessionObj = new dmUserSession();
             oUserSessionInfo.sessionDetail = oUserSessionObj.SelectSession(sessionGuid);
             if (oUserSessionInfo != null &&
@@ -17,17 +17,17 @@ namespace GALLANIX.WebServer.Handlers
                 !string.IsNullOrEmpty(oUserSessionInfo.sessionDetail.sessionID))
             {
                 Logger.Level4($"Able to obtain session information with session id:[{oUserSessionInfo.sessionDetail.sessionID}]");
-                oceniUserInfo = com.pelvevel.biz.search.SearchUtils.GetUserInfo(oUserSessionInfo.sessionDetail.sessionID);
-                if (oceniUserInfo != null)
+                oUserInfo = com.pelvevel.biz.search.SearchUtils.GetUserInfo(oUserSessionInfo.sessionDetail.sessionID);
+                if (oUserInfo != null)
                 {
-                    oUserSessionInfo.userInformation = oceniUserInfo;
+                    oUserSessionInfo.userInformation = oUserInfo;
                 }
                 else
                 {
                     oUserSessionInfo.userInformation = _Login.GetUserInfoObject(oUserSessionInfo.sessionDetail.userName, oUserSessionInfo.sessionDetail.userGUID);
                     Logger.Level4($"Determined user information using session information. UserInfo object has user guid:[{oUserSessionInfo.userInformation.userGuid}] and user name:[{oUserSessionInfo.userInformation.userName}]");
-                    oceniUserInfo = oUserSessionInfo.userInformation;
-                    com.pelvevel.biz.search.SearchUtils.SetUserInfo(oUserSessionInfo.sessionDetail.sessionID, oceniUserInfo);
+                    oUserInfo = oUserSessionInfo.userInformation;
+                    com.pelvevel.biz.search.SearchUtils.SetUserInfo(oUserSessionInfo.sessionDetail.sessionID, oUserInfo);
                 }
             }
             else
