@@ -418,7 +418,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 else
                 {
                     Logger.Write(Severity.Info, "Delete items is called for indexserver cloud. ");
-                    var indexOp = (IndexOperationImpl) new IndexOperationDeleteImpl();
+                    var indexOp = new IndexOperationDeleteImpl();
                     operationReq.opType = CVIndexOpType.eCVIndexDeleteDoc;
                     if (operationReq?.searchReq != null && !inBulkJobContext)
                     {
@@ -908,8 +908,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
             if (resp == null)
             {
                 Logger.Write(Severity.Warning, "Signature validation failed due to an unknown reason.");
-                var tmp = new CheckCredentialResp();
-                tmp.errList = new Error[]
+                resp = new CheckCredentialResp();
+                resp.errList = new Error[]
                 {
                                 new Error()
                                 {
@@ -917,7 +917,6 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                     errLogMessage = "Signature validation failed due to an unknown reason."
                                 }
                 }.ToList();
-                resp = tmp;
             }
             return resp;
         }
@@ -1677,8 +1676,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     }
                 }
 
-                string traceString = builder.ToString();
-                return traceString;
+                return builder.ToString();
             }
             catch (System.Exception ex)
             {
@@ -2706,7 +2704,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 GetService<IWebSessionInfoService>().GetLoggedInUserInfo(out userGuid, out userId, out userName);
                 if(userId == 0)
                 {
-                    int adminId; new CVUser().GetAdminUserId(out adminId); userId = adminId;                    
+                    new CVUser().GetAdminUserId(out userId);                    
                 }
                 com.pelvevel.biz.search.ReviewSetIndexStore recIndxStore = new com.pelvevel.biz.search.ReviewSetIndexStore();
                 status = recIndxStore.CopyItemsFromDb(userId, containerGuid, lastResultSetId, dbBatchSize, solrBatchSize);
@@ -2795,7 +2793,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
-                resp = GALLANIX.WebServer.Handlers.Common.Util.GetGenericErrorMessage(1003, ex.Message.ToString());
+                resp = GALLANIX.WebServer.Handlers.Common.Util.GetGenericErrorMessage(1003, ex.Message);
             }
             return resp;
         }
@@ -3259,7 +3257,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 Logger.Write(Severity.Warning, ex);
                 resp.status.errorCode = 1003;
-                resp.status.errorMessage = ("Exception: " + ex.Message.ToString());
+                resp.status.errorMessage = ("Exception: " + ex.Message);
             }
             return resp;
         }
@@ -3644,8 +3642,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 string sessionGuid; int userId; string userName;
                 WebSessionInfo.GetLoggedInUserInfo(out sessionGuid, out userId, out userName);
                 jobStatus =
-                    ((com.pelvevel.biz.restore.DownLoad) com.pelvevel.biz.restore.EmailXMLDownloadManagerFactory.getDownloadInstance(
-                            sessionGuid)).GetAndUpdateDownloadStatus(downloadId);
+                    com.pelvevel.biz.restore.EmailXMLDownloadManagerFactory.getDownloadInstance(
+                            sessionGuid).GetAndUpdateDownloadStatus(downloadId);
             }
             catch (Exception ex)
             {
