@@ -1342,11 +1342,11 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 int userId;
                 string userName;
                 GetService<IWebSessionInfoService>().GetLoggedInUserInfo(out userGuid, out userId, out userName);
-                CvEntitiesMsg.UserEntity userEntity1 = new CvEntitiesMsg.UserEntity();
-                userEntity1.userGUID = userGuid;
-                userEntity1.userId = userId;
-                userEntity1.userName = userName;
-                resp = new com.pelvevel.biz.commands.Commands().GetOutlookCommands(userEntity1, true);
+                CvEntitiesMsg.UserEntity userEntity = new CvEntitiesMsg.UserEntity();
+                userEntity.userGUID = userGuid;
+                userEntity.userId = userId;
+                userEntity.userName = userName;
+                resp = new com.pelvevel.biz.commands.Commands().GetOutlookCommands(userEntity, true);
             }
             catch (Exception ex)
             {
