@@ -106,7 +106,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 resp.ErrList = new List<Error>();
-                resp.ErrList.Add(new Error() { errorCode = ex is DM2WebLib.CustomException ? (ex as DM2WebLib.CustomException).ErrorCode : 1003, errLogMessage = ex.Message });
+                resp.ErrList.Add(new Error() { errorCode = ex is DM2WebLib.CustomException ? (ex as DM2WebLib.CustomException).ErrorCode : COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, errLogMessage = ex.Message });
             }
             return resp;
         }
@@ -407,7 +407,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (operationReq == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input is null");
                 }
 
                 if(operationReq?.searchReq?.listOfCIServer?.Count > 0 && operationReq?.searchReq.listOfCIServer[0].cloudID > 0
@@ -450,7 +450,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 Logger.Write(Severity.Warning, ex);
                 deleteResp.errList = deleteResp.errList ?? new List<Error>();
-                deleteResp.errList.Add(new Error { errorCode = 1003, errLogMessage = ex.Message });
+                deleteResp.errList.Add(new Error { errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, errLogMessage = ex.Message });
             }
             return deleteResp;
         }
@@ -589,7 +589,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             } catch(System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
-                EraseHelper.AddEraseError(resp, 1003, "Unknown server exception occurred");
+                EraseHelper.AddEraseError(resp, COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, "Unknown server exception occurred");
             }
             finally
             {
@@ -654,7 +654,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 Logger.Write(Severity.Warning, ex);
                 csr = csr ?? new CVSearchResp();
                 csr.errList = csr.errList ?? new List<Error>();
-                csr.errList.Add(new Error { errLogMessage = ex.Message ,errorCode = 1003});
+                csr.errList.Add(new Error { errLogMessage = ex.Message ,errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION});
             }
             return csr;
         }
@@ -964,7 +964,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (reqMsg == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input request is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input request is null");
                 }
 
                 if (!(WebSessionUser?.userId > 0))
@@ -1000,7 +1000,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (analyzeDataReq == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input request is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input request is null");
                 }
 
                 if (string.IsNullOrEmpty(WebSessionUser?.userGUID))
@@ -1017,7 +1017,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
                     errList = new List<Error>()
                     {
-                        new Error {errorCode = (ex as DM2WebLib.CustomException)?.ErrorCode ?? 1003, errLogMessage = ex.Message}
+                        new Error {errorCode = (ex as DM2WebLib.CustomException)?.ErrorCode ?? COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, errLogMessage = ex.Message}
                     }
                 };
             }
@@ -1077,7 +1077,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (reqMsg == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input request is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input request is null");
                 }
                 resp = new AdminPreference().performAdminPrefOperation(reqMsg);
             }
@@ -1104,7 +1104,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (searchQuery == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input request is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input request is null");
                 }
 
                 Logger.Write(Severity.Notify, "Request Received to UpdateSearchQuery");
@@ -1133,7 +1133,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (reqMsg == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input request is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input request is null");
                 }
                 resp = new com.pelvevel.biz.commands.Commands().ValidateAction(reqMsg, this.WebSessionUser);
             }
@@ -1163,7 +1163,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (reqMsg == null)
                 {
-                    throw new DM2WebLib.CustomException(1001, "Input request is null");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Input request is null");
                 }
                 dataCtrErr = com.pelvevel.biz.restore.RestoreUtilities.ValidateExportInputs(reqMsg.downLoadSetID, reqMsg.description, reqMsg.destinationPath, reqMsg.fileType);
             }
@@ -1171,7 +1171,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 dataCtrErr = new DM2ContentIndexingDataContract.Error()
                 {
-                    errorCode = (ex as DM2WebLib.CustomException)?.ErrorCode ?? 1003,
+                    errorCode = (ex as DM2WebLib.CustomException)?.ErrorCode ?? COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                     errLogMessage = string.Format("Exception: [{0}]", ex.Message)
                 };
                 Logger.Write(Severity.Warning, ex);
@@ -1200,7 +1200,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
                     errList = new List<Error>()
                     {
-                        new Error() {errorCode = 1003, errLogMessage = ex.Message}
+                        new Error() {errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, errLogMessage = ex.Message}
                     }
                 };
                 Logger.Write(Severity.Warning, ex);
@@ -1304,7 +1304,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
-                EraseHelper.AddEraseError(resp, 1003, "Unknown server exception occurred");
+                EraseHelper.AddEraseError(resp, COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, "Unknown server exception occurred");
             }
             return resp;
         }
@@ -1353,7 +1353,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                if(resp.err==null)
                     resp.err = new Error();
                 resp.err.errLogMessage = ex.Message;
-                resp.err.errorCode = 1003;
+                resp.err.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                Logger.Write(Severity.Warning, ex);
             }
             return resp;
@@ -1519,7 +1519,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
                     resp = new CaseOperation();
                     resp.errors = new List<Error>();
-                    resp.errors.Add(com.pelvevel.biz.common.utils.AddMsgError(1003, ex.Message, "CVWebSvc::getCaseManagerList"));
+                    resp.errors.Add(com.pelvevel.biz.common.utils.AddMsgError(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message, "CVWebSvc::getCaseManagerList"));
                 }
                 catch (Exception ex1)
                 {
@@ -1566,7 +1566,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
                     error = new Error()
                     {
-                        errorCode = 1003
+                        errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION
                         ,
                         errLogMessage = ex.Message
                     }
@@ -1892,8 +1892,8 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 err = req != null
-                    ? new ContainerDO.Error { errorCode = 1003, errLogMessage = "Operation failed due to unknown exception" }
-                    : new ContainerDO.Error { errorCode = 1001, errLogMessage = "Invalid input provided" };
+                    ? new ContainerDO.Error { errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, errLogMessage = "Operation failed due to unknown exception" }
+                    : new ContainerDO.Error { errorCode = COMMON_ERROR_CODES.INVALID_INPUT, errLogMessage = "Invalid input provided" };
                 Logger.Write(Severity.Warning, ex);
             }
             finally
@@ -2178,7 +2178,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                         {
                             new ContainerDO.Error()
                             {
-                                errorCode = 1001,
+                                errorCode = COMMON_ERROR_CODES.INVALID_INPUT,
                                 errLogMessage = "Invalid input received.. Input must be XML of type GetAllUserAndGroupListResp."
                             }
                         }
@@ -2193,7 +2193,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     resp = new ContainerDO.GetAllUserAndGroupListResp();
                 }
                 resp.errlist = new List<ContainerDO.Error>();
-                resp.errlist.Add(com.pelvevel.biz.common.utils.AddError(1003, ex.Message, CLASS_NAME));
+                resp.errlist.Add(com.pelvevel.biz.common.utils.AddError(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message, CLASS_NAME));
             }
             return resp;
         }
@@ -2341,7 +2341,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 Logger.Write(Severity.Warning, ex.Message);
-                EraseHelper.AddEraseError(resp, 1003, "Unknown server exception occurred");
+                EraseHelper.AddEraseError(resp, COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, "Unknown server exception occurred");
             }
             return resp;
         }
@@ -2597,7 +2597,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                         new Error
                         {
                             errLogMessage = ex.Message,
-                            errorCode = 1003
+                            errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION
                         }
                     }.ToList()
                 };
@@ -2793,7 +2793,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
-                resp = GALLANIX.WebServer.Handlers.Common.Util.GetGenericErrorMessage(1003, ex.Message);
+                resp = GALLANIX.WebServer.Handlers.Common.Util.GetGenericErrorMessage(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message);
             }
             return resp;
         }
@@ -2927,7 +2927,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 Logger.Write(Severity.Warning, ex);
                 resp.errLogMessage = ex.Message;
-                resp.errorCode = 1003;
+                resp.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
             }
 	        return resp;
         }
@@ -3231,7 +3231,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 }
                 else
                 {
-                    resp.errorCode = 1001;
+                    resp.errorCode = COMMON_ERROR_CODES.INVALID_INPUT;
                     resp.errorMessage = "Invalid input passed";
                     Logger.Write(Severity.Warning, "Error [" + resp.errorMessage + "]");
                 }
@@ -3256,7 +3256,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
-                resp.status.errorCode = 1003;
+                resp.status.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 resp.status.errorMessage = ("Exception: " + ex.Message);
             }
             return resp;
@@ -3419,7 +3419,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             }
             catch (System.Exception ex)
             {
-                resp.status.errorCode = 1003;
+                resp.status.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 resp.status.errorMessage = ex.Message;
                 Logger.Write(Severity.Warning, ex);
             }
@@ -3464,7 +3464,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (System.Exception ex)
             {
                 Logger.Write(Severity.Warning, ex.Message);
-                itemResp.errorCode = 1003;
+                itemResp.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 itemResp.errorMessage = ex.Message;
             }
 
@@ -3482,7 +3482,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 if (string.IsNullOrEmpty(userEntity?.userGUID))
                 {
                     resp.errList = new List<Error>();
-                    resp.errList.Add(new Error() { errorCode = 1006, errLogMessage = "user information is missing in erase documents request" });
+                    resp.errList.Add(new Error() { errorCode = COMMON_ERROR_CODES.INVALID_USER, errLogMessage = "user information is missing in erase documents request" });
                 }
                 else
                 {
@@ -3502,7 +3502,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 Logger.Write(Severity.Warning, ex);
-                EraseHelper.AddEraseError(resp, 1003, ex.Message);
+                EraseHelper.AddEraseError(resp, COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message);
             }
             return resp;
         }
@@ -3584,7 +3584,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
             if (links.Count == 0)
             {
-                throw new DM2WebLib.CustomException(1001, "Request is missing document information to delete");
+                throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Request is missing document information to delete");
             }
             searchReq.advSearchGrp.emailFilter = new List<CVSearchGroup>()
             {

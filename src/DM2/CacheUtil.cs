@@ -28,7 +28,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (!ValidateCacheToken(string.Empty, true))
                 {
-                    Error errorResponse = new Error { errorCode = 1010, errLogMessage = "Unauthorized access." };
+                    Error errorResponse = new Error { errorCode = COMMON_ERROR_CODES.HTTP_SECURITY_ERROR, errLogMessage = "Unauthorized access." };
                     throw new Handlers.HandlerException(HttpStatusCode.Forbidden, errorResponse, errorResponse.errLogMessage, "GetWebServerCacheInfo");
                 }
 
@@ -38,7 +38,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
                 Error error = new Error();
-                error.errorCode = 1003;
+                error.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 error.errLogMessage = ex.Message;
 
                 Logger.Write(Severity.Info, ex, "GetWebServerCacheInfo");
@@ -55,7 +55,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (!ValidateCacheToken(string.Empty, true))
                 {
-                    error.errorCode = 1010;
+                    error.errorCode = COMMON_ERROR_CODES.HTTP_SECURITY_ERROR;
                     error.errLogMessage = "Unauthorized access.";
                     throw new Handlers.HandlerException(HttpStatusCode.Forbidden, error, error.errLogMessage, "EmptyCache");
                 }
@@ -70,7 +70,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             }
             catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
-                error.errorCode = 1003;
+                error.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 error.errLogMessage = ex.Message;
 
                 Logger.Write(Severity.Info, ex, "EmptyCache");
@@ -94,7 +94,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (!ValidateCacheToken(token, false))
                 {
-                    error.errorCode = 1010;
+                    error.errorCode = COMMON_ERROR_CODES.HTTP_SECURITY_ERROR;
                     error.errLogMessage = "Unauthorized access.";
                     throw new Handlers.HandlerException(HttpStatusCode.Forbidden, error, error.errLogMessage, "Dump");
                 }
@@ -104,7 +104,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             }
             catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
-                error.errorCode = 1003;
+                error.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 error.errLogMessage = ex.Message;
 
                 Logger.Write(Severity.Info, ex, "Dump");
@@ -163,7 +163,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if (!allowAccess && !ValidateCacheToken(string.Empty, false))
                 {
-                    error.errorCode = 1010;
+                    error.errorCode = COMMON_ERROR_CODES.HTTP_SECURITY_ERROR;
                     error.errLogMessage = "Unauthorized access.";
                     throw new Handlers.HandlerException(HttpStatusCode.Forbidden, error, error.errLogMessage, "RemoveCacheKeysHelper");
                 }
@@ -172,7 +172,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 if (string.IsNullOrWhiteSpace(removeKeys))
                 {
-                    error.errorCode = 1001;
+                    error.errorCode = COMMON_ERROR_CODES.INVALID_INPUT;
                     error.errLogMessage = "Emtpy list been provided";
                     Logger.Write(Severity.Info, error.errLogMessage, "RemoveCacheKeysHelper");
                 }
@@ -188,7 +188,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             }
             catch (Exception ex) when (!(ex is Handlers.HandlerException))
             {
-                error.errorCode = 1003;
+                error.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 error.errLogMessage = ex.Message;
 
                 Logger.Write(Severity.Info, ex, "RemoveCacheKeysHelper");
