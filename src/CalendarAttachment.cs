@@ -134,12 +134,12 @@ namespace GALLANIX.WebServer.Handlers
             sb.AppendLine("ORGANIZER:MAILTO:" + organizer);
 
             //Convert time to the proper format
-            DateTime endUtcTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledTime);
-            DateTime startUtcTime;
+            DateTime scheduledUtcTime = CvEventsHelper.FromMilliSecondsSinceUnixEpoch(eventScheduledTime);
+            DateTime startUtcTime, endUtcTime;
             if (eventScheduledEndTime <= 0)
             {
-                startUtcTime = endUtcTime;
-                endUtcTime = endUtcTime.AddHours(1);
+                startUtcTime = scheduledUtcTime;
+                endUtcTime = scheduledUtcTime.AddHours(1);
             }
             else
             {
