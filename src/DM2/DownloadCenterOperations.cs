@@ -57,7 +57,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 userId = req.user.userId;
                 if (dbContext.Umusers != null)
                 {
-                    userName = dbContext.Umusers.SingleOrDefault(pp => pp.Id == userId && pp.Login != null)?.Login;
+                    userName = dbContext.Umusers.SingleOrDefault(user => user.Id == userId && user.Login != null)?.Login;
                     isUserNameValid = !string.IsNullOrWhiteSpace(userName);
                 }
             }
@@ -108,12 +108,12 @@ namespace GALLANIX.WebServer.Handlers.DM2
             else
                 path += @"\Packages";
 
-            DirectoryInfo dir1 = new DirectoryInfo(path);
+            DirectoryInfo packagesDir = new DirectoryInfo(path);
 
             var packages = new List<MachineBrowseItem>();
             resp.browseItems = packages;
 
-            foreach (var fileSystemInfo in dir1.GetFiles("*.*", SearchOption.TopDirectoryOnly).Where(fileSystemInfo => fileSystemInfo.Extension.ToLower() != ".describe" && !Path.GetFileNameWithoutExtension(fileSystemInfo.Name).ToLower().EndsWith("_readme")))
+            foreach (var fileSystemInfo in packagesDir.GetFiles("*.*", SearchOption.TopDirectoryOnly).Where(fileSystemInfo => fileSystemInfo.Extension.ToLower() != ".describe" && !Path.GetFileNameWithoutExtension(fileSystemInfo.Name).ToLower().EndsWith("_readme")))
             {
                 string pkgDescPath = fileSystemInfo.FullName + ".describe";
 
@@ -145,7 +145,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
 
                     string readmeFileName = Path.GetFileNameWithoutExtension(fileSystemInfo.Name) + "_readme";
-                    var readMeFileRM      = dir1.GetFiles(readmeFileName + ".*", SearchOption.TopDirectoryOnly).Select(fileSystemInfoRM => fileSystemInfoRM).FirstOrDefault();
+                    var readMeFileRM      = packagesDir.GetFiles(readmeFileName + ".*", SearchOption.TopDirectoryOnly).Select(fileSystemInfoRM => fileSystemInfoRM).FirstOrDefault();
                     if (readMeFileRM != null)
                     {
                         Logger.Write(Severity.INFORMATION, "Package read me file " + readMeFileRM.Name, "GetDownloadPackages", 173);
