@@ -159,7 +159,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     packageDetail.fileSize = fileSystemInfo.Length;
 
                     //create a utime for the service to know when it was last modified
-                    ulong unixTime                = (ulong)(fileSystemInfo.LastWriteTimeUtc - new DateTime(1970, 1, 1)).TotalSeconds;
+                    ulong unixTime                = (ulong)(fileSystemInfo.LastWriteTimeUtc - DateTime.UnixEpoch).TotalSeconds;
                     packageDetail.utime           = unixTime;
                     packageDetail.description     = pkgDescContent;
                     
