@@ -261,17 +261,17 @@ namespace GALLANIX.WebServer.Handlers
                 {
                     DirectoryInfo dirInfo = new DirectoryInfo(uncPath);
                     AuthorizationRuleCollection arc = dirInfo.GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(SecurityIdentifier));
-                    foreach (FileSystemAccessRule fundamentalRule in arc)
+                    foreach (FileSystemAccessRule accessRule in arc)
                     {
-                        SecurityIdentifier sid = fundamentalRule.IdentityReference as SecurityIdentifier;
+                        SecurityIdentifier sid = accessRule.IdentityReference as SecurityIdentifier;
                         if (sid.IsAccountSid() && (!hasRead.HasValue || hasRead.Value) && string.Equals(userSID, sid.Value, StringComparison.InvariantCultureIgnoreCase)
                             || userGroupSIDs.Contains(sid.Value))
                         {
-                            if ((fundamentalRule.FileSystemRights & FileSystemRights.Read) == FileSystemRights.Read)
+                            if ((accessRule.FileSystemRights & FileSystemRights.Read) == FileSystemRights.Read)
                             {
                                 if (!hasRead.HasValue || hasRead.Value)
                                 {
-                                    if (fundamentalRule.AccessControlType == AccessControlType.Deny)
+                                    if (accessRule.AccessControlType == AccessControlType.Deny)
                                     {
                                         hasRead = false;
                                     }
@@ -281,11 +281,11 @@ namespace GALLANIX.WebServer.Handlers
                                     }
                                 }
                             }
-                            if ((fundamentalRule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)
+                            if ((accessRule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)
                             {
                                 if (!hasWrite.HasValue || hasWrite.Value)
                                 {
-                                    if (fundamentalRule.AccessControlType == AccessControlType.Deny)
+                                    if (accessRule.AccessControlType == AccessControlType.Deny)
                                     {
                                         hasWrite = false;
                                     }
@@ -295,11 +295,11 @@ namespace GALLANIX.WebServer.Handlers
                                     }
                                 }
                             }
-                            if ((fundamentalRule.FileSystemRights & FileSystemRights.Modify) == FileSystemRights.Modify)
+                            if ((accessRule.FileSystemRights & FileSystemRights.Modify) == FileSystemRights.Modify)
                             {
                                 if (!hasModify.HasValue || hasModify.Value)
                                 {
-                                    if (fundamentalRule.AccessControlType == AccessControlType.Deny)
+                                    if (accessRule.AccessControlType == AccessControlType.Deny)
                                     {
                                         hasModify = false;
                                     }
