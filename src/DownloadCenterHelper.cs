@@ -133,7 +133,7 @@ namespace GALLANIX.WebServer.Handlers
             {
                 if (pkgRepoCount > 0)
                 {
-                    configStatus += (int)AppMsg.DCConfigStatus.STATUS_PACKAGE_REPO_DETECTED;
+                    configStatus += AppMsg.DCConfigStatus.STATUS_PACKAGE_REPO_DETECTED;
                 }
             }
             else
@@ -146,7 +146,7 @@ namespace GALLANIX.WebServer.Handlers
             {
                 if (savedPkgCount > 0)
                 {
-                    configStatus += (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED;
+                    configStatus += AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED;
                 }
             }
             else
@@ -157,16 +157,16 @@ namespace GALLANIX.WebServer.Handlers
             DM2ContentIndexingEngine engine = SearchImplDownloadCenter.DownloadCenterEngine;
             if (engine != null)
             {
-                configStatus += (int)AppMsg.DCConfigStatus.STATUS_CONFIGURED_CI_ENGINE;
+                configStatus += AppMsg.DCConfigStatus.STATUS_CONFIGURED_CI_ENGINE;
                 config.analyticsEngineClientId = engine.clientId;
                 if (HttpStatusCode.OK == PingDownloadCenterEngine(string.Format(@"{0}/{1}/admin/ping", engine.cIServerURL, engine.context)))
                 {
-                    configStatus += (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE;
+                    configStatus += AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE;
                 }
             }
 
-            if (((configStatus & (int)AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE) != 0)
-                && ((configStatus & (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED) == (int)AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED))
+            if (((configStatus & AppMsg.DCConfigStatus.STATUS_REACHABLE_CI_ENGINE) != 0)
+                && ((configStatus & AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED) == AppMsg.DCConfigStatus.STATUS_PACKAGES_INITIALIZED))
             {
                 CVSearchReq searchAllReq = this.GetDCSearchAllReq();
 
@@ -179,7 +179,7 @@ namespace GALLANIX.WebServer.Handlers
                     {
                         if (dcSearchAllResp.proccessingInfo != null && dcSearchAllResp.proccessingInfo.totalHits > 0)
                         {
-                            configStatus += (int)AppMsg.DCConfigStatus.STATUS_POPULATED_CI_ENGINE;
+                            configStatus += AppMsg.DCConfigStatus.STATUS_POPULATED_CI_ENGINE;
                         }
                     }
                     else
@@ -189,10 +189,10 @@ namespace GALLANIX.WebServer.Handlers
                 }
             }
 
-            if (((configStatus & (int)AppMsg.DCConfigStatus.STATUS_POPULATED_CI_ENGINE) == (int)AppMsg.DCConfigStatus.STATUS_POPULATED_CI_ENGINE)
+            if (((configStatus & AppMsg.DCConfigStatus.STATUS_POPULATED_CI_ENGINE) == AppMsg.DCConfigStatus.STATUS_POPULATED_CI_ENGINE)
                 && PackageMgmt.IsFullImportNeededPostUpgrade())
             {
-                configStatus += (int)AppMsg.DCConfigStatus.STATUS_PACKAGE_UPGRADE_IMPORT_DETECTED;
+                configStatus += AppMsg.DCConfigStatus.STATUS_PACKAGE_UPGRADE_IMPORT_DETECTED;
             }
 
             config.status = configStatus;
