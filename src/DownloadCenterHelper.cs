@@ -16,6 +16,7 @@ using DM2WebDB.DownloadCenter;
 using com.pelvevel.biz.search;
 using System.Linq;
 using GALLANIX.WebServer.Services;
+using GALLANIX.WebServer.Handlers.DM2;
 namespace GALLANIX.WebServer.Handlers
 {
     public class DownloadCenterHelper : CVWebHandlerBase
@@ -243,7 +244,7 @@ namespace GALLANIX.WebServer.Handlers
             else
             {
                 reqStatus.error = new AppMsg.GenericResp();
-                AddErrorToGenericResp(reqStatus.error, 1006, String.Format("Invalid domain & username combination:[{0}]", user));
+                AddErrorToGenericResp(reqStatus.error, COMMON_ERROR_CODES.INVALID_USER, String.Format("Invalid domain & username combination:[{0}]", user));
             }
 
            return reqStatus;
@@ -328,39 +329,39 @@ namespace GALLANIX.WebServer.Handlers
                 else
                 {
                     reqStatus.error = new AppMsg.GenericResp();
-                    AddErrorToGenericResp(reqStatus.error, 10426, "Unable to validate network share access rights");
-                    reqStatus.error.warningCode = 10428;
+                    AddErrorToGenericResp(reqStatus.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNABLE_TO_VALIDATE_NETWORK_SHARE_ACCESS_RIGHTS, "Unable to validate network share access rights");
+                    reqStatus.error.warningCode = (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.EMPTY_USER_OR_GROUP_SIDS;
                     reqStatus.error.warningMessage = "Empty user/user-group SIDS";
                 }
             }
             catch (ArgumentNullException argNullEx)
             {
                 reqStatus.error = new AppMsg.GenericResp();
-                AddErrorToGenericResp(reqStatus.error, 10427, "Network share path invalid or not reachable");
+                AddErrorToGenericResp(reqStatus.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.NETWORK_SHARE_PATH_INVALID_OR_NOT_REACHABLE, "Network share path invalid or not reachable");
                 Logger.Write(Severity.ERROR, argNullEx, "ValidateNetworkShareAccess", 501);
             }
             catch (IOException ioEx)
             {
                 reqStatus.error = new AppMsg.GenericResp();
-                AddErrorToGenericResp(reqStatus.error, 10427, "Network share path invalid or not reachable");
+                AddErrorToGenericResp(reqStatus.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.NETWORK_SHARE_PATH_INVALID_OR_NOT_REACHABLE, "Network share path invalid or not reachable");
                 Logger.Write(Severity.ERROR, ioEx, "ValidateNetworkShareAccess", 509);
             }
             catch (UnauthorizedAccessException unaEx)
             {
                 reqStatus.error = new AppMsg.GenericResp();
-                AddErrorToGenericResp(reqStatus.error, 10427, "Network share path invalid or not reachable");
+                AddErrorToGenericResp(reqStatus.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.NETWORK_SHARE_PATH_INVALID_OR_NOT_REACHABLE, "Network share path invalid or not reachable");
                 Logger.Write(Severity.ERROR, unaEx, "ValidateNetworkShareAccess", 517);
             }
             catch (SystemException sysEx)
             {
                 reqStatus.error = new AppMsg.GenericResp();
-                AddErrorToGenericResp(reqStatus.error, 10427, "Network share path invalid or not reachable");
+                AddErrorToGenericResp(reqStatus.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.NETWORK_SHARE_PATH_INVALID_OR_NOT_REACHABLE, "Network share path invalid or not reachable");
                 Logger.Write(Severity.ERROR, sysEx, "ValidateNetworkShareAccess", 524);
             }
             catch (Exception ex)
             {
                 reqStatus.error = new AppMsg.GenericResp();
-                AddErrorToGenericResp(reqStatus.error, 10426, "Unable to validate network share access rights");
+                AddErrorToGenericResp(reqStatus.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNABLE_TO_VALIDATE_NETWORK_SHARE_ACCESS_RIGHTS, "Unable to validate network share access rights");
                 Logger.Write(Severity.ERROR, ex, "ValidateNetworkShareAccess", 531);
             }
 
