@@ -1028,10 +1028,10 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 {
                     if (repository.serverType == (int)AppMsg.DCServerType.Network)
                     {
-                        string domainOrIpFromUsername = string.Empty;
-                        string [] knownAdminAccounts = null;
+                        string userSID = string.Empty;
+                        string [] userGroupSIDs = null;
 
-                        response = downloadCenterHelper.ValidateNetworkShareUser(repository.domainAndUserName, repository.encodedPassword, ref domainOrIpFromUsername, ref knownAdminAccounts);
+                        response = downloadCenterHelper.ValidateNetworkShareUser(repository.domainAndUserName, repository.encodedPassword, ref userSID, ref userGroupSIDs);
                         if (response != null && response.error == null || response.error.errorCode == 0)
                         {
                             try
@@ -1039,7 +1039,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                 networkCred = new System.Net.NetworkCredential(repository.domainAndUserName, System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(repository.encodedPassword)));
                                 networkConnection = new DM2WebLib.UnManagedWrappers.NetworkConnection(repository.networkPath, networkCred);
 
-                                response = downloadCenterHelper.ValidateNetworkShareAccess(repository.networkPath.TrimEnd('\\'), domainOrIpFromUsername, knownAdminAccounts);                                
+                                response = downloadCenterHelper.ValidateNetworkShareAccess(repository.networkPath.TrimEnd('\\'), userSID, userGroupSIDs);                                
                             }
                             catch (Exception ex)
                             {
