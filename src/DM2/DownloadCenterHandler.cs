@@ -322,15 +322,15 @@ namespace GALLANIX.WebServer.Handlers.DM2
                                     bool.TryParse(webServerBrowseObject.ToString(), out restrictBrowseToPackagesFolder);
                                 }
 
-                                string browseBlockedFolders = (string)dmConf.GetAdditionalSetting("WebServerRepositoryBrowsePath", "", "DM2WebSearchServer");
+                                string repositoryBrowsePath = (string)dmConf.GetAdditionalSetting("WebServerRepositoryBrowsePath", "", "DM2WebSearchServer");
                                 string webServerPackagePath = System.IO.Path.Combine(new dmClient().GetWebServerInstallPath(browseReq.clientEntity.clientId), "Packages");
 
-                                bool repositoryBrowsePathSet = !string.IsNullOrEmpty(browseBlockedFolders);
+                                bool repositoryBrowsePathSet = !string.IsNullOrEmpty(repositoryBrowsePath);
                                 bool isDisallowedPathOverriden = false;
 
-                                if (repositoryBrowsePathSet && !effectiveBrowsePath.StartsWith(browseBlockedFolders))
+                                if (repositoryBrowsePathSet && !effectiveBrowsePath.StartsWith(repositoryBrowsePath))
                                 {
-                                    browsePath = browseBlockedFolders;
+                                    browsePath = repositoryBrowsePath;
                                     isDisallowedPathOverriden = true;
                                 }
                                 else if (!repositoryBrowsePathSet && restrictBrowseToPackagesFolder && !effectiveBrowsePath.StartsWith(webServerPackagePath))
