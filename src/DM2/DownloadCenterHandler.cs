@@ -95,7 +95,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 else
                 {
                     response = new AppMsg.GenericResp();
-                    response.errorCode = 1001;
+                    response.errorCode = COMMON_ERROR_CODES.INVALID_INPUT;
                     response.errorMessage = string.Format("No package repository passed in input. Cannot continue further.");
                 }
 
@@ -103,7 +103,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 response = new AppMsg.GenericResp();
-                DownloadCenterHelper.AddErrorToGenericResp(response, 10406, "Unable to add package repository(s)");
+                DownloadCenterHelper.AddErrorToGenericResp(response, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNABLE_TO_SAVE_REPOSITORY, "Unable to add package repository(s)");
                 Logger.Write(Severity.Error, ex);
             }
 
@@ -433,7 +433,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 if (loggedInUser == null)
                 {
-                    resp.errorCode = 1006;
+                    resp.errorCode = COMMON_ERROR_CODES.INVALID_USER;
                     resp.errorMessage = "User session is invalid. Audit Failed.";
                     Logger.Write(Severity.Error, "User information could not be retrieved for loggedin user.");
                 }
@@ -521,7 +521,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
 
                 if ((fileData == null) || (fileData.Length == 0))
                 {
-                    throw new DM2WebLib.CustomException(1001, "Uploaded data is empty");
+                    throw new DM2WebLib.CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Uploaded data is empty");
                 }
 
                 Logger.Write(Severity.Notify, "UploadToDC - request received!");
@@ -984,7 +984,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                         Logger.Write(Severity.Error, string.Format("Unable to start analytics engine. Exception: [{0}]", configEx));
 
                         AppMsg.GenericResp solrStartFailedResp = new AppMsg.GenericResp();
-                        solrStartFailedResp.errorCode = 10408;
+                        solrStartFailedResp.errorCode = (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNBALE_TO_START_ANALYTICS_SERVICE;
                         response = response ?? new AppMsg.DCConfigStatus() { errors = new List<AppMsg.GenericResp>() };
                         response.errors.Add(solrStartFailedResp);
                     }
@@ -999,7 +999,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception ex)
             {
                 AppMsg.GenericResp currentError = new AppMsg.GenericResp();
-                currentError.errorCode = 10405;
+                currentError.errorCode = (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNABLE_TO_FETCH_DOWNLOADCENTER_CONFIG_STATUS_FOR_CLIENT;
                 currentError.errorMessage = string.Format("Unable to get Download Center configuration status for clientId:[{0}]", currentClientId);
 
                 response = new AppMsg.DCConfigStatus();
@@ -1045,7 +1045,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                             {
                                 response = new AppMsg.DCNetworkRepositoryValidation();
                                 response.error = new AppMsg.GenericResp();
-                                DownloadCenterHelper.AddErrorToGenericResp(response.error, 10427, "Network share path invalid or not reachable");
+                                DownloadCenterHelper.AddErrorToGenericResp(response.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.NETWORK_SHARE_PATH_INVALID_OR_NOT_REACHABLE, "Network share path invalid or not reachable");
                                 Logger.Write(Severity.Error, string.Format("Error: {0}", ex), "DownloadCenterMessages::ValidateNetworkShareRepository");
                             }
                             finally
@@ -1069,14 +1069,14 @@ namespace GALLANIX.WebServer.Handlers.DM2
                     {
                         response = new AppMsg.DCNetworkRepositoryValidation();
                         response.error = new AppMsg.GenericResp();
-                        DownloadCenterHelper.AddErrorToGenericResp(response.error, 1001, "Cannot validate access rights for repositories not of type network share");
+                        DownloadCenterHelper.AddErrorToGenericResp(response.error, COMMON_ERROR_CODES.INVALID_INPUT, "Cannot validate access rights for repositories not of type network share");
                     }
                 }
                 else
                 {
                     response = new AppMsg.DCNetworkRepositoryValidation();
                     response.error = new AppMsg.GenericResp();
-                    DownloadCenterHelper.AddErrorToGenericResp(response.error, 1001, "No package repository passed in input. Cannot continue further.");
+                    DownloadCenterHelper.AddErrorToGenericResp(response.error, COMMON_ERROR_CODES.INVALID_INPUT, "No package repository passed in input. Cannot continue further.");
                 }
 
             }
@@ -1084,7 +1084,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 response = new AppMsg.DCNetworkRepositoryValidation();
                 response.error = new AppMsg.GenericResp();
-                DownloadCenterHelper.AddErrorToGenericResp(response.error, 10426, "Unable to validate network share repository access rights");
+                DownloadCenterHelper.AddErrorToGenericResp(response.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNABLE_TO_VALIDATE_NETWORK_SHARE_ACCESS_RIGHTS, "Unable to validate network share repository access rights");
                 Logger.Write(Severity.Error, string.Format("Error: {0}", ex), "DownloadCenterMessages::ValidateNetworkShareRepository");
             }
 
@@ -1093,7 +1093,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 response = new AppMsg.DCNetworkRepositoryValidation();
                 response.error = new AppMsg.GenericResp();
-                DownloadCenterHelper.AddErrorToGenericResp(response.error, 10426, "Unable to validate network share repository access rights");
+                DownloadCenterHelper.AddErrorToGenericResp(response.error, (int)DOWNLOAD_CENTER_CONFIG_ERROR_CODES.UNABLE_TO_VALIDATE_NETWORK_SHARE_ACCESS_RIGHTS, "Unable to validate network share repository access rights");
             }
 
             if (response.error != null && response.error.errorCode > 0)
