@@ -23,17 +23,17 @@ namespace GALLANIX.WebServer.Handlers.DM2
     {
         public CVGuiDataContract.StartPowerRestoreResp RestoreAll(DM2ContentIndexingDataContract.RestoreAllReq req)
         {
-            StartPowerRestoreResp xRStatus = null;
+            StartPowerRestoreResp restoreResp = null;
             try
             {
-                xRStatus = new com.pelvevel.biz.restore.RestoreAll().restoreAll(req, (EventOperation)null);
+                restoreResp = new com.pelvevel.biz.restore.RestoreAll().restoreAll(req, (EventOperation)null);
             }
             catch (CustomException ex)
             {
                 Logger.Write(Severity.ERROR, ex, "RestoreAll", 26);
-                xRStatus = xRStatus ?? new StartPowerRestoreResp();
-                xRStatus.errList = xRStatus.errList ?? new List<ErrorInfo>();
-                xRStatus.errList.Add(new ErrorInfo
+                restoreResp = restoreResp ?? new StartPowerRestoreResp();
+                restoreResp.errList = restoreResp.errList ?? new List<ErrorInfo>();
+                restoreResp.errList.Add(new ErrorInfo
                 {
                     errorCode = (uint)ex.ErrorCode,
                     errorString = ex.Message
@@ -44,7 +44,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 throw new HandlerException(HttpStatusCode.InternalServerError,
                     "Exception occurred while processing the request.", ex, "RestoreAll", 32);
             }
-            return xRStatus;
+            return restoreResp;
         }
 
         public DM2ContentIndexingDataContract.GetContainerItemResp GetDownloads(DM2ContentIndexingDataContract.GetContainerItemReq req)
