@@ -26,7 +26,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             StartPowerRestoreResp restoreResp = null;
             try
             {
-                restoreResp = new com.pelvevel.biz.restore.RestoreAll().restoreAll(req, (EventOperation)null);
+                restoreResp = new com.pelvevel.biz.restore.RestoreAll().restoreAll(req, null);
             }
             catch (CustomException ex)
             {
