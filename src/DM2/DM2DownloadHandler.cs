@@ -86,7 +86,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 result.errList = result.errList ?? new List<JobManagerMsg.Error>();
                 result.errList.Add(new JobManagerMsg.Error
                 {
-                    errorCode = ex is CustomException ? ((CustomException)ex).ErrorCode : 1003,
+                    errorCode = ex is CustomException ? ((CustomException)ex).ErrorCode : COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                     errLogMessage = ex.Message
                 });
             }
@@ -106,7 +106,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             {
                 if ((string.IsNullOrEmpty(downloadId)) || (req == null))
                 {
-                    throw new CustomException(1001, "Req or DownloadId is null");
+                    throw new CustomException(COMMON_ERROR_CODES.INVALID_INPUT, "Req or DownloadId is null");
                 }
 
                 dmDownload dmDownload = new dmDownload();
@@ -137,7 +137,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
             catch (Exception exception)
             {
                 Logger.Write(Severity.ERROR, exception, "EditDownload", 113);
-                genericResp.errorCode = exception is CustomException ? (exception as CustomException).ErrorCode : 1003;
+                genericResp.errorCode = exception is CustomException ? (exception as CustomException).ErrorCode : COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 genericResp.errorMessage = exception.Message;
             }
             return genericResp;
