@@ -61,7 +61,7 @@ namespace GALLANIX.WebServer.Handlers
                     ret = new AppMsg.GenericResp();
                 }
                 Logger.Write(Severity.Error, e, "ReConfigureCloud");
-                ret = CommonUtils.AddMsgGenericResp(1003, e.Message, functionName);
+                ret = CommonUtils.AddMsgGenericResp(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, e.Message, functionName);
             }
             return ret;
         }
@@ -90,7 +90,7 @@ namespace GALLANIX.WebServer.Handlers
                     cloudOperationResp = new AppMsg.CloudOperationResp();
                 }
                 Logger.Write(Severity.Error, e, "CloudOperation");
-                cloudOperationResp.genericResp = CommonUtils.AddMsgGenericResp(1003, e.Message, functionName);
+                cloudOperationResp.genericResp = CommonUtils.AddMsgGenericResp(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, e.Message, functionName);
             }
             return cloudOperationResp;
         }
@@ -119,7 +119,7 @@ namespace GALLANIX.WebServer.Handlers
                     ret = new AppMsg.GenericResp();
                 }
                 Logger.Write(Severity.Error, e, "UpdateRole");
-                ret = CommonUtils.AddMsgGenericResp(1003, e.Message, functionName);
+                ret = CommonUtils.AddMsgGenericResp(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, e.Message, functionName);
             }
             return ret;
         }
@@ -148,7 +148,7 @@ namespace GALLANIX.WebServer.Handlers
                     ret = new AppMsg.GenericResp();
                 }
                 Logger.Write(Severity.Error, e, "UpdateNode");
-                ret = CommonUtils.AddMsgGenericResp(1003, e.Message, functionName);
+                ret = CommonUtils.AddMsgGenericResp(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, e.Message, functionName);
             }
             return ret;
         }
@@ -189,7 +189,7 @@ namespace GALLANIX.WebServer.Handlers
             {
                 Logger.Write(Severity.Error, ex, "GetCloudClients");
                 AppMsg.GenericEntityResponse gr = new AppMsg.GenericEntityResponse();
-                gr.errorCode = 1003;
+                gr.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 gr.errorString = ex.Message;
                 getClientPropertiesResponse.errors = new List<AppMsg.GenericEntityResponse>();
                 getClientPropertiesResponse.errors.Add(gr);
@@ -409,7 +409,7 @@ namespace GALLANIX.WebServer.Handlers
                 Logger.Write(Severity.Error, ex, "GetCloudLaptopBackupHistory");
                 JobManagerMsg.Error jobMgrErr = new JobManagerMsg.Error
                 {
-                    errorCode = 1003,
+                    errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION,
                     errLogMessage = ex.Message
                 };
                 resp.errList.Add(jobMgrErr);
@@ -510,7 +510,7 @@ namespace GALLANIX.WebServer.Handlers
             catch (Exception ex)
             {
                 Logger.Write(Severity.Error, ex, "ConfigureClusterIndexServer");
-                resp.genericResp.errorCode = 1003;
+                resp.genericResp.errorCode = COMMON_ERROR_CODES.UNKNOWN_EXCEPTION;
                 resp.genericResp.errorMessage = ex.Message;
             }
             return resp;
@@ -532,7 +532,7 @@ namespace GALLANIX.WebServer.Handlers
             {
                 if (string.IsNullOrEmpty(indexServerClientName))
                 {
-                    resp.err = CommonUtils.AddMsgError(1001, $"Input Index Server client name is empty", functionName);
+                    resp.err = CommonUtils.AddMsgError(COMMON_ERROR_CODES.INVALID_INPUT, $"Input Index Server client name is empty", functionName);
                 }
                 else
                 {
@@ -567,7 +567,7 @@ namespace GALLANIX.WebServer.Handlers
             catch (Exception ex)
             {
                 Logger.Write(Severity.Error, ex, "ScaleIndexOperation");
-                resp.err = CommonUtils.AddMsgError(1003, ex.Message, functionName);
+                resp.err = CommonUtils.AddMsgError(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message, functionName);
             }
 
             return resp;

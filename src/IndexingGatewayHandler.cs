@@ -13,6 +13,7 @@ using System.ServiceModel.Web;
 using System.Net;
 using System.ServiceModel;
 using GALLANIX.WebServer.Handlers.Edge.Helpers;
+using GALLANIX.WebServer.Handlers.DM2;
 using DM2WebLib;
 using XmlManagedMsg;
 
@@ -534,7 +535,7 @@ namespace GALLANIX.WebServer.Handlers
                 }
                 else
                 {
-                    throw new CustomException(1001, string.Format("MessageId: [{0}] is not a valid DBMessageId", messageId));
+                    throw new CustomException(COMMON_ERROR_CODES.INVALID_INPUT, string.Format("MessageId: [{0}] is not a valid DBMessageId", messageId));
                 }
             }
             catch (System.Exception e)

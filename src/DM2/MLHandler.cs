@@ -119,7 +119,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 catch (Exception ex)
                 {
                     Logger.Write(Severity.Error, ex, nameof(CancelTraining), 117);
-                    resp = GetErrorMessage(1003, ex.Message);
+                    resp = GetErrorMessage(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message);
                 }
             }
             return resp;
@@ -219,7 +219,7 @@ namespace GALLANIX.WebServer.Handlers.DM2
                 catch (Exception ex)
                 {
                     Logger.Write(Severity.Error, ex, nameof(DeleteTrainingArtifacts), 213);
-                    resp = Util.GetGenericErrorMessage(1003, ex.Message);
+                    resp = Util.GetGenericErrorMessage(COMMON_ERROR_CODES.UNKNOWN_EXCEPTION, ex.Message);
                 }
             }
             return resp;
